@@ -1,0 +1,65 @@
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
+using System.Net;
+
+namespace CommunicationLibrary.Communication.General.Devices
+{
+    /// <summary>
+    /// UDP device descriptor.
+    /// </summary>
+    public class Device_EthernetUDP : DeviceBase
+    {
+        public IPAddress IPaddress; 
+        public int Port;
+        public IPAddress IPaddressLocalNetworkAdapter;
+        public int LocalPort;
+        public uint MaxDataPayloadInOneUDPpacket;
+        public uint ActivityRequestPeriodTimeout;
+        public bool ActivityRequestPeriodTimeoutUse;
+        public FWstate_t FWstate;
+
+        /// <summary>
+        /// Equality covers remote and local address and port plus firmware state; payload size and
+        /// activity settings are ignored. A null address throws inside and yields false.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            try
+            {
+                if (obj is Device_EthernetUDP)
+                {
+                    return base.Equals(obj as Device_EthernetUDP) && 
+                        ((Device_EthernetUDP)obj).IPaddress.Equals(IPaddress) && 
+                        ((Device_EthernetUDP)obj).Port == Port && 
+                        ((Device_EthernetUDP)obj).IPaddressLocalNetworkAdapter.Equals(IPaddressLocalNetworkAdapter) && 
+                        ((Device_EthernetUDP)obj).LocalPort == LocalPort && 
+                        ((Device_EthernetUDP)obj).FWstate == FWstate;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        /// <summary>
+        /// Mixes in MaxDataPayloadInOneUDPpacket, which Equals does not compare, so two equal
+        /// devices with different payload limits hash differently.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int t1 = -260023048;
+            t1 = t1 * -1521134295 + base.GetHashCode();
+            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddress);
+            t1 = t1 * -1521134295 + Port.GetHashCode();
+            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
+            t1 = t1 * -1521134295 + LocalPort.GetHashCode();
+            t1 = t1 * -1521134295 + MaxDataPayloadInOneUDPpacket.GetHashCode();
+            int hashCode = t1;
+            return hashCode;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
+using CommunicationLibrary.Communication.Logger;
+using CommunicationLibrary.Communication.Utils.Variables;
+
+namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.RawMemory
+{
+     /// <summary>
+     /// Unlike the external flash reply there is no area index byte, so the header is 8 bytes: a 4
+     /// byte address and a 4 byte size.
+     /// </summary>
+     public class FPGA_FLASH_read_Receive : ReceiveDataInterface
+     {
+          public UInt32 StartAddress;
+          public UInt32 Size;
+          public byte[] Data;
+
+          public ErrorCode Error {
+               get;set;
+          }
+
+          public void DecodePacket(List<byte> data)
+          {
+               try {
+    		          StartAddress = GetVariable.GetUint32(data, 0);	// this is just confirmation - it equals the request value
+    		          Size = GetVariable.GetUint32(data, 4); // this is just confirmation - it equals the request value
+                    
+                    // The data must be exactly Size bytes long; for example Size 64 requires a 72
+                    // byte reply, otherwise a parsing error is set.
+                    if((data.Count-8) != Size) {
+                         Error = ErrorCode.ErrParsingError;
+                         return;
+                    }
+
+                    List<byte> data2 = new List<byte>();
+                    for(int iii=8;iii< data.Count;iii++) {
+                         data2.Add(data[iii]);
+                    }
+                    Data = data2.ToArray();
+                    
+                    Error = ErrorCode.ERR_OK;
+               }
+               catch {
+                    Error = ErrorCode.ErrParsingError;
+               }
+          }
+     }
+}

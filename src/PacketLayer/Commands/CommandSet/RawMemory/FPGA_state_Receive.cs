@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
+using CommunicationLibrary.Communication.Logger;
+using CommunicationLibrary.Communication.Utils.Variables;
+
+namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.RawMemory
+{
+     /// <summary>
+     /// State is private, so callers can only see Error; the first reply byte is cast to FPGAstate
+     /// without checking its range.
+     /// </summary>
+     public class FPGA_state_Receive : ReceiveDataInterface
+     {
+          FPGAstate State;
+
+          public ErrorCode Error {
+               get;set;
+          }
+
+          public void DecodePacket(List<byte> data)
+          {
+               try {
+                    State =(FPGAstate)data[0];
+                    Error = ErrorCode.ERR_OK;
+               }
+               catch {
+                    Error = ErrorCode.ErrParsingError;
+               }
+          }
+     }
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
+
+namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spectrometer
+{
+    /// <summary>
+    /// The gain write acknowledgement echoes the sensor index.
+    /// </summary>
+    public class SpectralSensorGain_Write_Receive : ReceiveDataInterface
+    {
+        public byte SensorIndex;
+        //--------------------------------------------------------------------------------------------------
+        public ErrorCode Error { get; set; }
+        //--------------------------------------------------------------------------------------------------
+        public void DecodePacket(List<byte> data)
+        {
+            try
+            {
+                SensorIndex = data[0];
+                Error = ErrorCode.ERR_OK;
+            }
+            catch { Error = ErrorCode.ErrParsingError; }
+        }
+    }
+    /// <summary>
+    /// Gain write request: the sensor index byte, then one gain byte.
+    /// </summary>
+    public class SpectralSensorGain_Write_Send : SendDataInterface
+    {
+        public byte SensorIndex;
+        public bool Gain;
+        public List<byte> CodePacket()
+        {
+            List<byte> tmp = new List<byte>();
+            tmp.Add(SensorIndex);
+            // The encoded byte is 0 when Gain is true and 1 when it is false. Keep this mapping in
+            // step with whatever the device expects.
+            tmp.Add((byte)(Gain ? 0 : 1));
+            return tmp;
+        }
+
+    };
+}

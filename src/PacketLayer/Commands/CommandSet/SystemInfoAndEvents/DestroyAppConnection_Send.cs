@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents
+{
+    /// <summary>
+    /// Request for DestroyAppConnection, which carries no payload.
+    /// </summary>
+    public class DestroyAppConnection_Send : APIcommandPacket.SendDataInterface
+    {
+        /// <summary>
+        /// Creates packet to send (get data from class variables)
+        /// </summary>
+        /// <returns></returns>
+        public List<byte> CodePacket()
+        {
+            // no data for this command
+            return new List<byte>();
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+
+namespace CommunicationLibrary.Communication.Utils.CRC
+{
+    /// <summary>
+    /// Bitwise MSB-first CRC-32 with a zero initial value, no input or output reflection and no
+    /// final XOR.
+    /// </summary>
+    public class CRC_32
+    {
+        private uint _generacniPolynom;
+
+        public CRC_32(uint generacniPolynom)
+        {
+            _generacniPolynom = generacniPolynom;
+        }
+
+        public CRC_32()
+        {
+            // 79764919 is decimal for 0x04C11DB7, the same polynomial as
+            // CommunicationSettings.Crc32GeneratingPolynomial.
+            _generacniPolynom = 79764919;
+        }
+
+        public void GeneracniPolynomRefresh(uint generacniPolynom)
+        {
+            _generacniPolynom = generacniPolynom;
+        }
+
+        private uint CRC_compute(uint crCremainder, byte inputData)
+        {
+            // The new byte enters the top 8 bits of the remainder, so the register shifts left and
+            // bit 31 decides the XOR.
+            crCremainder ^= ((uint)inputData) << 24;
+
+            for (byte bitsCount = 8; bitsCount > 0; bitsCount--)
+            {
+                // CRC-32 Check bit 31
+                if ((crCremainder & (1 << 31)) > 0)
+                {
+                    // The bit shifted out is implicit, so only the low 32 bits of the polynomial
+                    // are XORed in.
+                    crCremainder = (crCremainder << 1) ^ _generacniPolynom;
+                }
+                else
+                {
+                    crCremainder = crCremainder << 1;
+                }
+            }
+
+            return crCremainder;
+        }
+
+        public uint GetCrc_FromPartOfByteArray(byte[] poleDat, int poleSize)
+        {
+            int byteIndex = 0;
+            uint crCremainder = 0x00000000;
+
+            // Only the first poleSize bytes are used; poleSize must not exceed poleDat.Length or
+            // indexing throws.
+            while (((int)poleSize) > byteIndex)
+            {
+                crCremainder = CRC_compute(crCremainder, poleDat[byteIndex]);
+                byteIndex++;
+            };
+
+            return crCremainder;
+        }
+
+        public uint GetCrc_FromByteArray(byte[] poleDat)
+        {
+            return GetCrc_FromPartOfByteArray(poleDat, poleDat.Length);
+        }
+
+
+        /// <summary>
+        /// Same result as the array overload for the same bytes; the receiver uses it to check a
+        /// whole frame including its CRC.
+        /// </summary>
+        public uint GetCrc_FromByteList(List<byte> dataList)
+        {
+            int byteIndex = 0;
+            uint crCremainder = 0x00000000;
+
+            while (dataList.Count > byteIndex)
+            {
+                crCremainder = CRC_compute(crCremainder, dataList[byteIndex]);
+                byteIndex++;
+            };
+
+            return crCremainder;
+        }
+    }
+}

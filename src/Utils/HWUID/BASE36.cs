@@ -1,0 +1,52 @@
+using System;
+using System.Text;
+
+namespace CommunicationLibrary.Communication.Utils.HWUID
+{
+    public class BASE36
+    {
+        private const string _charList = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        private static readonly char[] _charArray = _charList.ToCharArray();
+
+        public static long Decode(string input)
+        {
+            long result = 0;
+            double pos = 0;
+            for (int i = input.Length - 1; i >= 0; i--)
+            {
+                char c = input[i];
+                int index = _charList.IndexOf(c);
+                if (index > -1)
+                {
+                    result += index * (long)Math.Pow(_charList.Length, pos);
+                }
+                else
+                {
+                    return -1;
+                }
+                pos++;
+            }
+            return result;
+        }
+
+        public static string Encode(ulong input)
+        {
+            StringBuilder result = new StringBuilder();
+            do
+            {
+                result.Append(_charArray[input % (ulong)_charList.Length]);
+                input /= (ulong)_charList.Length;
+            }
+            while (input != 0);
+
+            return Reverse(result.ToString());
+        }
+
+        private static string Reverse(string s)
+        {
+            char[] charArray = s.ToCharArray();
+            Array.Reverse(charArray);
+            return new string(charArray);
+        }
+    }
+}
