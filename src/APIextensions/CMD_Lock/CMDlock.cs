@@ -2,7 +2,6 @@ using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.MultiDeviceControl;
 using CommunicationLibrary.Communication.PacketLayer;
-using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.IO_SW;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemIndependent;
 
 namespace CommunicationLibrary.Communication.APIextensions.CMD_Lock

@@ -4,7 +4,6 @@ using CommunicationLibrary.Communication.MultiDeviceControl;
 using CommunicationLibrary.Communication.PacketLayer;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.RawMemory;
 using CommunicationLibrary.Communication.Utils.CRC;
-using CommunicationLibrary.Communication.Utils.Logs;
 
 namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
 {

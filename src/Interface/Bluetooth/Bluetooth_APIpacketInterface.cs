@@ -30,7 +30,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
         /// Read and write timeout in milliseconds applied to the serial port.
         /// </summary>
         private const int SerialPortTimeout = 500;
-        private SerialPort _SerialPort;
+        private System.IO.Ports.SerialPort _SerialPort;
         private PacketReceiver packetReceiverHandle;
         private readonly object _sendSync = new object();
         public delegate void DlgOnSerialPortCommunicationError();
@@ -109,7 +109,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
             OnSerialPortCommunicationError += ComPort_OnSerialPortCommunicationError;
 
             // Timeouts are set here once; Open only changes port name, baud rate and handshake.
-            _SerialPort = new SerialPort { ReadTimeout = SerialPortTimeout, WriteTimeout = SerialPortTimeout};
+            _SerialPort = new System.IO.Ports.SerialPort { ReadTimeout = SerialPortTimeout, WriteTimeout = SerialPortTimeout};
             _SerialPort.DataReceived += _SerialPort_DataReceived;
             OnOpeningAccessDenied += APIpacketInterface_OnOpeningAccessDenied;
         }

@@ -17,9 +17,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async
         private UInt32 CommandCode; //Command code, samotný příkaz
         private UInt16 IDcode; //unikátní ID pravě běžícího příkazu
 
-        public CommandGeneric_AsyncSend(UInt32 commandCode)    //konstruktor
+        public CommandGeneric_AsyncSend(UInt32 commandId)    //konstruktor
         {
-            CommandCode = commandCode;
+            CommandCode = commandId;
         }
 
         /// <summary>

@@ -43,9 +43,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
 
         private object _PacketReceiveFlagLock = new object();   //zamykaní spravovani flagu zda došlo k prijeti odpovedi, nebo k timeoutu
 
-        public CommandGeneric_Sync(uint commandCode)    //konstruktor, je potřeba kvuli tomu generickému RD, aby to jeto napsano inernetove a dodelany konstruktor dle parametru
+        public CommandGeneric_Sync(uint commandId)    //konstruktor, je potřeba kvuli tomu generickému RD, aby to jeto napsano inernetove a dodelany konstruktor dle parametru
         {
-            CommandCode = commandCode;
+            CommandCode = commandId;
         }
 
         ~CommandGeneric_Sync()

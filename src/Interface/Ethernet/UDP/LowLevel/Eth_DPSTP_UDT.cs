@@ -2,7 +2,6 @@ using System.Net;
 using CommunicationLibrary.Communication.Utils.OsUtil;
 using CommunicationLibrary.Communication.MultiDeviceControl;
 using CommunicationLibrary.Communication.Utils.CRC;
-using CommunicationLibrary.Communication.Utils.Logs;
 
 namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
 {

@@ -1,4 +1,3 @@
-using CommunicationLibrary.Communication.Exceptions;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
@@ -6,8 +5,6 @@ using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
-using CommunicationLibrary.Communication.PacketLayer.DataFrame;
-using CommunicationLibrary.Communication.PacketLayer.Generator.API;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
 using CommunicationLibrary.Communication.PacketLayer.PacketStream;
 using CommunicationLibrary.Communication.Utils;

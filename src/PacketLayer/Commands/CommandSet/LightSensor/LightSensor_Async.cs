@@ -12,12 +12,12 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         public LightSensor_Async() { }
         /// <summary>
         /// This overload pairs the IntegrationTimeMul_Read request and reply types with the
-        /// LightSensorWriteIntegrationTimeMul command code, so the payload that goes out is only
-        /// the sensor index byte.
+        /// IntegrationTimeMul_Read command code; the payload that goes out is only the sensor
+        /// index byte.
         /// </summary>
         public void LightSensorWriteIntegrationTimeMul(CommTarget commTarget, IntegrationTimeMul_Read_Send param, int timeout, CommandGeneric_AsyncReceive<IntegrationTimeMul_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<IntegrationTimeMul_Read_Send, IntegrationTimeMul_Read_Receive> instance = new CommandGeneric_AsyncSend<IntegrationTimeMul_Read_Send, IntegrationTimeMul_Read_Receive>((uint)SP_API_Commands.LightSensorWriteIntegrationTimeMul);
+            CommandGeneric_AsyncSend<IntegrationTimeMul_Read_Send, IntegrationTimeMul_Read_Receive> instance = new CommandGeneric_AsyncSend<IntegrationTimeMul_Read_Send, IntegrationTimeMul_Read_Receive>((uint)CommandCodes.LightSensor.IntegrationTimeMul_Read);
             CommandGeneric_AsyncReceive<IntegrationTimeMul_Read_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -27,9 +27,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void LightSensorWriteIntegrationTimeMul(CommTarget commTarget, IntegrationTimeMul_Write_Send param, int timeout, CommandGeneric_AsyncReceive<IntegrationTimeMul_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            // Uses the same command code as the overload above, so only the payload types set the
-            // two calls apart.
-            CommandGeneric_AsyncSend<IntegrationTimeMul_Write_Send, IntegrationTimeMul_Write_Receive> instance = new CommandGeneric_AsyncSend<IntegrationTimeMul_Write_Send, IntegrationTimeMul_Write_Receive>((uint)SP_API_Commands.LightSensorWriteIntegrationTimeMul);
+            CommandGeneric_AsyncSend<IntegrationTimeMul_Write_Send, IntegrationTimeMul_Write_Receive> instance = new CommandGeneric_AsyncSend<IntegrationTimeMul_Write_Send, IntegrationTimeMul_Write_Receive>((uint)CommandCodes.LightSensor.IntegrationTimeMul_Write);
             CommandGeneric_AsyncReceive<IntegrationTimeMul_Write_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -40,7 +38,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void LEDread(CommTarget commTarget, LED_Read_Send param, int timeout, CommandGeneric_AsyncReceive<LED_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<LED_Read_Send, LED_Read_Receive> instance = new CommandGeneric_AsyncSend<LED_Read_Send, LED_Read_Receive>((uint)SP_API_Commands.LEDread);
+            CommandGeneric_AsyncSend<LED_Read_Send, LED_Read_Receive> instance = new CommandGeneric_AsyncSend<LED_Read_Send, LED_Read_Receive>((uint)CommandCodes.LightSensor.LEDstate_Read);
             CommandGeneric_AsyncReceive<LED_Read_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -50,7 +48,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void LEDwrite(CommTarget commTarget, LED_Write_Send param, int timeout, CommandGeneric_AsyncReceive<LED_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<LED_Write_Send, LED_Write_Receive> instance = new CommandGeneric_AsyncSend<LED_Write_Send, LED_Write_Receive>((uint)SP_API_Commands.LEDwrite);
+            CommandGeneric_AsyncSend<LED_Write_Send, LED_Write_Receive> instance = new CommandGeneric_AsyncSend<LED_Write_Send, LED_Write_Receive>((uint)CommandCodes.LightSensor.LEDstate_Write);
             CommandGeneric_AsyncReceive<LED_Write_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -60,37 +58,37 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void Read_CIE1931_xy(CommTarget commTarget, Read_CIE1931_xy_Send param, int timeout, CommandGeneric_AsyncReceive<Read_CIE1931_xy_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Read_CIE1931_xy_Send, Read_CIE1931_xy_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1931_xy_Send, Read_CIE1931_xy_Receive>((uint)SP_API_Commands.Read_CIE1931_xy);
+            CommandGeneric_AsyncSend<Read_CIE1931_xy_Send, Read_CIE1931_xy_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1931_xy_Send, Read_CIE1931_xy_Receive>((uint)CommandCodes.LightSensor.Read_CIE1931_xy);
             CommandGeneric_AsyncReceive<Read_CIE1931_xy_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
         public void Read_CIE1976_DUV(CommTarget commTarget, Read_CIE1976_DUV_Send param, int timeout, CommandGeneric_AsyncReceive<Read_CIE1976_DUV_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Read_CIE1976_DUV_Send, Read_CIE1976_DUV_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_DUV_Send, Read_CIE1976_DUV_Receive>((uint)SP_API_Commands.Read_CIE1976_DUV);
+            CommandGeneric_AsyncSend<Read_CIE1976_DUV_Send, Read_CIE1976_DUV_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_DUV_Send, Read_CIE1976_DUV_Receive>((uint)CommandCodes.LightSensor.Read_CIE1976_DUV);
             CommandGeneric_AsyncReceive<Read_CIE1976_DUV_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
         public void Read_CIE1976_up_vp(CommTarget commTarget, Read_CIE1976_up_vp_Send param, int timeout, CommandGeneric_AsyncReceive<Read_CIE1976_up_vp_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Read_CIE1976_up_vp_Send, Read_CIE1976_up_vp_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_up_vp_Send, Read_CIE1976_up_vp_Receive>((uint)SP_API_Commands.Read_CIE1976_up_vp);
+            CommandGeneric_AsyncSend<Read_CIE1976_up_vp_Send, Read_CIE1976_up_vp_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_up_vp_Send, Read_CIE1976_up_vp_Receive>((uint)CommandCodes.LightSensor.Read_CIE1976_up_vp);
             CommandGeneric_AsyncReceive<Read_CIE1976_up_vp_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
         public void Read_CIE1976_uv(CommTarget commTarget, Read_CIE1976_uv_Send param, int timeout, CommandGeneric_AsyncReceive<Read_CIE1976_uv_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Read_CIE1976_uv_Send, Read_CIE1976_uv_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_uv_Send, Read_CIE1976_uv_Receive>((uint)SP_API_Commands.Read_CIE1976_uv);
+            CommandGeneric_AsyncSend<Read_CIE1976_uv_Send, Read_CIE1976_uv_Receive> instance = new CommandGeneric_AsyncSend<Read_CIE1976_uv_Send, Read_CIE1976_uv_Receive>((uint)CommandCodes.LightSensor.Read_CIE1976_uv);
             CommandGeneric_AsyncReceive<Read_CIE1976_uv_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
         public void ReadBig_XYZ(CommTarget commTarget, ReadBig_XYZ_Send param, int timeout, CommandGeneric_AsyncReceive<ReadBig_XYZ_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<ReadBig_XYZ_Send, ReadBig_XYZ_Receive> instance = new CommandGeneric_AsyncSend<ReadBig_XYZ_Send, ReadBig_XYZ_Receive>((uint)SP_API_Commands.ReadBig_XYZ);
+            CommandGeneric_AsyncSend<ReadBig_XYZ_Send, ReadBig_XYZ_Receive> instance = new CommandGeneric_AsyncSend<ReadBig_XYZ_Send, ReadBig_XYZ_Receive>((uint)CommandCodes.LightSensor.ReadBig_XYZ);
             CommandGeneric_AsyncReceive<ReadBig_XYZ_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
         public void ReadCCT(CommTarget commTarget, ReadCCT_Send param, int timeout, CommandGeneric_AsyncReceive<ReadCCT_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<ReadCCT_Send, ReadCCT_Receive> instance = new CommandGeneric_AsyncSend<ReadCCT_Send, ReadCCT_Receive>((uint)SP_API_Commands.ReadCCT);
+            CommandGeneric_AsyncSend<ReadCCT_Send, ReadCCT_Receive> instance = new CommandGeneric_AsyncSend<ReadCCT_Send, ReadCCT_Receive>((uint)CommandCodes.LightSensor.ReadCCT);
             CommandGeneric_AsyncReceive<ReadCCT_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -100,7 +98,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void LightSensorIlluminationRead(CommTarget commTarget, ReadLightIllumination_Send param, int timeout, CommandGeneric_AsyncReceive<ReadLightIllumination_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<ReadLightIllumination_Send, ReadLightIllumination_Receive> instance = new CommandGeneric_AsyncSend<ReadLightIllumination_Send, ReadLightIllumination_Receive>((uint)SP_API_Commands.ReadLightIllumination);
+            CommandGeneric_AsyncSend<ReadLightIllumination_Send, ReadLightIllumination_Receive> instance = new CommandGeneric_AsyncSend<ReadLightIllumination_Send, ReadLightIllumination_Receive>((uint)CommandCodes.LightSensor.ReadIllumination);
             CommandGeneric_AsyncReceive<ReadLightIllumination_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -109,7 +107,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void ReadSensorCount(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<ReadSensorCount_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<ReadSensorCount_Send, ReadSensorCount_Receive> instance = new CommandGeneric_AsyncSend<ReadSensorCount_Send, ReadSensorCount_Receive>((uint)SP_API_Commands.ReadSensorCount);
+            CommandGeneric_AsyncSend<ReadSensorCount_Send, ReadSensorCount_Receive> instance = new CommandGeneric_AsyncSend<ReadSensorCount_Send, ReadSensorCount_Receive>((uint)CommandCodes.LightSensor.ReadSensorCount);
             // The request object is created for each call, so one call cannot pick up state left
             // by an earlier one.
             CommandGeneric_AsyncReceive<ReadSensorCount_Receive> asyncPacket = instance.SendAsync(commTarget, new ReadSensorCount_Send(), timeout, OnReceived);
@@ -117,7 +115,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         }
         public void ReadSensorRAWdata(CommTarget commTarget, ReadSensorRAWdata_Send param, int timeout, CommandGeneric_AsyncReceive<ReadSensorRAWdata_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<ReadSensorRAWdata_Send, ReadSensorRAWdata_Receive> instance = new CommandGeneric_AsyncSend<ReadSensorRAWdata_Send, ReadSensorRAWdata_Receive>((uint)SP_API_Commands.ReadSensorRAWdata);
+            CommandGeneric_AsyncSend<ReadSensorRAWdata_Send, ReadSensorRAWdata_Receive> instance = new CommandGeneric_AsyncSend<ReadSensorRAWdata_Send, ReadSensorRAWdata_Receive>((uint)CommandCodes.LightSensor.ReadRawSensorData);
             CommandGeneric_AsyncReceive<ReadSensorRAWdata_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -127,7 +125,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public void SensorGain_Read(CommTarget commTarget, SensorGain_Read_Send param, int timeout, CommandGeneric_AsyncReceive<SensorGain_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<SensorGain_Read_Send, SensorGain_Read_Receive> instance = new CommandGeneric_AsyncSend<SensorGain_Read_Send, SensorGain_Read_Receive>((uint)SP_API_Commands.SensorGain_Read);
+            CommandGeneric_AsyncSend<SensorGain_Read_Send, SensorGain_Read_Receive> instance = new CommandGeneric_AsyncSend<SensorGain_Read_Send, SensorGain_Read_Receive>((uint)CommandCodes.LightSensor.SensorGain_Read);
             CommandGeneric_AsyncReceive<SensorGain_Read_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(asyncPacket);
         }
@@ -138,7 +136,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         {
             // A mismatch between this code and the Send or Receive types would not be caught by
             // the compiler, because the code is just an unsigned number.
-            CommandGeneric_AsyncSend<SensorGain_Write_Send, SensorGain_Write_Receive> instance = new CommandGeneric_AsyncSend<SensorGain_Write_Send, SensorGain_Write_Receive>((uint)SP_API_Commands.SensorGainWrite);
+            CommandGeneric_AsyncSend<SensorGain_Write_Send, SensorGain_Write_Receive> instance = new CommandGeneric_AsyncSend<SensorGain_Write_Send, SensorGain_Write_Receive>((uint)CommandCodes.LightSensor.SensorGain_Write);
             CommandGeneric_AsyncReceive<SensorGain_Write_Receive> asyncPacket = instance.SendAsync(commTarget, param, timeout, OnReceived);
             // Adding to the pool must come after SendAsync has returned the receive object,
             // because that object only exists once the request has been started.

@@ -17,22 +17,22 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         {
             // The command code passed here picks the device command; pairing it with the wrong
             // Send and Receive types would encode or decode the wrong payload.
-            CommandGeneric_Sync<LightModeRead_Send, LightModeRead_Receive> instance = new CommandGeneric_Sync<LightModeRead_Send, LightModeRead_Receive>((uint)SP_API_Commands.LightModeRead);
+            CommandGeneric_Sync<LightModeRead_Send, LightModeRead_Receive> instance = new CommandGeneric_Sync<LightModeRead_Send, LightModeRead_Receive>((uint)CommandCodes.LightSource.ReadLightMode);
             return instance.SendSync(commTarget, param, timeout);
         }
         public LightModeWrite_Receive LightModeWrite(CommTarget commTarget, LightModeWrite_Send param, int timeout)
         {
-            CommandGeneric_Sync<LightModeWrite_Send, LightModeWrite_Receive> instance = new CommandGeneric_Sync<LightModeWrite_Send, LightModeWrite_Receive>((uint)SP_API_Commands.LightModeWrite);
+            CommandGeneric_Sync<LightModeWrite_Send, LightModeWrite_Receive> instance = new CommandGeneric_Sync<LightModeWrite_Send, LightModeWrite_Receive>((uint)CommandCodes.LightSource.WriteLightMode);
             return instance.SendSync(commTarget, param, timeout);
         }
         public LightOutputRead_DAC_PWM_Receive LightOutputRead_DAC_PWM(CommTarget commTarget, LightOutputRead_DAC_PWM_Send param, int timeout)
         {
-            CommandGeneric_Sync<LightOutputRead_DAC_PWM_Send, LightOutputRead_DAC_PWM_Receive> instance = new CommandGeneric_Sync<LightOutputRead_DAC_PWM_Send, LightOutputRead_DAC_PWM_Receive>((uint)SP_API_Commands.LightOutputRead_DAC_PWM);
+            CommandGeneric_Sync<LightOutputRead_DAC_PWM_Send, LightOutputRead_DAC_PWM_Receive> instance = new CommandGeneric_Sync<LightOutputRead_DAC_PWM_Send, LightOutputRead_DAC_PWM_Receive>((uint)CommandCodes.LightSource.ReadLightSourceOutput_DAC_PWM);
             return instance.SendSync(commTarget, param, timeout);
         }
         public LightOutputWrite_DAC_PWM_Receive LightOutputWrite_DAC_PWM(CommTarget commTarget, LightOutputWrite_DAC_PWM_Send param, int timeout)
         {
-            CommandGeneric_Sync<LightOutputWrite_DAC_PWM_Send, LightOutputWrite_DAC_PWM_Receive> instance = new CommandGeneric_Sync<LightOutputWrite_DAC_PWM_Send, LightOutputWrite_DAC_PWM_Receive>((uint)SP_API_Commands.LightOutputWrite_DAC_PWM);
+            CommandGeneric_Sync<LightOutputWrite_DAC_PWM_Send, LightOutputWrite_DAC_PWM_Receive> instance = new CommandGeneric_Sync<LightOutputWrite_DAC_PWM_Send, LightOutputWrite_DAC_PWM_Receive>((uint)CommandCodes.LightSource.WriteLightSourceOutput_DAC_PWM);
             return instance.SendSync(commTarget, param, timeout);
         }
         /// <summary>
@@ -41,7 +41,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Lig
         /// </summary>
         public LightSettingsReload_Receive LightSettingsReload(CommTarget commTarget, LightSettingsReload_Send param, int timeout)
         {
-            CommandGeneric_Sync<LightSettingsReload_Send, LightSettingsReload_Receive> instance = new CommandGeneric_Sync<LightSettingsReload_Send, LightSettingsReload_Receive>((uint)SP_API_Commands.LightSettingsReload);
+            CommandGeneric_Sync<LightSettingsReload_Send, LightSettingsReload_Receive> instance = new CommandGeneric_Sync<LightSettingsReload_Send, LightSettingsReload_Receive>((uint)CommandCodes.LightSource.ReloadSettings);
             return instance.SendSync(commTarget, param, timeout);
         }
     }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
-using CommunicationLibrary.Communication.Logger;
 using CommunicationLibrary.Communication.Utils.Variables;
 
 namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.RawMemory

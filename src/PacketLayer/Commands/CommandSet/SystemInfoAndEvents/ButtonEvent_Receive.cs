@@ -17,7 +17,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         /// <summary>
         /// Event type
         /// </summary>
-        public ButtonEventType EventType = ButtonEventType.BUTTON_EVENT_SINGLE_TAP;
+        public ButtonEventType EventType = ButtonEventType.Released;
         /// <summary>
         /// API error code of packet
         /// </summary>
