@@ -347,9 +347,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP
                     ErrorCode err = GetDeviceDescriptorAndSetProtocolType(this, ethDevice);
                     if(err != ErrorCode.ERR_OK)
                     {
-                        // The read thread keeps running after this failure; it does no reading
-                        // while ActuallyConnectedDevice is null.
                         ethTCPclientRaw.CloseSocket();
+                        StopReadThread();
                         Deinit_ConnectionKeepAliveTimer();
                         return err;
                     }
@@ -471,6 +470,13 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP
                     byte[] buffer;
                     if (ActuallyConnectedDevice != null && ethTCPclientRaw.IsOpen() && ethTCPclientRaw.ReadData(out buffer, TCPreadMaxSizeInOneLoop, TCPreadTimeout))
                     {
+                        // A read of 0 bytes is the end of the stream: the device closed the
+                        // connection. Close joins this thread, so it runs on another one.
+                        if (buffer.Length == 0)
+                        {
+                            ethTCPclientRaw.CloseSocket();
+                            System.Threading.Tasks.Task.Run(() => Close());
+                        }
                         foreach (byte _b in buffer)
                         {
                             // Bytes are fed one by one; PacketReceiver holds partial packets

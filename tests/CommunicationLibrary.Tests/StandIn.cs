@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.General.Devices;
+using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.Interface.Ethernet.TCP;
+using DeviceStandIn;
+using Xunit;
+
+namespace CommunicationLibrary.Tests
+{
+    /// <summary>A device stand-in on a free TCP port with one interface opened on it, the way a caller opens a device.</summary>
+    public sealed class TcpSession : IDisposable
+    {
+        public readonly StandInDevice Device;
+        public readonly EthTCP_APIpacketInterface Interface = new EthTCP_APIpacketInterface(null);
+        public readonly Device_EthernetTCP EthDevice;
+        public CommTarget Main => Interface.GetTargets().First();
+
+        public TcpSession(params string[] args)
+        {
+            Device = new StandInDevice(args.Concat(new[] { "--tcp", "0" }).ToArray());
+            Device.Start();
+            EthDevice = new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = Device.TcpPort };
+            EthDevice.ParentCommInterface = Interface;
+            Assert.Equal(ErrorCode.ERR_OK, Interface.Open(EthDevice));
+        }
+
+        public void Dispose()
+        {
+            Interface.Close();
+            Device.Dispose();
+        }
+
+        /// <summary>Waits a few seconds at most for a condition.</summary>
+        public static bool Eventually(Func<bool> condition, int ms = 3000)
+        {
+            return SpinWait.SpinUntil(condition, ms);
+        }
+    }
+}

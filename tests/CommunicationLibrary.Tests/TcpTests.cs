@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Threading;
+using CommunicationLibrary.Communication.API.DeviceManager;
+using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
+using Xunit;
+
+namespace CommunicationLibrary.Tests
+{
+    public class TcpTests
+    {
+        [Fact]
+        public void J1_OpenReadsDescriptorAndTargetsAndNoticesBothCloses()
+        {
+            using (var s = new TcpSession("--version", "3", "--product", "Lamp"))
+            {
+                Assert.Equal("Lamp", s.EthDevice.DeviceDescriptor.ProductName);
+                Assert.Equal("StandInApp", s.EthDevice.DeviceDescriptor.CommunicationProtocolIdentificator);
+                Assert.Equal(3, s.EthDevice.ProtocolType);
+
+                List<CommTarget> targets = s.Interface.GetTargets();
+                Assert.Equal(2, targets.Count);
+                Assert.Equal(TargetType_t.main, targets[0].TargetType);
+                Assert.Equal(TargetState_t.app, targets[0].TargetState);
+                Assert.Equal(1, targets[1].TargetNumber);
+                Assert.Equal(TargetType_t.LIN, targets[1].TargetType);
+
+                int closes = 0;
+                s.Interface.OnClose += d => Interlocked.Increment(ref closes);
+                s.Interface.Close();
+                Assert.Equal(1, closes);
+
+                Assert.Equal(ErrorCode.ERR_OK, s.Interface.Open(s.EthDevice));
+                s.Device.DropConnections();
+                Assert.True(TcpSession.Eventually(() => closes == 2));
+                Assert.False(s.Interface.IsOpen());
+                Thread.Sleep(200);
+                Assert.Equal(2, closes);
+            }
+        }
+
+        [Theory]
+        [InlineData("1")]
+        [InlineData("2")]
+        [InlineData("3")]
+        public void J2_SyncAndAsyncCommandsInEachPacketVersion(string version)
+        {
+            using (var s = new TcpSession("--version", version))
+            {
+                Assert.Equal(int.Parse(version), s.EthDevice.ProtocolType);
+                var api = new DeviceManagerAPI();
+                var status = api.SysInfoAndEvents.Sync.AppConnectionStatus(s.Main, 500);
+                Assert.Equal(ErrorCode.ERR_OK, status.Error);
+                Assert.Equal(AppConnectionStatus.NotConnectedToApp, status.Status);
+
+                var done = new ManualResetEventSlim();
+                AppConnectionStatus_Receive asyncStatus = null;
+                api.SysInfoAndEvents.Async.AppConnectionStatus(s.Main, 500, (t, r) => { asyncStatus = r; done.Set(); });
+                Assert.True(done.Wait(2000));
+                Assert.Equal(ErrorCode.ERR_OK, asyncStatus.Error);
+
+                var unknown = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(0x1FE);
+                Assert.Equal(ErrorCode.ERR_CMD_NOT_EXIST, unknown.SendSync(s.Main, new AppConnectionStatus_Send(), 500).Error);
+
+                var target = s.Main;
+                s.Interface.Close();
+                Assert.Equal(ErrorCode.ErrTimeOut, api.SysInfoAndEvents.Sync.AppConnectionStatus(target, 300).Error);
+            }
+        }
+    }
+}
