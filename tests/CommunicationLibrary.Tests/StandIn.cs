@@ -9,6 +9,9 @@ using CommunicationLibrary.Communication.Interface.Ethernet.TCP;
 using DeviceStandIn;
 using Xunit;
 
+// Tests share loopback ports and timing; they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CommunicationLibrary.Tests
 {
     /// <summary>A device stand-in on a free TCP port with one interface opened on it, the way a caller opens a device.</summary>
