@@ -480,9 +480,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
             }
 
             var createFile = new FSIO_CreateFile_Send();
-            // The timestamp sent to the device is the current time; creationTime only affects the
-            // returned item.
-            createFile.creationTimestamp = TimeFunctions.ToSecondsSinceUnixEpoch(DateTime.Now);
+            createFile.creationTimestamp = TimeFunctions.ToSecondsSinceUnixEpoch(creationTime);
             if (parentFile != null && parentdrive != null)
             {
                 createFile.DependedOnItem = true;
