@@ -424,9 +424,7 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
                         ExtSlowFLASH_erase_Send extSlowFlash_Erase_Send = new ExtSlowFLASH_erase_Send();
                         extSlowFlash_Erase_Send.AreaIndex = memoryArea.AreaIndex;
 
-                        // This erase uses the normal communication timeout, while UpdateFlash
-                        // gives the same command ExtSlowFlashEraseTimeout.
-                        errorCode = rawMemory_Sync.ExtSlowFLASH_erase(target, extSlowFlash_Erase_Send, CommunicationTimeout).Error;
+                        errorCode = rawMemory_Sync.ExtSlowFLASH_erase(target, extSlowFlash_Erase_Send, ExtSlowFlashEraseTimeout).Error;
                         break;
                     }
 

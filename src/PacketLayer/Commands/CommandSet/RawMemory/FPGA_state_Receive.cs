@@ -6,12 +6,11 @@ using CommunicationLibrary.Communication.Utils.Variables;
 namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.RawMemory
 {
      /// <summary>
-     /// State is private, so callers can only see Error; the first reply byte is cast to FPGAstate
-     /// without checking its range.
+     /// The first reply byte is cast to FPGAstate without checking its range.
      /// </summary>
      public class FPGA_state_Receive : ReceiveDataInterface
      {
-          FPGAstate State;
+          public FPGAstate State;
 
           public ErrorCode Error {
                get;set;
