@@ -35,9 +35,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         {
             List<byte> tmp = new List<byte>();
             tmp.Add(SensorIndex);
-            // The encoded byte is 0 when Gain is true and 1 when it is false. Keep this mapping in
-            // step with whatever the device expects.
-            tmp.Add((byte)(Gain ? 0 : 1));
+            // The encoded byte is 1 when Gain is true and 0 when it is false, as the read side
+            // decodes it.
+            tmp.Add((byte)(Gain ? 1 : 0));
             return tmp;
         }
 
