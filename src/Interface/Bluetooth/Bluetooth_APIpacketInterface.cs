@@ -130,6 +130,15 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
         }
 
         /// <summary>
+        /// Mono never raises DataReceived: this thread polls the port opened with the given stream
+        /// and ends with it.
+        /// </summary>
+        private void MonoReadThread(object stream)
+        {
+            try { while (_SerialPort.BaseStream == stream) if (_SerialPort.BytesToRead > 0) _SerialPort_DataReceived(_SerialPort, null); else Thread.Sleep(5); } catch { }
+        }
+
+        /// <summary>
         /// Packets that cannot be resolved to both a target and an API packet are dropped without
         /// notice.
         /// </summary>
@@ -363,6 +372,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                                         .Where(e => pnpIds.Contains(e.addrs))                                // select peer only if at pnpIds exist its matching address (substringForCompare must be equal), addrs = "&"+MACAddress AND str1.Contains(addrs) test
                                         .Select(e => new Device_Bluetooth                                    // convert set of {BluetoothInfo, BluetoothAddress, SubstringForCompareWithWin32SerialPorts} to Device_Bluetooth
                                         {
+                                            ParentCommInterface = this,
                                             Identificator = "",
                                             Name = e.e.btdev.DeviceName,
                                             Port = (string)id
@@ -411,6 +421,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                         _SerialPort.BaudRate = deviceBluetooth.Baudrate;
                         _SerialPort.Handshake = Handshake.None;
                         _SerialPort.Open();
+                        if (OsUtil.IsRunningOnMono) new Thread(MonoReadThread) { IsBackground = true }.Start(_SerialPort.BaseStream);
                     }
                     else
                     {

@@ -7,6 +7,7 @@ using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
 using CommunicationLibrary.Communication.PacketLayer.PacketStream;
+using CommunicationLibrary.Communication.Utils.OsUtil;
 
 namespace CommunicationLibrary.Communication.Interface.SerialPort
 {
@@ -141,6 +142,15 @@ namespace CommunicationLibrary.Communication.Interface.SerialPort
                 packetReceiverHandle.ReceivingProcessDecodingInputStream(b);
 
             }
+        }
+
+        /// <summary>
+        /// Mono never raises DataReceived: this thread polls the port opened with the given stream
+        /// and ends with it.
+        /// </summary>
+        private void MonoReadThread(object stream)
+        {
+            try { while (_SerialPort.BaseStream == stream) if (_SerialPort.BytesToRead > 0) _SerialPort_DataReceived(_SerialPort, null); else System.Threading.Thread.Sleep(5); } catch { }
         }
 
         /// <summary>
@@ -279,6 +289,7 @@ namespace CommunicationLibrary.Communication.Interface.SerialPort
                         _SerialPort.BaudRate = dev.Baudrate;
                         _SerialPort.Handshake = Handshake.None;
                         _SerialPort.Open();
+                        if (OsUtil.IsRunningOnMono) new System.Threading.Thread(MonoReadThread) { IsBackground = true }.Start(_SerialPort.BaseStream);
                     }
                     else return ErrorCode.ErrOpened;
                 }
