@@ -180,6 +180,14 @@ namespace DeviceStandIn
             {
                 started.Add("tcp 127.0.0.1:" + StartTcp(int.Parse(tcp)));
             }
+            foreach (var path in OptionValues("--serial"))
+            {
+                started.Add("serial " + StartSerial(path));
+            }
+            if (_options.TryGetValue("--rfcomm", out var rfcomm))
+            {
+                started.Add("rfcomm 127.0.0.1:" + StartRfcomm(int.Parse(rfcomm)));
+            }
             return started;
         }
 
