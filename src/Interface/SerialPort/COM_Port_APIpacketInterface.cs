@@ -150,7 +150,24 @@ namespace CommunicationLibrary.Communication.Interface.SerialPort
         /// </summary>
         private void MonoReadThread(object stream)
         {
-            try { while (_SerialPort.BaseStream == stream) if (_SerialPort.BytesToRead > 0) _SerialPort_DataReceived(_SerialPort, null); else System.Threading.Thread.Sleep(5); } catch { }
+            try
+            {
+                while (_SerialPort.BaseStream == stream)
+                {
+                    if (_SerialPort.BytesToRead > 0)
+                    {
+                        _SerialPort_DataReceived(_SerialPort, null);
+                    }
+                    else
+                    {
+                        System.Threading.Thread.Sleep(5);
+                    }
+                }
+            }
+            catch
+            {
+                // The port was closed: BaseStream throws and the thread ends.
+            }
         }
 
         /// <summary>
