@@ -93,7 +93,9 @@ namespace MonoLibUsb
                 actualLength = count;
                 return 0;
             }
-            catch (IOException e) when (e.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut)
+            // Mono reports a receive time-out as WouldBlock.
+            catch (IOException e) when (e.InnerException is SocketException se &&
+                (se.SocketErrorCode == SocketError.TimedOut || se.SocketErrorCode == SocketError.WouldBlock))
             {
                 return ErrorTimeout;
             }
@@ -173,19 +175,27 @@ namespace MonoLibUsb.Profile
 
         public int Count => _profiles.Count;
 
-        /// <summary>Reads MONOLIBUSB_DEVICES again; returns the number of devices.</summary>
+        /// <summary>Reads MONOLIBUSB_DEVICES again; returns the number of devices, or -1 (I/O error) when an entry cannot be read.</summary>
         public int Refresh(MonoUsbSessionHandle sessionHandle)
         {
             _profiles.Clear();
             var text = Environment.GetEnvironmentVariable("MONOLIBUSB_DEVICES") ?? "";
-            foreach (var entry in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            try
             {
-                var parts = entry.Split('@');
-                var ids = parts[0].Split(':');
-                int colon = parts[1].LastIndexOf(':');
-                _profiles.Add(new MonoUsbProfile(1, (byte)(_profiles.Count + 1),
-                    (short)ushort.Parse(ids[0], NumberStyles.HexNumber), (short)ushort.Parse(ids[1], NumberStyles.HexNumber),
-                    parts[1].Substring(0, colon), int.Parse(parts[1].Substring(colon + 1))));
+                foreach (var entry in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var parts = entry.Split('@');
+                    var ids = parts[0].Split(':');
+                    int colon = parts[1].LastIndexOf(':');
+                    _profiles.Add(new MonoUsbProfile(1, (byte)(_profiles.Count + 1),
+                        (short)ushort.Parse(ids[0], NumberStyles.HexNumber), (short)ushort.Parse(ids[1], NumberStyles.HexNumber),
+                        parts[1].Substring(0, colon), int.Parse(parts[1].Substring(colon + 1))));
+                }
+            }
+            catch (Exception)
+            {
+                _profiles.Clear();
+                return -1;
             }
             return _profiles.Count;
         }
