@@ -114,7 +114,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 		/// </summary>
 		public Device_USB[] GetAccessibleDevicesUsb(ushort vid, ushort pid)
         {
-			string[] device_list = this.FindDevices(vid, pid);
+			string[] device_list = this.FindDevices(vid, pid) ?? new string[0];
 
 			Device_USB[] devices = new Device_USB[device_list.Length];
             for (int i = 0; i < devices.Length; i++)
