@@ -180,6 +180,10 @@ namespace DeviceStandIn
             {
                 started.Add("tcp 127.0.0.1:" + StartTcp(int.Parse(tcp)));
             }
+            if (_options.TryGetValue("--usb", out var usb))
+            {
+                started.Add("usb 127.0.0.1:" + StartUsb(int.Parse(usb)));
+            }
             return started;
         }
 
