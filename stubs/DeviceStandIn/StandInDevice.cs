@@ -188,6 +188,10 @@ namespace DeviceStandIn
             {
                 started.Add("rfcomm 127.0.0.1:" + StartRfcomm(int.Parse(rfcomm)));
             }
+            if (_options.TryGetValue("--usb", out var usb))
+            {
+                started.Add("usb 127.0.0.1:" + StartUsb(int.Parse(usb)));
+            }
             return started;
         }
 
