@@ -792,10 +792,17 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         {
                             // A refused connect request closes the device and clears its targets
                             // so the next loop pass can find it as not connected and try again.
-                            aPIpacketInterface_Pool.Close(this.Devices[i].device);
-                            Devices[i].State = MControlDeviceState_t.NotConnected;
-                            Devices[i].ControlUnitTarget = null;
-                            Devices[i].OtherTargets = new List<Communication.General.Target.CommTarget>();
+                            // This handler may run on the transport's read thread, which Close
+                            // joins, so closing runs on a separate background thread.
+                            new Thread(() => {
+                                lock (this.DeviceListLocker)
+                                {
+                                    aPIpacketInterface_Pool.Close(this.Devices[i].device);
+                                    Devices[i].State = MControlDeviceState_t.NotConnected;
+                                    Devices[i].ControlUnitTarget = null;
+                                    Devices[i].OtherTargets = new List<Communication.General.Target.CommTarget>();
+                                }
+                            }){IsBackground = true }.Start();
                         }
                         break;
                     }

@@ -1,6 +1,6 @@
 // Stand-in for one of the maker's devices, as a program: mono DeviceStandIn.exe [options].
 // Options: --version 1|2|3 (packet version it answers in, default 3), --product NAME, --protocol IDENT
-// (BootCMD = bootloader state), --tcp PORT.
+// (BootCMD = bootloader state), --held (held by another application until 0x173), --tcp PORT.
 using System;
 using System.Threading;
 

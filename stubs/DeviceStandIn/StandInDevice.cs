@@ -157,6 +157,7 @@ namespace DeviceStandIn
                     case "--version": PacketVersion = int.Parse(value); break;
                     case "--product": ProductName = value; break;
                     case "--protocol": ProtocolIdent = value; break;
+                    case "--held": HeldByOtherApp = true; break;
                 }
             }
         }
@@ -272,9 +273,9 @@ namespace DeviceStandIn
             {
                 try
                 {
-                    reply = _handlers.TryGetValue(request.Code, out var handler)
+                    reply = Refuse(request) ?? (_handlers.TryGetValue(request.Code, out var handler)
                         ? (Reply)handler.Invoke(this, new object[] { request })
-                        : Reply.Err(1);
+                        : Reply.Err(1));
                 }
                 catch (TargetInvocationException)
                 {

@@ -115,9 +115,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet
                 bool EventAlreadyRegistered = false;
                 for (int i = RegisteredEvent.Count - 1; i >= 0; i--)
                 {
-                    // Only one registration per target: a second handler for an equal target is
-                    // not registered and is dropped.
-                    if (RegisteredEvent[i].GetCommTarget().Equals(commTarget))
+                    // Only one registration per target and kind of event: a second handler of the
+                    // same kind for an equal target is not registered and is dropped.
+                    if (RegisteredEvent[i].GetCommTarget().Equals(commTarget) && RegisteredEvent[i].GetType() == commandGeneric_Event_Interface.GetType())
                     {
                         EventAlreadyRegistered = true;
                         break;

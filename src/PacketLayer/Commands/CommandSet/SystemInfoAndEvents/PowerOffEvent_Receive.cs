@@ -5,15 +5,14 @@ using System;
 namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents
 {
     /// <summary>
-    /// Power-off event payload: one byte giving the reason. PowerOffReason is private, so callers
-    /// only see Error.
+    /// Power-off event payload: one byte giving the reason.
     /// </summary>
     public class PowerOffEvent_Receive : APIcommandPacket.ReceiveDataInterface
     {
         /// <summary>
         /// Power off reason
         /// </summary>
-        PowerOffReasonType PowerOffReason;
+        public PowerOffReasonType PowerOffReason;
         /// <summary>
         /// API error code of packet
         /// </summary>
