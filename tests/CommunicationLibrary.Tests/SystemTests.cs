@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
 using System.Linq;
 using System.Threading;
 using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.APIextensions.CMD_Lock;
 using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.Interface;
+using CommunicationLibrary.Communication.Interface.Ethernet.TCP;
+using DeviceStandIn;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.PacketEvent;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SysCMD_Targets;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemIndependent;
@@ -137,6 +143,33 @@ namespace CommunicationLibrary.Tests
                 var target = Assert.Single(s.Interface.GetTargets());
                 Assert.Equal(TargetType_t.main, target.TargetType);
                 Assert.Equal(TargetState_t.app, target.TargetState);
+            }
+        }
+        [Fact]
+        public void J16_PoolOpensTwoDevicesEachOnItsOwnInterface()
+        {
+            using (var first = new StandInDevice("--tcp", "0", "--product", "First"))
+            using (var second = new StandInDevice("--tcp", "0", "--product", "Second"))
+            {
+                first.Start();
+                second.Start();
+                var baseInterface = new EthTCP_APIpacketInterface(null);
+                var pool = new APIpacketInterface_pool(baseInterface);
+                var devices = new List<DeviceBase>
+                {
+                    new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = first.TcpPort, ParentCommInterface = baseInterface },
+                    new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = second.TcpPort, ParentCommInterface = baseInterface }
+                };
+                Assert.All(pool.Open(devices), r => Assert.Equal(ErrorCode.ERR_OK, r.error));
+                Assert.NotSame(devices[0].ParentCommInterface, devices[1].ParentCommInterface);
+
+                var targets = pool.GetTargets();
+                Assert.Equal(4, targets.Count);
+                Assert.Equal(new[] { "First", "Second" }, targets.Where(t => t.TargetNumber == 0).Select(t => t.Device.DeviceDescriptor.ProductName).OrderBy(n => n).ToArray());
+
+                pool.Close();
+                Assert.False(pool.IsOpen(devices[0]));
+                Assert.False(pool.IsOpen(devices[1]));
             }
         }
     }
