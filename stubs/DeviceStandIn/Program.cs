@@ -1,7 +1,7 @@
 // Stand-in for one of the maker's devices, as a program: mono DeviceStandIn.exe [options].
 // Options: --version 1|2|3 (packet version it answers in, default 3), --product NAME, --protocol IDENT
-// (BootCMD = bootloader state), --held (held by another application until 0x173), --tcp PORT, --serial PATH (device end of a pty pair; may repeat),
-// --rfcomm PORT (prints each text the 32feet replacement delivers on that loopback port),
+// (BootCMD = bootloader state), --held (held by another application until 0x173), --tcp PORT,
+// --serial PATH (device end of a pty pair; may repeat), --rfcomm PORT (prints each text the 32feet replacement delivers on that loopback port),
 // --usb PORT (bus connections from the MonoLibUsb replacement).
 using System;
 using System.Threading;
