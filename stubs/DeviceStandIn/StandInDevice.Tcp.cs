@@ -1,5 +1,6 @@
 // Stand-in for the device's TCP server: escaped frames both ways; it never closes
 // first unless told to drop its connections.
+using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -10,6 +11,15 @@ namespace DeviceStandIn
     {
         /// <summary>Listens on 127.0.0.1:port (0 picks a free port); returns the port.</summary>
         public int StartTcp(int port)
+        {
+            TcpPort = Listen(port, client => AddLink(new StreamLink(this, client.GetStream())));
+            return TcpPort;
+        }
+
+        public int TcpPort;
+
+        /// <summary>Accepts connections on 127.0.0.1:port and hands each to accepted; returns the port.</summary>
+        private int Listen(int port, Action<TcpClient> accepted)
         {
             var listener = new TcpListener(IPAddress.Parse("127.0.0.1"), port);
             listener.Start();
@@ -22,17 +32,14 @@ namespace DeviceStandIn
                     {
                         var client = listener.AcceptTcpClient();
                         client.NoDelay = true;
-                        AddLink(new StreamLink(this, client.GetStream()));
+                        accepted(client);
                     }
                 }
                 catch (SocketException)
                 {
                 }
             }) { IsBackground = true }.Start();
-            TcpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            return TcpPort;
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
-
-        public int TcpPort;
     }
 }

@@ -157,6 +157,8 @@ namespace DeviceStandIn
                     case "--version": PacketVersion = int.Parse(value); break;
                     case "--product": ProductName = value; break;
                     case "--protocol": ProtocolIdent = value; break;
+                    case "--part-size": MaxPartSize = ushort.Parse(value); break;
+                    case "--keepalive": KeepAliveTimeout = uint.Parse(value); break;
                 }
             }
         }
@@ -179,6 +181,14 @@ namespace DeviceStandIn
             if (_options.TryGetValue("--tcp", out var tcp))
             {
                 started.Add("tcp 127.0.0.1:" + StartTcp(int.Parse(tcp)));
+            }
+            if (_options.TryGetValue("--udp", out var udp))
+            {
+                started.Add("udp 0.0.0.0:" + StartUdp(udp == "" ? 50000 : int.Parse(udp)));
+            }
+            if (_options.TryGetValue("--tls", out var tls))
+            {
+                started.Add("tls 127.0.0.1:" + StartTls(int.Parse(tls)));
             }
             return started;
         }
