@@ -258,7 +258,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
             target.commInterface = this;
             target.Device = ActuallyConnectedDevice;
             target.TargetNumber = 0;
-            target.TargetState = TargetState_t.unknown;
+            target.TargetState = GetTargets().FirstOrDefault()?.TargetState ?? TargetState_t.unknown;
             target.TargetType = TargetType_t.main;
             for (int i = 0; i < MaxNumberOfFails; i++)
             {

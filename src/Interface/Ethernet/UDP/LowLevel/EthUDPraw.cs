@@ -65,13 +65,13 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         {
             lock (boundLock)
             {
-                return _UdpClient.Client.IsBound;
+                return _UdpClient.Client?.IsBound == true;
             }
         }
 
         public void CloseSocket()
         {
-            _UdpClient.Client.Close();
+            _UdpClient.Close();
         }
 
         private void StartListening()

@@ -155,6 +155,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
 
                         // Get all IP address
                         List<IPAddress> localIPs = Utils.NetworkingUtils.GetLocalIPv4();
+                        localIPs.Add(IPAddress.Parse("127.0.0.1")); // add also local host
                         // check if interface selected device has the same local IP that desire device
                         bool isIPav = false;
                         foreach (IPAddress ip in localIPs)

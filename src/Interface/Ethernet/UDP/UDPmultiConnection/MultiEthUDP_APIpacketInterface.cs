@@ -155,7 +155,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
                     device.ParentCommInterface = this;
                     device.Identificator = guid;
                     device.IPaddress = inf.endPoint.Address;
-                    device.Port = inf.endPoint.Port;
+                    device.Port = inf.Port;
                     device.Name = inf.Name;
                     device.IPaddressLocalNetworkAdapter = inf.LocalEndPoint.Address;
                     device.MaxDataPayloadInOneUDPpacket = inf.MaxUDPPacketSize;
@@ -255,7 +255,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
             target.commInterface = this;
             target.Device = ActuallyConnectedDevice;
             target.TargetNumber = 0;
-            target.TargetState = TargetState_t.unknown;
+            target.TargetState = GetTargets().FirstOrDefault()?.TargetState ?? TargetState_t.unknown;
             target.TargetType = TargetType_t.main;
 
             for (int i = 0; i < retryCount; i++)
