@@ -116,7 +116,7 @@ namespace CommunicationLibrary.Tests
                     var payload = new Payload { Data = Enumerable.Range(0, 100).Select(i => (byte)i).ToList() };
                     Assert.Equal(ErrorCode.ERR_CMD_NOT_EXIST, large.SendSync(iface.GetTargets().First(), payload, 500).Error);
 
-                    Thread.Sleep(1500);
+                    Thread.Sleep(2500);
                     Assert.Equal(0, closes);
                     Assert.Equal(ErrorCode.ERR_OK, Status(iface).Error);
 
@@ -170,7 +170,7 @@ namespace CommunicationLibrary.Tests
                 {
                     Assert.Equal(ErrorCode.ERR_OK, tcp.Open(tcpDevice));
                     Assert.Equal(ErrorCode.ERR_OK, shared.Open(udpDevice));
-                    Thread.Sleep(1500);
+                    Thread.Sleep(2500);
                     Assert.Equal(0, closes);
                     Assert.Equal(ErrorCode.ERR_OK, Status(tcp).Error);
                     Assert.Equal(ErrorCode.ERR_OK, Status(shared).Error);
