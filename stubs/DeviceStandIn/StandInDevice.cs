@@ -158,6 +158,8 @@ namespace DeviceStandIn
                     case "--product": ProductName = value; break;
                     case "--protocol": ProtocolIdent = value; break;
                     case "--held": HeldByOtherApp = true; break;
+                    case "--part-size": MaxPartSize = ushort.Parse(value); break;
+                    case "--keepalive": KeepAliveTimeout = uint.Parse(value); break;
                 }
             }
         }
@@ -192,6 +194,14 @@ namespace DeviceStandIn
             if (_options.TryGetValue("--usb", out var usb))
             {
                 started.Add("usb 127.0.0.1:" + StartUsb(int.Parse(usb)));
+            }
+            if (_options.TryGetValue("--udp", out var udp))
+            {
+                started.Add("udp 0.0.0.0:" + StartUdp(udp == "" ? 50000 : int.Parse(udp)));
+            }
+            if (_options.TryGetValue("--tls", out var tls))
+            {
+                started.Add("tls 127.0.0.1:" + StartTls(int.Parse(tls)));
             }
             return started;
         }
