@@ -20,7 +20,7 @@ namespace DeviceStandIn
         /// <summary>Keep-alive timeout advertised in the UDP and TCP options (0 = none).</summary>
         public uint KeepAliveTimeout = 2000;
         public int UdpPort;
-        public byte[] Guid => Encoding.ASCII.GetBytes(SerialNumber.PadRight(17, '\0').Substring(0, 17));
+        public byte[] DiscoveryGuid => HwGuid.Concat(new byte[] { 0 }).ToArray();
 
         private UdpClient _udp;
         private readonly Dictionary<IPEndPoint, DatagramLink> _datagramLinks = new Dictionary<IPEndPoint, DatagramLink>();
@@ -80,7 +80,7 @@ namespace DeviceStandIn
             var reply = new List<byte> { 1 };
             PutVariable.PutUint16(ref reply, (ushort)(AppState ? 1 : 0));
             PutVariable.PutString(ref reply, ProductName, 64);
-            reply.AddRange(Guid);
+            reply.AddRange(DiscoveryGuid);
             var options = new List<List<byte>>();
             var udp = new List<byte> { 0 };
             PutVariable.PutUint16(ref udp, (ushort)UdpPort);

@@ -73,7 +73,7 @@ namespace CommunicationLibrary.Tests
                 Assert.Equal(2, devices.Count);
                 Assert.Equal(1, found);
                 Assert.All(devices, d => Assert.Equal("Finder", d.Name));
-                Assert.All(devices, d => Assert.Equal(device.Guid, d.Guid));
+                Assert.All(devices, d => Assert.Equal(device.DiscoveryGuid, d.Guid));
                 Assert.All(devices, d => Assert.Equal(FWstate_t.App, d.FWstate));
                 var udp = Assert.IsType<Eth_DeviceInfoUDP_DPSTP>(devices.Single(d => d is Eth_DeviceInfoUDP_DPSTP));
                 Assert.Equal(new object[] { 50000, 100, 800u }, new object[] { (int)udp.Port, (int)udp.MaxUDPPacketSize, udp.ActivityRequestPeriodTimeout });
