@@ -26,10 +26,15 @@ namespace DeviceStandIn
         private readonly Dictionary<IPEndPoint, DatagramLink> _datagramLinks = new Dictionary<IPEndPoint, DatagramLink>();
         private int _dataId;
 
-        /// <summary>Binds 0.0.0.0:port (0 picks a free port); returns the port.</summary>
+        /// <summary>
+        /// Binds 0.0.0.0:port (0 picks a free port); returns the port. Several stand-ins on one host may share the
+        /// discovery port: each receives the broadcast request (unicast data then reaches only one of them).
+        /// </summary>
         public int StartUdp(int port)
         {
-            _udp = new UdpClient(new IPEndPoint(IPAddress.Any, port));
+            _udp = new UdpClient();
+            _udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            _udp.Client.Bind(new IPEndPoint(IPAddress.Any, port));
             OnStop(_udp.Close);
             UdpPort = ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
             new Thread(() =>
