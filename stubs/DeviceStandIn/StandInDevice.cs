@@ -129,8 +129,7 @@ namespace DeviceStandIn
         private readonly List<Link> _links = new List<Link>();
         private readonly List<Action> _stops = new List<Action>();
         private readonly Dictionary<uint, MethodInfo> _handlers = new Dictionary<uint, MethodInfo>();
-        private readonly Dictionary<string, string> _options = new Dictionary<string, string>();
-        private readonly List<string> _repeatedOptions = new List<string>();
+        private readonly List<KeyValuePair<string, string>> _options = new List<KeyValuePair<string, string>>();
 
         public bool AppState => ProtocolIdent != "BootCMD";
 
@@ -147,11 +146,7 @@ namespace DeviceStandIn
             {
                 string name = args[i];
                 string value = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : "";
-                if (_options.ContainsKey(name))
-                {
-                    _repeatedOptions.Add(name + "=" + value);
-                }
-                _options[name] = value;
+                _options.Add(new KeyValuePair<string, string>(name, value));
                 switch (name)
                 {
                     case "--version": PacketVersion = int.Parse(value); break;
@@ -165,21 +160,23 @@ namespace DeviceStandIn
         }
 
         /// <summary>Values of an option given once or more, in order.</summary>
-        public List<string> OptionValues(string name)
+        private List<string> OptionValues(string name)
         {
-            var values = _repeatedOptions.Where(o => o.StartsWith(name + "=")).Select(o => o.Substring(name.Length + 1)).ToList();
-            if (_options.TryGetValue(name, out var last))
-            {
-                values.Add(last);
-            }
-            return values;
+            return _options.Where(o => o.Key == name).Select(o => o.Value).ToList();
+        }
+
+        /// <summary>The value of an option given last, or null when it is not given.</summary>
+        private string Option(string name)
+        {
+            return OptionValues(name).LastOrDefault();
         }
 
         /// <summary>Starts every transport named in the options; returns lines saying where each listens.</summary>
         public List<string> Start()
         {
             var started = new List<string>();
-            if (_options.TryGetValue("--tcp", out var tcp))
+            var tcp = Option("--tcp");
+            if (tcp != null)
             {
                 started.Add("tcp 127.0.0.1:" + StartTcp(int.Parse(tcp)));
             }
@@ -187,19 +184,23 @@ namespace DeviceStandIn
             {
                 started.Add("serial " + StartSerial(path));
             }
-            if (_options.TryGetValue("--rfcomm", out var rfcomm))
+            var rfcomm = Option("--rfcomm");
+            if (rfcomm != null)
             {
                 started.Add("rfcomm 127.0.0.1:" + StartRfcomm(int.Parse(rfcomm)));
             }
-            if (_options.TryGetValue("--usb", out var usb))
+            var usb = Option("--usb");
+            if (usb != null)
             {
                 started.Add("usb 127.0.0.1:" + StartUsb(int.Parse(usb)));
             }
-            if (_options.TryGetValue("--udp", out var udp))
+            var udp = Option("--udp");
+            if (udp != null)
             {
                 started.Add("udp 0.0.0.0:" + StartUdp(udp == "" ? 50000 : int.Parse(udp)));
             }
-            if (_options.TryGetValue("--tls", out var tls))
+            var tls = Option("--tls");
+            if (tls != null)
             {
                 started.Add("tls 127.0.0.1:" + StartTls(int.Parse(tls)));
             }

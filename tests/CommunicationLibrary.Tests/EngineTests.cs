@@ -38,17 +38,7 @@ namespace CommunicationLibrary.Tests
 
         private static List<StandInDevice> StartDevices(params string[][] options)
         {
-            var devices = options.Select(o => new StandInDevice(o.Concat(new[] { "--udp", "50000", "--tcp", "0" }).ToArray())).ToList();
-            devices.ForEach(d => d.Start());
-            return devices;
-        }
-
-        private static Eth_DPSTPdeviceFinder StartFinder(int entries)
-        {
-            var finder = new Eth_DPSTPdeviceFinder(300);
-            Assert.True(finder.StartDeviceFinding(IPAddress.Parse("127.0.0.1")));
-            Assert.True(TcpSession.Eventually(() => finder.GetAvailableDevices().Count == entries));
-            return finder;
+            return options.Select(o => StandIns.Start(o.Concat(new[] { "--udp", "50000", "--tcp", "0" }).ToArray())).ToList();
         }
 
         /// <summary>Runs a call that must not hang, for a few seconds at most.</summary>
@@ -63,7 +53,7 @@ namespace CommunicationLibrary.Tests
         public void J15_EngineConnectsBothDevicesReconnectsAfterDestroyAndDisconnectsAllOnStop()
         {
             var devices = StartDevices(new[] { "--product", "Alpha" }, new[] { "--product", "Beta" });
-            var finder = StartFinder(4);
+            var finder = StandIns.StartFinder(4);
             var engine = new Engine(new EthTCP_APIpacketInterface(finder));
             try
             {
@@ -104,7 +94,7 @@ namespace CommunicationLibrary.Tests
         {
             var devices = StartDevices(new[] { "--product", "Locked" }, new[] { "--product", "Held", "--held" });
             devices[0].Locked = true;
-            var finder = StartFinder(4);
+            var finder = StandIns.StartFinder(4);
             var engine = new Engine(new EthTCP_APIpacketInterface(finder));
             try
             {
@@ -134,7 +124,7 @@ namespace CommunicationLibrary.Tests
         public void J16_UniversalInterfaceListsTcpAndUdpDevicesAndOpensTheOneAskedFor()
         {
             var devices = StartDevices(new[] { "--product", "Both" });
-            var finder = StartFinder(2);
+            var finder = StandIns.StartFinder(2);
             try
             {
                 var universal = new UniversalAPIpacketInterface(new List<ICommInterface>

@@ -35,22 +35,6 @@ namespace CommunicationLibrary.Tests
             public List<byte> CodePacket() => Data;
         }
 
-        private static StandInDevice StartDevice(params string[] args)
-        {
-            var device = new StandInDevice(args);
-            device.Start();
-            return device;
-        }
-
-        /// <summary>A finder on 127.0.0.1 asking every 300 ms, once it lists count entries.</summary>
-        private static Eth_DPSTPdeviceFinder StartFinder(int count)
-        {
-            var finder = new Eth_DPSTPdeviceFinder(300);
-            Assert.True(finder.StartDeviceFinding(Loopback));
-            Assert.True(TcpSession.Eventually(() => finder.GetAvailableDevices().Count == count));
-            return finder;
-        }
-
         private static AppConnectionStatus_Receive Status(ICommInterface iface)
         {
             return Api.SysInfoAndEvents.Sync.AppConnectionStatus(iface.GetTargets().First(), 500);
@@ -59,7 +43,7 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void J3_FinderListsStandInOverUdpAndTcpAndNoticesNewAndVanishedDevices()
         {
-            var device = StartDevice("--udp", "50000", "--tcp", "0", "--product", "Finder", "--part-size", "100", "--keepalive", "800");
+            var device = StandIns.Start("--udp", "50000", "--tcp", "0", "--product", "Finder", "--part-size", "100", "--keepalive", "800");
             var finder = new Eth_DPSTPdeviceFinder(300);
             int found = 0, removed = 0;
             finder.OnNewDeviceDetected += l => Interlocked.Increment(ref found);
@@ -99,9 +83,9 @@ namespace CommunicationLibrary.Tests
         [InlineData("3")]
         public void J4_UdpSessionCarriesMessagesInPartsAndStaysOpenOverKeepAlive(string version)
         {
-            using (var device = StartDevice("--udp", "50000", "--version", version, "--part-size", "24", "--keepalive", "400"))
+            using (var device = StandIns.Start("--udp", "50000", "--version", version, "--part-size", "24", "--keepalive", "400"))
             {
-                var finder = StartFinder(1);
+                var finder = StandIns.StartFinder(1);
                 var iface = new EthUDP_APIpacketInterface(finder);
                 try
                 {
@@ -135,7 +119,7 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void UdpKeepAliveClosesTheSessionWhenTheDeviceFallsSilent()
         {
-            var device = StartDevice("--udp", "0");
+            var device = StandIns.Start("--udp", "0");
             var iface = new EthUDP_APIpacketInterface(null);
             var udpDevice = new Device_EthernetUDP
             {
@@ -153,7 +137,7 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void KeepAliveInPacketVersion1KeepsTcpAndSharedUdpLinksOpen()
         {
-            using (var device = StartDevice("--tcp", "0", "--udp", "0", "--version", "1"))
+            using (var device = StandIns.Start("--tcp", "0", "--udp", "0", "--version", "1"))
             {
                 var tcp = new EthTCP_APIpacketInterface(null);
                 var tcpDevice = new Device_EthernetTCP { TargetIPaddress = Loopback, TargetPort = device.TcpPort, KeepAliveInterval = 400, KeepAliveIntervalUse = true, ParentCommInterface = tcp };
@@ -186,10 +170,10 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void J5_TwoChildrenOfOneSharedSocketEachGetTheirOwnDevicesReplies()
         {
-            using (var alpha = StartDevice("--udp", "50000", "--product", "Alpha"))
-            using (var beta = StartDevice("--udp", "0", "--product", "Beta"))
+            using (var alpha = StandIns.Start("--udp", "50000", "--product", "Alpha"))
+            using (var beta = StandIns.Start("--udp", "0", "--product", "Beta"))
             {
-                var finder = StartFinder(1);
+                var finder = StandIns.StartFinder(1);
                 var shared = new Eth_MultiDPSTPoverUDP(finder);
                 var first = shared.CreateChildInterface();
                 var second = shared.CreateChildInterface();
@@ -230,7 +214,7 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void SharedUdpSocketSendsToTheAdvertisedDataPort()
         {
-            using (var device = StartDevice("--udp", "0"))
+            using (var device = StandIns.Start("--udp", "0"))
             using (var relay = new UdpClient(new IPEndPoint(IPAddress.Any, 50000)))
             {
                 new Thread(() =>
@@ -255,7 +239,7 @@ namespace CommunicationLibrary.Tests
                     {
                     }
                 }) { IsBackground = true }.Start();
-                var finder = StartFinder(1);
+                var finder = StandIns.StartFinder(1);
                 var child = new Eth_MultiDPSTPoverUDP(finder).CreateChildInterface();
                 try
                 {
@@ -274,7 +258,7 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void J6_TlsClientAuthenticatesTheStandInAndExchangesFrames()
         {
-            using (var device = StartDevice("--tls", "0", "--product", "Secure"))
+            using (var device = StandIns.Start("--tls", "0", "--product", "Secure"))
             {
                 var tls = new EthTCP_TLSraw();
                 try

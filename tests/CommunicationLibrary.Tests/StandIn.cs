@@ -6,6 +6,7 @@ using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.Interface.Ethernet.TCP;
+using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using DeviceStandIn;
 using Xunit;
 
@@ -41,6 +42,26 @@ namespace CommunicationLibrary.Tests
         public static bool Eventually(Func<bool> condition, int ms = 3000)
         {
             return SpinWait.SpinUntil(condition, ms);
+        }
+    }
+
+    /// <summary>Stand-ins started as the program starts them, and a finder that has found them.</summary>
+    public static class StandIns
+    {
+        public static StandInDevice Start(params string[] args)
+        {
+            var device = new StandInDevice(args);
+            device.Start();
+            return device;
+        }
+
+        /// <summary>A finder on 127.0.0.1 asking every 300 ms, once it lists count entries.</summary>
+        public static Eth_DPSTPdeviceFinder StartFinder(int count)
+        {
+            var finder = new Eth_DPSTPdeviceFinder(300);
+            Assert.True(finder.StartDeviceFinding(IPAddress.Parse("127.0.0.1")));
+            Assert.True(TcpSession.Eventually(() => finder.GetAvailableDevices().Count == count));
+            return finder;
         }
     }
 }

@@ -148,11 +148,9 @@ namespace CommunicationLibrary.Tests
         [Fact]
         public void J16_PoolOpensTwoDevicesEachOnItsOwnInterface()
         {
-            using (var first = new StandInDevice("--tcp", "0", "--product", "First"))
-            using (var second = new StandInDevice("--tcp", "0", "--product", "Second"))
+            using (var first = StandIns.Start("--tcp", "0", "--product", "First"))
+            using (var second = StandIns.Start("--tcp", "0", "--product", "Second"))
             {
-                first.Start();
-                second.Start();
                 var baseInterface = new EthTCP_APIpacketInterface(null);
                 var pool = new APIpacketInterface_pool(baseInterface);
                 var devices = new List<DeviceBase>
