@@ -107,15 +107,23 @@ namespace CommunicationLibrary.Tests
         }
 
         [Fact]
-        public void ClientRefusesOpeningAFolderWritingPastTheEndAndDeletingAnOpenFile()
+        public void ClientRefusesOpeningAFolderWritingPastTheEndDeletingAnOpenFileAndPathsAtTheWrongLevel()
         {
             using (var s = new TcpSession())
             {
                 var client = new FSIOclient(s.Main);
                 Assert.Equal(ErrorCode.ERR_OK, client.UpdateFSIOdrivesAndFiles());
-                string folder = client.Drive[1].Name + "\\cfg";
-                Assert.Equal(ErrorCode.ERR_OK, client.CreateFolder(client.Drive[1].Name, "cfg", 0, DateTime.Now, out _));
+                string drive = client.Drive[1].Name;
+                string folder = drive + "\\cfg";
+                Assert.Equal(ErrorCode.ERR_OK, client.CreateFolder(drive, "cfg", 0, DateTime.Now, out _));
                 Assert.Equal(ErrorCode.ERR_OK, client.CreateFile(folder, "a.ini", 16, 0, 0, DateTime.Now, out _));
+                Assert.Equal(ErrorCode.ERR_OK, client.CreateFolder(folder, "sub", 0, DateTime.Now, out _));
+                Assert.Equal(ErrorCode.ERR_OK, client.CreateFile(folder + "\\sub", "x.txt", 4, 0, 0, DateTime.Now, out var nested));
+
+                // A path resolves only where the item's whole parent chain up to the drive's top matches it.
+                Assert.Null(FSIO_PathConverter.FindFile(client.Drive, drive + ":\\sub\\x.txt"));
+                Assert.Equal(ErrorCode.ErrInvalidParameter, client.DeleteFileOrFolder(drive + ":\\a.ini"));
+                Assert.Equal(nested, FSIO_PathConverter.FindFile(client.Drive, folder + "\\sub\\x.txt"));
 
                 Assert.Null(client.FileOpen(folder));
                 var file = client.FileOpen(folder + "\\a.ini");

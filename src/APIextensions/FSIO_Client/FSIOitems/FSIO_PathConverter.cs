@@ -71,11 +71,11 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
             }
             else if (parentIndex == 0)
             {
-                // Two elements mean the file sits directly under the drive; the first existing
-                // name match is taken without checking its parent chain.
+                // Two elements mean the file sits directly under the drive, so only a top-level
+                // name match is taken.
                 foreach (FSIOfileItem candidate in wantedFiles)
                 {
-                    if (candidate.Name == pathArr[pathArr.Length - 1])
+                    if (candidate.FileIndex == candidate.DependedOnIndex)
                     {
                         wantedFile = candidate;
                         break;
@@ -102,11 +102,12 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
                             // loop increment, because a parent can be stored anywhere in the list.
                             i = -1;
 
-                            // At index 1 the top path folder has matched, so the whole chain
-                            // agrees with the path.
+                            // At index 1 the top path folder has matched; the whole chain
+                            // agrees with the path only when that folder is at the drive's top.
                             if (parentIndex == 1)
                             {
-                                wantedFile = candidate;
+                                if (parentFileIndex.FileIndex == parentFileIndex.DependedOnIndex)
+                                    wantedFile = candidate;
                                 break;
                             }
                             parentIndex--;
