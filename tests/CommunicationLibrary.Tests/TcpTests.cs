@@ -67,6 +67,9 @@ namespace CommunicationLibrary.Tests
                 var target = s.Main;
                 s.Interface.Close();
                 Assert.Equal(ErrorCode.ErrTimeOut, api.SysInfoAndEvents.Sync.AppConnectionStatus(target, 300).Error);
+                var noTarget = System.Threading.Tasks.Task.Run(() => api.SysIndependent.Sync.HW_GUID_read(null, 300));
+                Assert.True(noTarget.Wait(3000), "a null target never returned");
+                Assert.Equal(ErrorCode.ErrTimeOut, noTarget.Result.Error);
             }
         }
     }

@@ -137,9 +137,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
                 // may block or throw without leaving the exchange half-finished.
                 PacketEventDoneFlag = true;
 
-                // If the send was skipped because commTarget was null, this dereference throws on
-                // the timer thread before SendSync is released.
-                CommTarget.commInterface.OnDataPacketReceived -= OnDataPacketReceived; //odstranim event pro obdrzeni dat z COM - doslo k timeoutu
+                // A send skipped for a null target or interface registered no handler to remove.
+                if (CommTarget?.commInterface != null)
+                    CommTarget.commInterface.OnDataPacketReceived -= OnDataPacketReceived; //odstranim event pro obdrzeni dat z COM - doslo k timeoutu
 
 
                 RD receivedData = new RD();
