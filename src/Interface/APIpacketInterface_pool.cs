@@ -177,7 +177,7 @@ namespace CommunicationLibrary.Communication.Interface
             {
                 System.Threading.Thread _thread = new System.Threading.Thread(this.DeviceOpenThreadStart);
                 _thread.IsBackground = true;
-                _thread.Name = "Thread: Opening device " + loopIndex + " " + item.Name;
+                _thread.Name = "Thread: Opening device " + loopIndex + " " + item?.Name;
                 // MarkStart comes before Start so Wait cannot return before this thread is
                 // counted.
                 OpeningRendezvous.MarkStart();
@@ -243,7 +243,7 @@ namespace CommunicationLibrary.Communication.Interface
 
         /// <summary>
         /// Looks for the extra interface connected to this device; if none matches, the base
-        /// interface is closed whenever it is open, whatever device it holds.
+        /// interface is closed only when it is open and holds this device.
         /// </summary>
         public ErrorCode Close(DeviceBase device)
         {
@@ -262,7 +262,7 @@ namespace CommunicationLibrary.Communication.Interface
                         return ErrorCode.ERR_OK;
                     }
                 }
-                if (BaseInterface.IsOpen())
+                if (BaseInterface.IsOpen() && device.Equals(BaseInterface.GetConnectedDevice()))
                 {
                     BaseInterface.Close();
                     return ErrorCode.ERR_OK;
@@ -395,7 +395,7 @@ namespace CommunicationLibrary.Communication.Interface
             {
                 System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetMultipleTargetThreadStart);
                 _thread.IsBackground = true;
-                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item.Name;
+                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
                 GetMultipleTargetsRendezvous.MarkStart();
                 _thread.Start(new InterfacePoolThreadStartParam(item, GetMultipleTargetsRendezvous, loopIndex));
                 loopIndex++;
@@ -462,7 +462,7 @@ namespace CommunicationLibrary.Communication.Interface
             {
                 System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetTargetThreadStart);
                 _thread.IsBackground = true;
-                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item.Name;
+                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
                 GetAllTargetsRendezvous.MarkStart();
                 _thread.Start(new InterfacePoolThreadStartParam(item, GetAllTargetsRendezvous, loopIndex));
                 loopIndex++;

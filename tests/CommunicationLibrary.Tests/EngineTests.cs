@@ -90,19 +90,28 @@ namespace CommunicationLibrary.Tests
         }
 
         [Fact]
-        public void EngineDropsARefusingDeviceWithoutFreezingAndTakesOverAHeldOneOnlyWhenBruteForcing()
+        public void EngineDropsARefusingDeviceWithoutFreezingRemovesANeverConnectedOneAndTakesOverAHeldOneOnlyWhenBruteForcing()
         {
-            var devices = StartDevices(new[] { "--product", "Locked" }, new[] { "--product", "Held", "--held" });
+            var devices = StartDevices(new[] { "--product", "Locked" }, new[] { "--product", "Held", "--held" }, new[] { "--product", "Free" });
             devices[0].Locked = true;
-            var finder = StandIns.StartFinder(4);
+            var finder = StandIns.StartFinder(6);
             var engine = new Engine(new EthTCP_APIpacketInterface(finder));
             try
             {
-                engine.FilterAndAddRemoteDevicesToControlGroup(engine.GetAllAvailableDeviceControlUnits());
+                // Free connects first, so its link is the pool's base interface.
+                var units = engine.GetAllAvailableDeviceControlUnits();
+                engine.FilterAndAddRemoteDevicesToControlGroup(units.Where(u => u.Name == "Free").ToList());
                 engine.StartControlEngine();
+                Assert.True(TcpSession.Eventually(() => Within(() => engine.Unit(devices[2])).State == MControlDeviceState_t.Initializing, 5000));
+                engine.FilterAndAddRemoteDevicesToControlGroup(units.Where(u => u.Name != "Free").ToList());
                 System.Threading.Thread.Sleep(1500);
                 Assert.True(devices[1].HeldByOtherApp);
                 Assert.NotEqual(MControlDeviceState_t.Initializing, Within(() => engine.Unit(devices[1])).State);
+
+                // Removing the never-connected Held unit closes no other unit's link.
+                Within(() => { engine.RemoveDeviceFromControlGroup(engine.Unit(devices[1])); return true; });
+                Assert.Equal(MControlDeviceState_t.Initializing, engine.Unit(devices[2]).State);
+                engine.FilterAndAddRemoteDevicesToControlGroup(units.Where(u => u.Name == "Held").ToList());
 
                 engine.BruteForceDeviceConnecting = true;
                 Assert.True(TcpSession.Eventually(() => Within(() => engine.Unit(devices[1])).State == MControlDeviceState_t.Initializing, 5000));

@@ -156,10 +156,17 @@ namespace CommunicationLibrary.Tests
                 var devices = new List<DeviceBase>
                 {
                     new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = first.TcpPort, ParentCommInterface = baseInterface },
-                    new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = second.TcpPort, ParentCommInterface = baseInterface }
+                    new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = second.TcpPort, ParentCommInterface = baseInterface },
+                    null
                 };
-                Assert.All(pool.Open(devices), r => Assert.Equal(ErrorCode.ERR_OK, r.error));
+                var opened = pool.Open(devices);
+                Assert.Equal(new[] { ErrorCode.ERR_OK, ErrorCode.ERR_OK, ErrorCode.ErrInternalFailed }, opened.Select(r => r.error).ToArray());
                 Assert.NotSame(devices[0].ParentCommInterface, devices[1].ParentCommInterface);
+
+                // Closing a device the pool never opened closes no other device.
+                var stranger = new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = 1, ParentCommInterface = baseInterface };
+                Assert.Equal(ErrorCode.ErrNotAvailable, pool.Close(stranger));
+                Assert.True(pool.IsOpen(devices[0]) && pool.IsOpen(devices[1]));
 
                 var targets = pool.GetTargets();
                 Assert.Equal(4, targets.Count);
