@@ -107,6 +107,11 @@ namespace CommunicationLibrary.Tests
                     iface.Close();
                     Assert.False(iface.IsOpen());
                     Assert.Equal(1, closes);
+
+                    // The device is still found in a set once its payload limit changes, which Equals ignores.
+                    var devices = new HashSet<Device_EthernetUDP> { udpDevice };
+                    udpDevice.MaxDataPayloadInOneUDPpacket = 538;
+                    Assert.Contains(udpDevice, devices);
                 }
                 finally
                 {
@@ -197,6 +202,13 @@ namespace CommunicationLibrary.Tests
                     first.Close();
                     Assert.False(first.IsOpen());
                     Assert.Equal(AppConnectionStatus.ConnectedToApp, Status(second).Status);
+
+                    // A device is still found in a set once its payload limit and keep-alive settings change, which Equals ignores.
+                    var devices = new HashSet<Device_MultiEthernetUDP> { alphaDevice };
+                    alphaDevice.MaxDataPayloadInOneUDPpacket = 24;
+                    alphaDevice.ActivityRequestPeriodTimeout = 100;
+                    alphaDevice.ActivityRequestPeriodTimeoutUse = !alphaDevice.ActivityRequestPeriodTimeoutUse;
+                    Assert.Contains(alphaDevice, devices);
                 }
                 finally
                 {

@@ -121,6 +121,10 @@ namespace CommunicationLibrary.Tests
                 var targets = s.Interface.GetTargets();
                 Assert.Equal(new[] { TargetType_t.main, TargetType_t.LIN }, targets.Select(t => t.TargetType).ToArray());
                 Assert.Equal(new[] { TargetState_t.app, TargetState_t.app }, targets.Select(t => t.TargetState).ToArray());
+                // A target equal on interface, device and number is found in a set, whatever its state.
+                var booting = s.Main.Clone();
+                booting.TargetState = TargetState_t.bootloader;
+                Assert.Contains(booting, new HashSet<CommTarget>(targets));
 
                 var reply = new SysCMD_Targets_Sync().GetTargets(s.Main, 500);
                 Assert.Equal(ErrorCode.ERR_OK, reply.Error);

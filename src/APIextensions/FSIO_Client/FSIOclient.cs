@@ -213,8 +213,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
             {
                 return null;
             }
-            // This flag records whether the file is in the current drive list, but the result is
-            // never used, so a file missing from the list can still be opened.
+            // A file missing from the current drive list is not opened.
             bool fileI = false;
             lock (DriveAccessLock)
             {
@@ -233,6 +232,10 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                         break;
                     }
                 }
+            }
+            if (!fileI)
+            {
+                return null;
             }
             lock(OpenedFileAccessLock)
             {
@@ -623,7 +626,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
             {
                 // If the device refuses, the item is put back in the cached list, although the
                 // refresh below rebuilds the list anyway.
-                lock (OpenedFileAccessLock)
+                lock (DriveAccessLock)
                 {
                     drive.File.Add(file);
                 }

@@ -46,8 +46,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             }
         }
         /// <summary>
-        /// Mixes in MaxDataPayloadInOneUDPpacket, which Equals does not compare, so two equal
-        /// devices with different payload limits hash differently.
+        /// Hashes the fields Equals compares, so equal devices share a hash code.
         /// </summary>
         public override int GetHashCode()
         {
@@ -57,7 +56,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             t1 = t1 * -1521134295 + Port.GetHashCode();
             t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
             t1 = t1 * -1521134295 + LocalPort.GetHashCode();
-            t1 = t1 * -1521134295 + MaxDataPayloadInOneUDPpacket.GetHashCode();
+            t1 = t1 * -1521134295 + FWstate.GetHashCode();
             int hashCode = t1;
             return hashCode;
         }

@@ -73,8 +73,7 @@ namespace CommunicationLibrary.Communication.General.Devices
 
 
         /// <summary>
-        /// Hashes payload size and both activity settings, which Equals ignores, so equal devices
-        /// may not share a hash code; dictionaries keyed by this type can miss entries.
+        /// Hashes the fields Equals compares, so equal devices share a hash code.
         /// </summary>
         public override int GetHashCode()
         {
@@ -84,10 +83,6 @@ namespace CommunicationLibrary.Communication.General.Devices
             t1 = t1 * -1521134295 + Port.GetHashCode();
             t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
             t1 = t1 * -1521134295 + LocalPort.GetHashCode();
-            t1 = t1 * -1521134295 + MaxDataPayloadInOneUDPpacket.GetHashCode();
-
-            t1 = t1 * -1521134295 + ActivityRequestPeriodTimeout.GetHashCode();
-            t1 = t1 * -1521134295 + ActivityRequestPeriodTimeoutUse.GetHashCode();
             t1 = t1 * -1521134295 + FWstate.GetHashCode();
             int hashCode = t1;
             return hashCode;

@@ -40,7 +40,7 @@ namespace CommunicationLibrary.Communication.General.Target
 
         /// <summary>
         /// Equality uses only interface identity, device equality and target number; type, state
-        /// and descriptor are ignored. A null Device throws inside and yields false.
+        /// and descriptor are ignored. Two targets without a device compare equal on the rest.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -50,7 +50,7 @@ namespace CommunicationLibrary.Communication.General.Target
                 {
                     if (obj is CommTarget ct)
                     {
-                        return ct.commInterface == commInterface && ct.Device.Equals(Device) && ct.TargetNumber == TargetNumber;
+                        return ct.commInterface == commInterface && Equals(ct.Device, Device) && ct.TargetNumber == TargetNumber;
                     }
                     else
                     {
@@ -73,8 +73,7 @@ namespace CommunicationLibrary.Communication.General.Target
         }
 
         /// <summary>
-        /// Also mixes in type, state and descriptor, which Equals ignores, so two equal targets can
-        /// hash differently; a null descriptor throws here.
+        /// Hashes the fields Equals compares, so equal targets share a hash code.
         /// </summary>
         public override int GetHashCode()
         {
@@ -82,9 +81,6 @@ namespace CommunicationLibrary.Communication.General.Target
             hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<DeviceBase>.Default.GetHashCode(Device);
             hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<ICommInterface>.Default.GetHashCode(commInterface);
             hashCode = hashCode * -1521134295 + TargetNumber.GetHashCode();
-            hashCode = hashCode * -1521134295 + TargetType.GetHashCode();
-            hashCode = hashCode * -1521134295 + TargetState.GetHashCode();
-            hashCode = hashCode * -1521134295 + CompanyDeviceDescriptor.GetHashCode();
             return hashCode;
         }
     }
