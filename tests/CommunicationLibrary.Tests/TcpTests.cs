@@ -3,6 +3,8 @@ using System.Threading;
 using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
+using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using Xunit;
@@ -11,6 +13,13 @@ namespace CommunicationLibrary.Tests
 {
     public class TcpTests
     {
+        /// <summary>A caller's reply type reading two bytes; the status reply has one.</summary>
+        private class TwoByteStatus : ReceiveDataInterface
+        {
+            public ErrorCode Error { get; set; }
+            public void DecodePacket(List<byte> data) { Error = (ErrorCode)data[1]; }
+        }
+
         [Fact]
         public void J1_OpenReadsDescriptorAndTargetsAndNoticesBothCloses()
         {
@@ -63,6 +72,14 @@ namespace CommunicationLibrary.Tests
 
                 var unknown = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(0x1FE);
                 Assert.Equal(ErrorCode.ERR_CMD_NOT_EXIST, unknown.SendSync(s.Main, new AppConnectionStatus_Send(), 500).Error);
+
+                // A caller's decoder that throws on the reply gives a parsing error, blocking and with a callback.
+                var twoBytes = System.Threading.Tasks.Task.Run(() => new CommandGeneric_Sync<AppConnectionStatus_Send, TwoByteStatus>(0x1F0).SendSync(s.Main, new AppConnectionStatus_Send(), 500));
+                Assert.True(twoBytes.Wait(3000), "a throwing decoder never returned");
+                Assert.Equal(ErrorCode.ErrParsingError, twoBytes.Result.Error);
+                var parsed = new ManualResetEventSlim();
+                new CommandGeneric_AsyncSend<AppConnectionStatus_Send, TwoByteStatus>(0x1F0).SendAsync(s.Main, new AppConnectionStatus_Send(), 500, (t, r) => { if (r.Error == ErrorCode.ErrParsingError) parsed.Set(); });
+                Assert.True(parsed.Wait(2000), "a throwing decoder never called back");
 
                 var target = s.Main;
                 s.Interface.Close();

@@ -146,7 +146,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async
                 }
                 else
                 {
-                    receivedData.DecodePacket(packet.Data);
+                    try
+                    {
+                        receivedData.DecodePacket(packet.Data);
+                    }
+                    catch
+                    {
+                        receivedData.Error = ErrorCode.ErrParsingError;
+                    }
                 }
 
                 try

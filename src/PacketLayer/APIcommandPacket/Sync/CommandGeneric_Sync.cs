@@ -182,8 +182,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
 
                 TimeoutTimer.Stop();   //zastavim timer
                 target.commInterface.OnDataPacketReceived -= OnDataPacketReceived; //odstranim event handler pro comm port-to se vola v servicecontrolu v dataovem parseru packetov a obsluhne to timeout variantu
-                // Set before decoding, so an exception from DecodePacket leaves the exchange
-                // closed and the timer stopped, and the waiter is never signalled.
+                // Set before decoding; a decoder that throws gives ErrParsingError, so the waiter
+                // is still signalled.
                 PacketEventDoneFlag = true;
 
 
@@ -195,7 +195,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
                 }
                 else
                 {
-                    receivedData.DecodePacket(packet.Data);
+                    try
+                    {
+                        receivedData.DecodePacket(packet.Data);
+                    }
+                    catch
+                    {
+                        receivedData.Error = ErrorCode.ErrParsingError;
+                    }
                 }
 
                 try
