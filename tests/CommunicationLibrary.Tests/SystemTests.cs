@@ -110,6 +110,13 @@ namespace CommunicationLibrary.Tests
                 Thread.Sleep(300);
                 Assert.Null(button);
                 Assert.Null(powerOff);
+
+                // A handler given twice in one registration is unregistered without taking another one along.
+                events.RegisterButtonEvent(target, onButton + onButton);
+                events.RegisterPowerOffEvent(target, onPowerOff);
+                events.UnregisterButtonEvent(target, onButton);
+                s.Device.SendEvent(0x1F2, 0, new byte[] { 1 });
+                Assert.True(TcpSession.Eventually(() => powerOff != null), "the power-off registration was dropped");
             }
         }
 

@@ -89,14 +89,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet
                     if (RegisteredEvent[i].GetCommTarget().Equals(commTarget))
                     {
                         Delegate[] delegateList = RegisteredEvent[i].GetEventInvocationList();
-                        // Once an entry is removed, later matches in the same invocation list
-                        // would remove index i again.
+                        // One removal per entry: after it, index i holds another entry.
                         foreach (Delegate item in delegateList)
                         {
                             if (item == delegateEvent)
                             {
                                 RegisteredEvent[i].UnregisterCommand();
                                 RegisteredEvent.RemoveAt(i);
+                                break;
                             }
                         }
                     }
