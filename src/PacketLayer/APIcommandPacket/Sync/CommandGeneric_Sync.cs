@@ -73,6 +73,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
                                                     //blokuji vstup do handleru
 
             OnAsyncDataReceived -= new DlgOnAsyncDataReceived(PacketGeneric_OnAsyncDataReceived); //ukoncuji OnAsyncCallback timeou
+            SyncPacketReceiveWaitHandle.Dispose();
 
             return SyncReceivedData;  //vrarcim přijatá data zpetce
         }
@@ -114,9 +115,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
             }
 
 
-            // Every SendAsync call adds another Elapsed handler to the same timer. After several
-            // calls, one expiry runs the handler several times, and the extra runs stop at the
-            // done flag.
+            // Removed first, so repeated calls keep one Elapsed handler on the timer.
+            TimeoutTimer.Elapsed -= new ElapsedEventHandler(TimeoutTimer_Elapsed);
             TimeoutTimer.Elapsed += new ElapsedEventHandler(TimeoutTimer_Elapsed);
             TimeoutTimer.AutoReset = false;  //nastavení, že to poběží jen jednou, po uplynuti casu ze zastavi
             TimeoutTimer.Interval = timeout;    //nastavení doby trvání, po ktery se spusti event
