@@ -36,6 +36,10 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet
                         commandList.RemoveAt(i);
                     }
                 }
+                if (commandList.Count == 0)
+                {
+                    CleanTimer.Stop();
+                }
             }
         }
 
@@ -49,13 +53,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet
                 if (asyncReceivePacket != null)
                 {
                     commandList.Add(asyncReceivePacket);
+                    CleanTimer.Start();
                 }
             }
         }
 
         /// <summary>
         /// The finalizer stops the timer; the timer's handler keeps this instance reachable while
-        /// the timer runs.
+        /// the timer runs, so it runs only while requests are pending.
         /// </summary>
         ~Async_API_Base()
         {
