@@ -179,8 +179,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async
         }
 
         /// <summary>
-        /// Marks the exchange finished without raising the event, so a timer that fires later
-        /// returns at the done-flag check.
+        /// Marks the exchange finished without raising the event, stops the timer and detaches the
+        /// handler, so a timer that fires later returns at the done-flag check.
         /// </summary>
         public void PrepareToDestroyPacket()
         {
@@ -188,6 +188,9 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async
             lock (_PacketReceiveFlagLock)   
             {
                 PacketEventDoneFlag = true; //v případě, že by timer stoupl do elapsed přes lock test
+                TimeoutTimer.Stop();
+                if (CommTarget?.commInterface != null)
+                    CommTarget.commInterface.OnDataPacketReceived -= OnDataPacketReceived;
             }
         }
     }
