@@ -86,6 +86,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Packet
 
                 if (this.CommTarget.commInterface.IsOpen())
                 {
+                    // Removed first, so registering again does not subscribe twice.
+                    this.CommTarget.commInterface.OnDataPacketReceived -= OnDataPacketReceived;
                     this.CommTarget.commInterface.OnDataPacketReceived += OnDataPacketReceived; //zaregistruju internní event handler, který bude hlídat jestli sa nepřijde odpověé na právě odelsaná data, pokud ano, odyncronní přijme zprávu které příslušjí a údaje předá, pokud je timeout reši to ta hlídací jednička a také předá eventt pokud je jinak chyba 
                     return ErrorCode.ERR_OK;
                 }
