@@ -73,6 +73,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
                                                     //blokuji vstup do handleru
 
             OnAsyncDataReceived -= new DlgOnAsyncDataReceived(PacketGeneric_OnAsyncDataReceived); //ukoncuji OnAsyncCallback timeou
+            SyncPacketReceiveWaitHandle.Dispose();
 
             return SyncReceivedData;  //vrarcim přijatá data zpetce
         }
@@ -114,9 +115,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
             }
 
 
-            // Every SendAsync call adds another Elapsed handler to the same timer. After several
-            // calls, one expiry runs the handler several times, and the extra runs stop at the
-            // done flag.
+            // Removed first, so repeated calls keep one Elapsed handler on the timer.
+            TimeoutTimer.Elapsed -= new ElapsedEventHandler(TimeoutTimer_Elapsed);
             TimeoutTimer.Elapsed += new ElapsedEventHandler(TimeoutTimer_Elapsed);
             TimeoutTimer.AutoReset = false;  //nastavení, že to poběží jen jednou, po uplynuti casu ze zastavi
             TimeoutTimer.Interval = timeout;    //nastavení doby trvání, po ktery se spusti event
@@ -182,8 +182,8 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
 
                 TimeoutTimer.Stop();   //zastavim timer
                 target.commInterface.OnDataPacketReceived -= OnDataPacketReceived; //odstranim event handler pro comm port-to se vola v servicecontrolu v dataovem parseru packetov a obsluhne to timeout variantu
-                // Set before decoding, so an exception from DecodePacket leaves the exchange
-                // closed and the timer stopped, and the waiter is never signalled.
+                // Set before decoding; a decoder that throws gives ErrParsingError, so the waiter
+                // is still signalled.
                 PacketEventDoneFlag = true;
 
 
@@ -195,7 +195,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync
                 }
                 else
                 {
-                    receivedData.DecodePacket(packet.Data);
+                    try
+                    {
+                        receivedData.DecodePacket(packet.Data);
+                    }
+                    catch
+                    {
+                        receivedData.Error = ErrorCode.ErrParsingError;
+                    }
                 }
 
                 try
