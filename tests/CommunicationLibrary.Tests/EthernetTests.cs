@@ -67,6 +67,14 @@ namespace CommunicationLibrary.Tests
                 var tcpDevice = (Device_EthernetTCP)new EthTCP_APIpacketInterface(finder).GetDevices().Single();
                 Assert.Equal(new object[] { Loopback, device.TcpPort }, new object[] { tcpDevice.TargetIPaddress, tcpDevice.TargetPort });
 
+                // Equal infos hash alike: separate GUID arrays, other miss counts, close timeout or reserved byte.
+                var copies = finder.GetAvailableDevices();
+                copies.ForEach(d => d.NotResponseCount += 5);
+                copies.OfType<Eth_DeviceInfoTCP>().Single().ServerCloseTimeout++;
+                copies.OfType<Eth_DeviceInfoTCP>().Single().ReservedFlag++;
+                copies.OfType<Eth_DeviceInfoUDP_DPSTP>().Single().ReservedFlag++;
+                Assert.Equal(2, new HashSet<Eth_DeviceInfoBase>(devices.Concat(copies)).Count);
+
                 device.Dispose();
                 Assert.True(TcpSession.Eventually(() => removed == 1));
                 Assert.Empty(finder.GetAvailableDevices());

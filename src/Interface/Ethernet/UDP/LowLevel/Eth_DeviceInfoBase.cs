@@ -1,6 +1,7 @@
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.Utils.ObjectSerDeser;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -57,8 +58,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         }
 
         /// <summary>
-        /// Equality leaves out NotResponseCount and InfoType, which the hash code includes, so two
-        /// equal objects can hash differently.
+        /// Equality leaves out NotResponseCount and InfoType, and so does the hash code; the GUID
+        /// counts by its contents in both.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -76,11 +77,9 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public override int GetHashCode()
         {
             var hashCode = 82237567;
-            hashCode = hashCode * -1521134295 + NotResponseCount.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<Type>.Default.GetHashCode(InfoType);
             hashCode = hashCode * -1521134295 + EqualityComparer<IPEndPoint>.Default.GetHashCode(endPoint);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
-            hashCode = hashCode * -1521134295 + EqualityComparer<byte[]>.Default.GetHashCode(Guid);
+            hashCode = hashCode * -1521134295 + StructuralComparisons.StructuralEqualityComparer.GetHashCode(Guid);
             return hashCode;
         }
     }

@@ -64,8 +64,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         }
 
         /// <summary>
-        /// Equality compares only the port on top of the base fields, while the hash also covers
-        /// the timeout and reserved byte.
+        /// Equality compares only the port on top of the base fields, and so does the hash.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -84,9 +83,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             var hashCode = -1046272914;
             hashCode = hashCode * -1521134295 + base.GetHashCode();
             hashCode = hashCode * -1521134295 + Port.GetHashCode();
-            hashCode = hashCode * -1521134295 + ServerCloseTimeout.GetHashCode();
-            hashCode = hashCode * -1521134295 + ServerCloseTimeoutUse.GetHashCode();
-            hashCode = hashCode * -1521134295 + ReservedFlag.GetHashCode();
             return hashCode;
         }
     }

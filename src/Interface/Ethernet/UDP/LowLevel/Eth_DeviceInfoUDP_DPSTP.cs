@@ -76,7 +76,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         }
 
         /// <summary>
-        /// ActivityRequestPeriodTimeout and ReservedFlag are not compared.
+        /// ActivityRequestPeriodTimeout and ReservedFlag are neither compared nor hashed.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -101,7 +101,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             hashCode = hashCode * -1521134295 + EqualityComparer<IPEndPoint>.Default.GetHashCode(LocalEndPoint);
             hashCode = hashCode * -1521134295 + Port.GetHashCode();
             hashCode = hashCode * -1521134295 + MaxUDPPacketSize.GetHashCode();
-            hashCode = hashCode * -1521134295 + ReservedFlag.GetHashCode();
             return hashCode;
         }
     }
