@@ -75,8 +75,13 @@ namespace CommunicationLibrary.Tests
                 copies.OfType<Eth_DeviceInfoUDP_DPSTP>().Single().ReservedFlag++;
                 Assert.Equal(2, new HashSet<Eth_DeviceInfoBase>(devices.Concat(copies)).Count);
 
+                // A reply with the known UDP option and a new TCP port adds the new one.
+                device.TcpPort++;
+                Assert.True(TcpSession.Eventually(() => found == 2 && removed == 1));
+                Assert.Equal(device.TcpPort, finder.GetAvailableDevices().OfType<Eth_DeviceInfoTCP>().Single().Port);
+
                 device.Dispose();
-                Assert.True(TcpSession.Eventually(() => removed == 1));
+                Assert.True(TcpSession.Eventually(() => removed == 2));
                 Assert.Empty(finder.GetAvailableDevices());
             }
             finally

@@ -260,10 +260,10 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             {
                 lock (FoundEthDevicesLock)
                 {
-                    bool exist = false;
-                    foreach (var item in FoundEthDevices)
+                    foreach (Eth_DeviceInfoBase newDevice in newDevices)
                     {
-                        foreach (Eth_DeviceInfoBase newDevice in newDevices)
+                        bool exist = false;
+                        foreach (var item in FoundEthDevices)
                         {
                             if (newDevice.Equals(item))
                             {
@@ -271,13 +271,13 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                                 item.NotResponseCount = 0;
                             }
                         }
-                    }
-                    // The reply's devices are added only when none of them is already known. If
-                    // any one matches, only the matching ones get their miss count reset.
-                    if (!exist)
-                    {
-                        FoundEthDevices.AddRange(newDevices);
-                        newDevicesAdded = true;
+                        // Each of the reply's devices is added unless it is already known; a
+                        // known one only gets its miss count reset.
+                        if (!exist)
+                        {
+                            FoundEthDevices.Add(newDevice);
+                            newDevicesAdded = true;
+                        }
                     }
                 }
             }
