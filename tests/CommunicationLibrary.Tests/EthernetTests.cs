@@ -291,6 +291,10 @@ namespace CommunicationLibrary.Tests
                     }
                     Assert.Equal(new object[] { 0x81u, (ushort)7, (byte)0 }, new object[] { reply.Command, reply.DataIdentificator, reply.ErrorCode });
                     Assert.Contains("Secure", new string(reply.Data.Select(b => (char)b).ToArray()));
+
+                    tls.CloseSocket();
+                    Assert.True(tls.OpenSocket(Loopback, device.TlsPort));
+                    Assert.True(tls.AuthenticateServer(4000));
                 }
                 finally
                 {

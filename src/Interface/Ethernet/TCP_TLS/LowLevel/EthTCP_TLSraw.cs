@@ -39,6 +39,9 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP_TLS.LowLevel
             try
             {
                 this.Server = TargetIP.ToString();
+                // A new TcpClient is created on every call, as in the other OpenSocket.
+                tcpClient.Close();
+                tcpClient = new TcpClient();
                 tcpClient.Connect(TargetIP, TargetPort);
                 TCPstream = tcpClient.GetStream();
                 // Only the stream is wrapped here, and no data can flow until AuthenticateServer
@@ -267,8 +270,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP_TLS.LowLevel
             {
                 this.Server = TargetIP.ToString();
                 // A new TcpClient is created on every call, because a TcpClient cannot reconnect
-                // after a failed or closed connection. The other OpenSocket reuses the one made by
-                // the constructor.
+                // after a failed or closed connection; the one it replaces is closed first.
+                tcpClient.Close();
                 tcpClient = new TcpClient();
                 var result_connect = tcpClient.BeginConnect(TargetIP, TargetPort, null, new object());
                 // BeginConnect is used so the wait can be bounded. A timeout raises an exception
@@ -282,7 +285,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP_TLS.LowLevel
                 TCPsslStream = new SslStream(TCPstream, false, new RemoteCertificateValidationCallback(ValidateServerCertificate), null);
                 result = true;
             }
-            catch (Exception) { this.Server = ""; TCPsslStream = null; TCPstream = null; result = false; }
+            catch (Exception) { tcpClient.Close(); this.Server = ""; TCPsslStream = null; TCPstream = null; result = false; }
             return result;
         }
 
