@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using Xunit;
@@ -38,6 +40,12 @@ namespace CommunicationLibrary.Tests
                 Assert.False(s.Interface.IsOpen());
                 Thread.Sleep(200);
                 Assert.Equal(2, closes);
+
+                var raw = new EthTCPclientRaw();
+                Assert.True(raw.OpenSocket(IPAddress.Parse("127.0.0.1"), s.Device.TcpPort));
+                raw.CloseSocket();
+                Assert.True(raw.OpenSocket(IPAddress.Parse("127.0.0.1"), s.Device.TcpPort));
+                raw.CloseSocket();
             }
         }
 

@@ -43,7 +43,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel
                 if (!connectResult)
                 {
                     // The throw sends a timed-out connect into the catch, so every failure returns
-                    // false with the stream set to null.
+                    // false with the stream set to null and the client closed.
                     throw new Exception("Failed to connect.");
                 }
 
@@ -54,6 +54,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel
             }
             catch
             {
+                tcpClient.Close();
                 TCPstream = null;
                 retVal = false;
             }
@@ -73,6 +74,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel
 
             try
             {
+                // A fresh TcpClient is made here too, because a closed one cannot connect again.
+                tcpClient = new TcpClient();
                 tcpClient.Connect(TargetIP, TargetPort);
                 TCPstream = tcpClient.GetStream();
 
