@@ -44,7 +44,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 try
                 {
                     // A fresh client is made on every open, because a closed socket cannot be
-                    // bound again.
+                    // bound again; the one it replaces is closed first.
+                    _UdpClient.Close();
                     CreateUDPClient();
 
                     IPEndPoint LocalIpEndPoint = new IPEndPoint(_LocalIP, _LocalPort);
@@ -77,7 +78,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         private void StartListening()
         {
             // Only one receive is pending at a time; the callback issues the next one only after a
-            // successful EndReceive.
+            // successful EndReceive or a reset notice.
             _UdpClient.BeginReceive(new AsyncCallback(Receive), new object());
         }
 
@@ -97,6 +98,12 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // listening is not restarted, which ends the receive loop.
                 receivedBytes = _UdpClient.EndReceive(ar, ref RemoteIpEndPoint);
                 StartListening();
+            }
+            catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset)
+            {
+                // A reset notice (an earlier datagram reached a closed port) leaves the socket
+                // open, so listening goes on.
+                try { StartListening(); } catch (Exception) { }
             }
             catch (Exception)
             {
