@@ -118,14 +118,20 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
 
         public event DlgOnOpeningAccessDenied OnOpeningAccessDeniedEvent;
 
+        private object CloseLock = new object();
+
         public void Close()
         {
             eth_DPSTPoverUDP.Close();
             Deinit_ConnectionKeepAliveTimer();
             // The device is taken and cleared before OnClose runs, so handlers already see the
             // interface as closed and a second Close raises no event.
-            Device_EthernetUDP dev = ActuallyConnectedDevice;
-            ActuallyConnectedDevice = null;
+            Device_EthernetUDP dev;
+            lock (CloseLock)
+            {
+                dev = ActuallyConnectedDevice;
+                ActuallyConnectedDevice = null;
+            }
             if (dev != null)
                 OnClose?.Invoke(dev);
         }
