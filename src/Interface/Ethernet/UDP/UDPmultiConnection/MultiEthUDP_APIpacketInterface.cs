@@ -360,8 +360,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
             if (eth == null)
                 return ErrorCode.ErrNullReference;
 
-            // The bitstream is cut to the device's maximum UDP payload; a longer packet is sent
-            // truncated, not split.
+            // The part size is the device's maximum UDP payload, or the packet's own length when
+            // shorter; Send splits a longer packet into parts of that size.
             int sendLength = packetBitstreamToSend.Length >= eth.MaxDataPayloadInOneUDPpacket ? ((int)eth.MaxDataPayloadInOneUDPpacket) : packetBitstreamToSend.Length;
             
             if (!eth_MultiDPSTPoverUDP.Send(eth.IPaddress, eth.Port, packetBitstreamToSend, sendLength))
