@@ -67,8 +67,21 @@ namespace CommunicationLibrary.Tests
                 var tcpDevice = (Device_EthernetTCP)new EthTCP_APIpacketInterface(finder).GetDevices().Single();
                 Assert.Equal(new object[] { Loopback, device.TcpPort }, new object[] { tcpDevice.TargetIPaddress, tcpDevice.TargetPort });
 
+                // Equal infos hash alike: separate GUID arrays, other miss counts, close timeout or reserved byte.
+                var copies = finder.GetAvailableDevices();
+                copies.ForEach(d => d.NotResponseCount += 5);
+                copies.OfType<Eth_DeviceInfoTCP>().Single().ServerCloseTimeout++;
+                copies.OfType<Eth_DeviceInfoTCP>().Single().ReservedFlag++;
+                copies.OfType<Eth_DeviceInfoUDP_DPSTP>().Single().ReservedFlag++;
+                Assert.Equal(2, new HashSet<Eth_DeviceInfoBase>(devices.Concat(copies)).Count);
+
+                // A reply with the known UDP option and a new TCP port adds the new one.
+                device.TcpPort++;
+                Assert.True(TcpSession.Eventually(() => found == 2 && removed == 1));
+                Assert.Equal(device.TcpPort, finder.GetAvailableDevices().OfType<Eth_DeviceInfoTCP>().Single().Port);
+
                 device.Dispose();
-                Assert.True(TcpSession.Eventually(() => removed == 1));
+                Assert.True(TcpSession.Eventually(() => removed == 2));
                 Assert.Empty(finder.GetAvailableDevices());
             }
             finally
@@ -290,6 +303,10 @@ namespace CommunicationLibrary.Tests
                     }
                     Assert.Equal(new object[] { 0x81u, (ushort)7, (byte)0 }, new object[] { reply.Command, reply.DataIdentificator, reply.ErrorCode });
                     Assert.Contains("Secure", new string(reply.Data.Select(b => (char)b).ToArray()));
+
+                    tls.CloseSocket();
+                    Assert.True(tls.OpenSocket(Loopback, device.TlsPort));
+                    Assert.True(tls.AuthenticateServer(4000));
                 }
                 finally
                 {
