@@ -157,12 +157,13 @@ namespace CommunicationLibrary.Communication.Interface
         }
 
         /// <summary>
-        /// Per-call state shared with worker threads; two overlapping Open(list) calls on one pool
-        /// would replace each other's array and rendezvous.
+        /// Per-call state shared with worker threads; OpeningCallLock lets one Open(list) call at a
+        /// time use the array and rendezvous.
         /// </summary>
         ErrorDeviceResult[] OpeningResults = null;
         object OpeningResultsLock = new object();
         Rendezvous OpeningRendezvous = null;
+        object OpeningCallLock = new object();
 
         /// <summary>
         /// Opens every device on its own background thread and waits for all; the result at index i
@@ -171,26 +172,29 @@ namespace CommunicationLibrary.Communication.Interface
         public List<ErrorDeviceResult> Open(List<DeviceBase> device)
         {
             int loopIndex = 0;
-            OpeningResults = new ErrorDeviceResult[device.Count];
-            OpeningRendezvous = new Rendezvous();
-            foreach (DeviceBase item in device)
+            lock (OpeningCallLock)
             {
-                System.Threading.Thread _thread = new System.Threading.Thread(this.DeviceOpenThreadStart);
-                _thread.IsBackground = true;
-                _thread.Name = "Thread: Opening device " + loopIndex + " " + item?.Name;
-                // MarkStart comes before Start so Wait cannot return before this thread is
-                // counted.
-                OpeningRendezvous.MarkStart();
-                _thread.Start(new InterfacePoolThreadStartParam(item, OpeningRendezvous, loopIndex));
-                loopIndex++;
-            }
+                OpeningResults = new ErrorDeviceResult[device.Count];
+                OpeningRendezvous = new Rendezvous();
+                foreach (DeviceBase item in device)
+                {
+                    System.Threading.Thread _thread = new System.Threading.Thread(this.DeviceOpenThreadStart);
+                    _thread.IsBackground = true;
+                    _thread.Name = "Thread: Opening device " + loopIndex + " " + item?.Name;
+                    // MarkStart comes before Start so Wait cannot return before this thread is
+                    // counted.
+                    OpeningRendezvous.MarkStart();
+                    _thread.Start(new InterfacePoolThreadStartParam(item, OpeningRendezvous, loopIndex));
+                    loopIndex++;
+                }
 
-            // Blocks until every started thread has called MarkFinish; an empty list gives an
-            // empty result.
-            OpeningRendezvous.Wait();
-            var _results = System.Linq.Enumerable.ToList(OpeningResults);
-            OpeningResults = null;
-            return _results;
+                // Blocks until every started thread has called MarkFinish; an empty list gives an
+                // empty result.
+                OpeningRendezvous.Wait();
+                var _results = System.Linq.Enumerable.ToList(OpeningResults);
+                OpeningResults = null;
+                return _results;
+            }
         }
 
         /// <summary>
@@ -388,30 +392,34 @@ namespace CommunicationLibrary.Communication.Interface
             if (devices == null)
                 return ret;
 
-            GetMultipleTargetsResults = new ErrorTargetsResult[devices.Count];
-            GetMultipleTargetsRendezvous = new Rendezvous();
-            int loopIndex = 0;
-            foreach (var item in devices)
+            lock (GetMultipleTargetsCallLock)
             {
-                System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetMultipleTargetThreadStart);
-                _thread.IsBackground = true;
-                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
-                GetMultipleTargetsRendezvous.MarkStart();
-                _thread.Start(new InterfacePoolThreadStartParam(item, GetMultipleTargetsRendezvous, loopIndex));
-                loopIndex++;
-            }
+                GetMultipleTargetsResults = new ErrorTargetsResult[devices.Count];
+                GetMultipleTargetsRendezvous = new Rendezvous();
+                int loopIndex = 0;
+                foreach (var item in devices)
+                {
+                    System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetMultipleTargetThreadStart);
+                    _thread.IsBackground = true;
+                    _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
+                    GetMultipleTargetsRendezvous.MarkStart();
+                    _thread.Start(new InterfacePoolThreadStartParam(item, GetMultipleTargetsRendezvous, loopIndex));
+                    loopIndex++;
+                }
 
-            GetMultipleTargetsRendezvous.Wait();
-            var _results = System.Linq.Enumerable.ToList(GetMultipleTargetsResults);
-            GetMultipleTargetsResults = null;
-            foreach (ErrorTargetsResult results in _results)
-                ret.AddRange(results.targets);
-            return ret;
+                GetMultipleTargetsRendezvous.Wait();
+                var _results = System.Linq.Enumerable.ToList(GetMultipleTargetsResults);
+                GetMultipleTargetsResults = null;
+                foreach (ErrorTargetsResult results in _results)
+                    ret.AddRange(results.targets);
+                return ret;
+            }
         }
 
         ErrorTargetsResult[] GetMultipleTargetsResults = null;
         object GetMultipleTargetsResultsLock = new object();
         Rendezvous GetMultipleTargetsRendezvous = null;
+        object GetMultipleTargetsCallLock = new object();
 
         private void DeviceGetMultipleTargetThreadStart(object param)
         {
@@ -455,31 +463,35 @@ namespace CommunicationLibrary.Communication.Interface
                 }
             }
 
-            GetAllTargetsResults = new ErrorTargetsResult[_devlist.Count];
-            GetAllTargetsRendezvous = new Rendezvous();
-            int loopIndex = 0;
-            foreach (var item in _devlist)
+            lock (GetAllTargetsCallLock)
             {
-                System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetTargetThreadStart);
-                _thread.IsBackground = true;
-                _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
-                GetAllTargetsRendezvous.MarkStart();
-                _thread.Start(new InterfacePoolThreadStartParam(item, GetAllTargetsRendezvous, loopIndex));
-                loopIndex++;
-            }
+                GetAllTargetsResults = new ErrorTargetsResult[_devlist.Count];
+                GetAllTargetsRendezvous = new Rendezvous();
+                int loopIndex = 0;
+                foreach (var item in _devlist)
+                {
+                    System.Threading.Thread _thread = new System.Threading.Thread(DeviceGetTargetThreadStart);
+                    _thread.IsBackground = true;
+                    _thread.Name = "Thread: Get device targets " + loopIndex + " " + item?.Name;
+                    GetAllTargetsRendezvous.MarkStart();
+                    _thread.Start(new InterfacePoolThreadStartParam(item, GetAllTargetsRendezvous, loopIndex));
+                    loopIndex++;
+                }
 
-            GetAllTargetsRendezvous.Wait();
-            var _results = System.Linq.Enumerable.ToList(GetAllTargetsResults);
-            GetAllTargetsResults = null;
-            List<CommTarget> _ret = new List<CommTarget>();
-            foreach (ErrorTargetsResult results in _results)
-                _ret.AddRange(results.targets);
-            return _ret;
+                GetAllTargetsRendezvous.Wait();
+                var _results = System.Linq.Enumerable.ToList(GetAllTargetsResults);
+                GetAllTargetsResults = null;
+                List<CommTarget> _ret = new List<CommTarget>();
+                foreach (ErrorTargetsResult results in _results)
+                    _ret.AddRange(results.targets);
+                return _ret;
+            }
         }
 
         ErrorTargetsResult[] GetAllTargetsResults = null;
         object GetAllTargetsResultsLock = new object();
         Rendezvous GetAllTargetsRendezvous = null;
+        object GetAllTargetsCallLock = new object();
 
         private void DeviceGetTargetThreadStart(object param)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.APIextensions.CMD_Lock;
 using CommunicationLibrary.Communication.General;
@@ -168,8 +169,10 @@ namespace CommunicationLibrary.Tests
                 Assert.Equal(ErrorCode.ErrNotAvailable, pool.Close(stranger));
                 Assert.True(pool.IsOpen(devices[0]) && pool.IsOpen(devices[1]));
 
-                var targets = pool.GetTargets();
-                Assert.Equal(4, targets.Count);
+                // Two target queries at once each get both devices' targets.
+                var queries = new[] { Task.Run(() => pool.GetTargets()), Task.Run(() => pool.GetTargets()) };
+                Assert.All(queries, q => Assert.Equal(4, q.Result.Count));
+                var targets = queries[0].Result;
                 Assert.Equal(new[] { "First", "Second" }, targets.Where(t => t.TargetNumber == 0).Select(t => t.Device.DeviceDescriptor.ProductName).OrderBy(n => n).ToArray());
 
                 pool.Close();
