@@ -323,7 +323,7 @@ namespace CommunicationLibrary.Communication.Interface
             {
                 for (int y = 0; y < _results.Count; y++)
                 {
-                    if (_ret[i].target.Device.Equals(_results[y].device))
+                    if (Equals(_ret[i].target.Device, _results[y].device))
                         _ret[i].error = _results[y].error;
                 }
             }
