@@ -755,14 +755,16 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
 
                             // Closing runs on a separate background thread, not inline, because
                             // this handler already holds DeviceListLocker and runs inside the
-                            // notification delivery.
+                            // notification delivery. The thread keeps the unit, not its index,
+                            // which the group may have shifted by then.
+                            MControlDevice unit = this.Devices[i];
                             new Thread(() => { 
                                 lock (this.DeviceListLocker)
                                 {
-                                    aPIpacketInterface_Pool.Close(this.Devices[i].device);
-                                    Devices[i].State = MControlDeviceState_t.NotConnected;
-                                    Devices[i].ControlUnitTarget = null;
-                                    Devices[i].OtherTargets = new List<Communication.General.Target.CommTarget>();
+                                    aPIpacketInterface_Pool.Close(unit.device);
+                                    unit.State = MControlDeviceState_t.NotConnected;
+                                    unit.ControlUnitTarget = null;
+                                    unit.OtherTargets = new List<Communication.General.Target.CommTarget>();
                                 }
                             }){IsBackground = true }.Start();
                         }
@@ -793,14 +795,16 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                             // A refused connect request closes the device and clears its targets
                             // so the next loop pass can find it as not connected and try again.
                             // This handler may run on the transport's read thread, which Close
-                            // joins, so closing runs on a separate background thread.
+                            // joins, so closing runs on a separate background thread, which keeps
+                            // the unit, not its index.
+                            MControlDevice unit = this.Devices[i];
                             new Thread(() => {
                                 lock (this.DeviceListLocker)
                                 {
-                                    aPIpacketInterface_Pool.Close(this.Devices[i].device);
-                                    Devices[i].State = MControlDeviceState_t.NotConnected;
-                                    Devices[i].ControlUnitTarget = null;
-                                    Devices[i].OtherTargets = new List<Communication.General.Target.CommTarget>();
+                                    aPIpacketInterface_Pool.Close(unit.device);
+                                    unit.State = MControlDeviceState_t.NotConnected;
+                                    unit.ControlUnitTarget = null;
+                                    unit.OtherTargets = new List<Communication.General.Target.CommTarget>();
                                 }
                             }){IsBackground = true }.Start();
                         }
