@@ -820,6 +820,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
             {
                 //Создаём рандеву
                 DisconnectAllRendezvous = new Rendezvous();
+                Rendezvous rendezvous = DisconnectAllRendezvous;
                 this.OnAppDisconnectReceived_ResponceCounter = 0;
 
                 int len = 0;
@@ -838,7 +839,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         {
                             DeviceManagerApi.SysInfoAndEvents.Async.AppConnect(Devices[i].ControlUnitTarget,
                                 new AppConnect_Send() { state = AppConnectState.Disconnect }, this.CommunicationTimeout,
-                                OnAppDisconnectReceived);
+                                (target, receivedData) => OnAppDisconnectReceived(rendezvous, target, receivedData));
                         }
                         catch
                         {
@@ -867,9 +868,13 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
             return retCode;
         }
 
-        private void OnAppDisconnectReceived(CommunicationLibrary.Communication.General.Target.CommTarget target, AppConnect_Receive receivedData)
+        /// <summary>
+        /// Finishes the rendezvous of the DisconnectAll call that sent the request, so a late reply
+        /// cannot end a later call's wait.
+        /// </summary>
+        private void OnAppDisconnectReceived(Rendezvous rendezvous, CommunicationLibrary.Communication.General.Target.CommTarget target, AppConnect_Receive receivedData)
         {
-            DisconnectAllRendezvous.MarkFinish();
+            rendezvous.MarkFinish();
             OnAppDisconnectReceived_ResponceCounter++;
         }
 
