@@ -193,18 +193,19 @@ namespace CommunicationLibrary.Communication.Interface
         protected ErrorCode CreatePacketBitstreamToSend(out byte[] outData, CommTarget target, API_packet packet, bool codePacket)
         {
             outData = new byte[] { };
+            DeviceType _device = ActuallyConnectedDevice;
 
-            if (ActuallyConnectedDevice == null)
+            if (_device == null)
             {
                 return ErrorCode.ErrNotAvailable;
             }
 
-            if (target.commInterface == this && target.Device.Equals(ActuallyConnectedDevice))
+            if (target.commInterface == this && target.Device.Equals(_device))
             {
                 PacketByteStreamCreator packetStreamCreator = new PacketByteStreamCreator();
                 // The format follows the protocol version last set on the device by descriptor
                 // reading or packet translation.
-                switch (ActuallyConnectedDevice.ProtocolType)
+                switch (_device.ProtocolType)
                 {
                     case 1:
                         {
