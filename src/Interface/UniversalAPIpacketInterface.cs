@@ -231,9 +231,12 @@ namespace CommunicationLibrary.Communication.Interface
                         err = item.Open(device);
                         if (err == ErrorCode.ERR_OK)
                         {
-                            ActiveInterface = item;
                             // Subscribing here forwards received packets; the subscription is
-                            // removed in Item_OnClose, so reopening does not add a second handler.
+                            // removed in Item_OnClose and from an interface opened before, so
+                            // reopening does not add a second handler.
+                            if (ActiveInterface != null)
+                                ActiveInterface.OnDataPacketReceived -= ActiveInterface_OnDataPacketReceived;
+                            ActiveInterface = item;
                             ActiveInterface.OnDataPacketReceived += ActiveInterface_OnDataPacketReceived;
                             Opened = true;
                             break;
