@@ -8,6 +8,7 @@ using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.Interface.USB;
+using CommunicationLibrary.Communication.Interface.USB.LowLevel;
 using DeviceStandIn;
 using Xunit;
 
@@ -64,9 +65,17 @@ namespace CommunicationLibrary.Tests
                     Assert.Equal(1, closes);
 
                     Assert.Equal(ErrorCode.ERR_OK, usb.Open(dev));
+                    // A link whose error handler closes it, on the link's own thread, still ends and reports closed.
+                    var vdx = new UsbVdx();
+                    var vdxClosed = new ManualResetEventSlim();
+                    vdx.OnUsBcommunicationError += vdx.Close;
+                    vdx.OnUsBcommunicationClosed += vdxClosed.Set;
+                    Assert.True(vdx.Open(dev.Port));
                     device.Dispose();
                     Assert.True(TcpSession.Eventually(() => closes == 2));
                     Assert.False(usb.IsOpen());
+                    Assert.True(vdxClosed.Wait(3000));
+                    Assert.False(vdx.IsConnected);
                 });
             }
         }

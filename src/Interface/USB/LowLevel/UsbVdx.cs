@@ -250,10 +250,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 				return;
 			}
 			// Clearing the flag ends the loop in RunUsBcommunication. Join then waits until its
-			// finally block has released the handles and raised OnUsBcommunicationClosed.
+			// finally block has released the handles and raised OnUsBcommunicationClosed; called
+			// from that thread itself (an event handler), there is nothing to wait for.
 			IsConnected = false;
 
-			if (_usbCommunicationThread != null)
+			if (_usbCommunicationThread != null && _usbCommunicationThread != Thread.CurrentThread)
 			{
 				try
 				{
