@@ -87,7 +87,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.WinUSB
 						{
 							// The path is upper-cased, and X4 gives four upper-case hex digits,
 							// e.g. VID 0x0ABC becomes "VID_0ABC".
-							devicePath = devicePath.ToUpper();
+							devicePath = devicePath.ToUpperInvariant();
 							var vidInput = "VID_" + usbVid.ToString("X4");
 							var pidInput = "PID_" + usbPid.ToString("X4");
 							// Both substrings must occur after the first character of the path.
