@@ -190,8 +190,11 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
             OnClose?.Invoke(ActuallyConnectedDevice);
             ActuallyConnectedDevice = null;
 
-            // Clears all subscribers in one step, bypassing the remove accessor and its lock.
-            _OnDataPacketReceived = null;
+            // Clears all subscribers in one step, under the accessors' lock.
+            lock (_OnDataPacketReceivedLock)
+            {
+                _OnDataPacketReceived = null;
+            }
         }
 
         public void Close()

@@ -209,7 +209,10 @@ namespace CommunicationLibrary.Communication.Interface.SerialPort
             ActuallyConnectedDevice = null;
             // Clears every packet subscriber, so listeners have to resubscribe after an
             // error-driven close.
-            _OnDataPacketReceived = null;
+            lock (_OnDataPacketReceivedLock)
+            {
+                _OnDataPacketReceived = null;
+            }
         }
 
         /// <summary>

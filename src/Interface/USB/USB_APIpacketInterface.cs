@@ -210,7 +210,10 @@ namespace CommunicationLibrary.Communication.Interface.USB
             ActuallyConnectedDevice = null;
             // All packet subscribers are dropped, so handlers must be added again after a
             // reconnect.
-            _OnDataPacketReceived = null;
+            lock (_OnDataPacketReceivedLock)
+            {
+                _OnDataPacketReceived = null;
+            }
         }
         private void UsbVdxInterface_OnUsBcommunicationClosed()
         {
@@ -221,7 +224,10 @@ namespace CommunicationLibrary.Communication.Interface.USB
             StopReadThread();
             OnClose?.Invoke(ActuallyConnectedDevice);
             ActuallyConnectedDevice = null;
-            _OnDataPacketReceived = null;
+            lock (_OnDataPacketReceivedLock)
+            {
+                _OnDataPacketReceived = null;
+            }
         }
         private void UsbVdxInterface_OnReceiveBufferNotFreeSignal()
         {
