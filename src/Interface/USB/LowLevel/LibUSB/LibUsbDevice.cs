@@ -185,6 +185,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
 
             if (res < 0)
             {
+                monoUsbProfileList.Close();
                 return null;
             }
 
@@ -200,8 +201,6 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
                 }
             }
 
-            // The list is closed only on the success path; the early return above exits without
-            // closing it.
             monoUsbProfileList.Close();
             return listPipeName.ToArray();
         }
@@ -244,7 +243,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
                 _myLibUsbDeviceInfo = device.OpenDeviceHandle();
                 if (_myLibUsbDeviceInfo.IsInvalid)
                 {
-                    // This return leaves the profile list unclosed.
+                    monoUsbProfileList.Close();
                     return false;
                 }
                 if (_myLibUsbDeviceInfo?.IsInvalid ?? true)
