@@ -64,13 +64,13 @@ namespace CommunicationLibrary.Tests
                     usb.Close();
                     Assert.Equal(1, closes);
 
-                    Assert.Equal(ErrorCode.ERR_OK, usb.Open(dev));
                     // A link whose error handler closes it, on the link's own thread, still ends and reports closed.
                     var vdx = new UsbVdx();
                     var vdxClosed = new ManualResetEventSlim();
                     vdx.OnUsBcommunicationError += vdx.Close;
                     vdx.OnUsBcommunicationClosed += vdxClosed.Set;
                     Assert.True(vdx.Open(dev.Port));
+                    Assert.Equal(ErrorCode.ERR_OK, usb.Open(dev));
                     device.Dispose();
                     Assert.True(TcpSession.Eventually(() => closes == 2));
                     Assert.False(usb.IsOpen());
