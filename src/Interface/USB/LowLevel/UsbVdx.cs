@@ -194,8 +194,10 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 					{
 						deviceInitialized = _myWinUsbCommunications.InitializeDevice(_deviceHandle, ref _winUsbHandle, ref _myDeviceInfo, PipeTimeout);
 						// Only this part of if contruction is successfull, interface is initialized.
-						if (deviceInitialized && ((_myDeviceInfo.BulkOutPipe <= 0 || _myDeviceInfo.BulkInPipe <= 0) || (_winUsbHandle.IsClosed)))
+						// Otherwise both handles are released before the failure is returned.
+						if (!deviceInitialized || ((_myDeviceInfo.BulkOutPipe <= 0 || _myDeviceInfo.BulkInPipe <= 0) || (_winUsbHandle.IsClosed)))
 						{
+							_myWinUsbCommunications.CloseDeviceHandle(_deviceHandle, _winUsbHandle);
 							return false;
 						}
 					}
