@@ -460,7 +460,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 			}
             catch
             {
-				/* ignored */
+				// A transfer that throws, e.g. on a removed device, is reported like a failed one.
+				lock (_errorEventLock)
+				{
+					OnUsBcommunicationError?.Invoke();
+				}
 			}
             finally
             {
