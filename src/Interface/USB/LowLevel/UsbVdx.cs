@@ -175,6 +175,12 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
             {
 				return (_openedUsBdevicePath.Equals(devicePathName) && IsConnected);
             }
+			// A communication thread still releasing the previous link is waited for, so it cannot
+			// close the handles opened below.
+			if (_usbCommunicationThread != null && _usbCommunicationThread != Thread.CurrentThread)
+			{
+				_usbCommunicationThread.Join();
+			}
 			try
             {
 				bool deviceInitialized = false;
