@@ -202,7 +202,11 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
             try
             {
                 if (!_SerialPort.IsOpen) return;
-                _SerialPort.Close();
+                try
+                {
+                    _SerialPort.Close();
+                }
+                catch { }
                 // The device is cleared before OnClose fires, so a handler may call Open again
                 // without getting ErrOpened.
                 var actuallyConnectedDevice = ActuallyConnectedDevice;

@@ -225,7 +225,14 @@ namespace CommunicationLibrary.Communication.Interface.SerialPort
                 // If the port is already closed nothing happens, not even clearing
                 // ActuallyConnectedDevice.
                 if (!_SerialPort.IsOpen) return;
-                _SerialPort.Close(); 
+                try
+                {
+                    _SerialPort.Close();
+                }
+                catch
+                {
+                    // A port that fails to close (e.g. unplugged) still ends the connection below.
+                }
                 // The device is copied and the field cleared before OnClose, so handlers already
                 // see the interface as disconnected.
                 Device_COMport d = ActuallyConnectedDevice;
