@@ -371,7 +371,10 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                 {
                     // Runs on a worker so the wait below can give up; after a timeout the task
                     // still finishes in the background and its result is discarded.
-                    peers = new BluetoothClient().DiscoverDevices(int.MaxValue, true, true ,true, true);// this call is long
+                    using (var client = new BluetoothClient())
+                    {
+                        peers = client.DiscoverDevices(int.MaxValue, true, true ,true, true);// this call is long
+                    }
                     return;
                 });
                 if (Task.WaitAny(new Task[] { bluetoothInfoTask }, (int)msTimeout) == -1)
