@@ -383,9 +383,12 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                     return new List<DeviceBase>();
                 }
 
-                var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
-                foreach (var queryObj in searcher.Get())
+                // The searcher, its result collection and each object in it are disposed after use.
+                using (var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort")))
+                using (var results = searcher.Get())
+                foreach (var queryObj in results)
                 {
+                    using (queryObj)
                     if (queryObj is ManagementObject managementObject)
                     {
                         var id = managementObject.GetPropertyValue("DeviceID");
