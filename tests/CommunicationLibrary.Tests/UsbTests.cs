@@ -64,18 +64,10 @@ namespace CommunicationLibrary.Tests
                     usb.Close();
                     Assert.Equal(1, closes);
 
-                    // A link whose error handler closes it, on the link's own thread, still ends and reports closed.
-                    var vdx = new UsbVdx();
-                    var vdxClosed = new ManualResetEventSlim();
-                    vdx.OnUsBcommunicationError += vdx.Close;
-                    vdx.OnUsBcommunicationClosed += vdxClosed.Set;
-                    Assert.True(vdx.Open(dev.Port));
                     Assert.Equal(ErrorCode.ERR_OK, usb.Open(dev));
                     device.Dispose();
                     Assert.True(TcpSession.Eventually(() => closes == 2));
                     Assert.False(usb.IsOpen());
-                    Assert.True(vdxClosed.Wait(3000));
-                    Assert.False(vdx.IsConnected);
                 });
             }
         }
@@ -93,6 +85,14 @@ namespace CommunicationLibrary.Tests
                     var dev = (Device_USB)usb.GetDevices().Single();
                     Assert.Equal(ErrorCode.ErrTimeOut, usb.Open(dev));
                     Assert.False(usb.IsOpen());
+                    // A link whose error handler closes it, on the link's own thread, still ends and reports closed.
+                    var vdx = new UsbVdx();
+                    var vdxClosed = new ManualResetEventSlim();
+                    vdx.OnUsBcommunicationError += vdx.Close;
+                    vdx.OnUsBcommunicationClosed += vdxClosed.Set;
+                    Assert.True(vdx.Open(dev.Port));
+                    Assert.True(vdxClosed.Wait(3000));
+                    Assert.False(vdx.IsConnected);
                     silent.Stop();
                     Assert.Equal(ErrorCode.ErrInternalFailed, usb.Open(dev));
                 });
