@@ -8,6 +8,7 @@ using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.Interface.USB;
+using CommunicationLibrary.Communication.Interface.USB.LowLevel;
 using DeviceStandIn;
 using Xunit;
 
@@ -84,6 +85,14 @@ namespace CommunicationLibrary.Tests
                     var dev = (Device_USB)usb.GetDevices().Single();
                     Assert.Equal(ErrorCode.ErrTimeOut, usb.Open(dev));
                     Assert.False(usb.IsOpen());
+                    // A link whose error handler closes it, on the link's own thread, still ends and reports closed.
+                    var vdx = new UsbVdx();
+                    var vdxClosed = new ManualResetEventSlim();
+                    vdx.OnUsBcommunicationError += vdx.Close;
+                    vdx.OnUsBcommunicationClosed += vdxClosed.Set;
+                    Assert.True(vdx.Open(dev.Port));
+                    Assert.True(vdxClosed.Wait(3000));
+                    Assert.False(vdx.IsConnected);
                     silent.Stop();
                     Assert.Equal(ErrorCode.ErrInternalFailed, usb.Open(dev));
                 });

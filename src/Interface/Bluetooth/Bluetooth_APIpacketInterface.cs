@@ -190,8 +190,11 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
             OnClose?.Invoke(ActuallyConnectedDevice);
             ActuallyConnectedDevice = null;
 
-            // Clears all subscribers in one step, bypassing the remove accessor and its lock.
-            _OnDataPacketReceived = null;
+            // Clears all subscribers in one step, under the accessors' lock.
+            lock (_OnDataPacketReceivedLock)
+            {
+                _OnDataPacketReceived = null;
+            }
         }
 
         public void Close()
@@ -199,7 +202,11 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
             try
             {
                 if (!_SerialPort.IsOpen) return;
-                _SerialPort.Close();
+                try
+                {
+                    _SerialPort.Close();
+                }
+                catch { }
                 // The device is cleared before OnClose fires, so a handler may call Open again
                 // without getting ErrOpened.
                 var actuallyConnectedDevice = ActuallyConnectedDevice;
@@ -364,7 +371,10 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                 {
                     // Runs on a worker so the wait below can give up; after a timeout the task
                     // still finishes in the background and its result is discarded.
-                    peers = new BluetoothClient().DiscoverDevices(int.MaxValue, true, true ,true, true);// this call is long
+                    using (var client = new BluetoothClient())
+                    {
+                        peers = client.DiscoverDevices(int.MaxValue, true, true ,true, true);// this call is long
+                    }
                     return;
                 });
                 if (Task.WaitAny(new Task[] { bluetoothInfoTask }, (int)msTimeout) == -1)
@@ -373,9 +383,12 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                     return new List<DeviceBase>();
                 }
 
-                var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort"));
-                foreach (var queryObj in searcher.Get())
+                // The searcher, its result collection and each object in it are disposed after use.
+                using (var searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SerialPort")))
+                using (var results = searcher.Get())
+                foreach (var queryObj in results)
                 {
+                    using (queryObj)
                     if (queryObj is ManagementObject managementObject)
                     {
                         var id = managementObject.GetPropertyValue("DeviceID");

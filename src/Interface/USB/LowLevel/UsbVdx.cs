@@ -175,6 +175,12 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
             {
 				return (_openedUsBdevicePath.Equals(devicePathName) && IsConnected);
             }
+			// A communication thread still releasing the previous link is waited for, so it cannot
+			// close the handles opened below.
+			if (_usbCommunicationThread != null && _usbCommunicationThread != Thread.CurrentThread)
+			{
+				_usbCommunicationThread.Join();
+			}
 			try
             {
 				bool deviceInitialized = false;
@@ -194,8 +200,10 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 					{
 						deviceInitialized = _myWinUsbCommunications.InitializeDevice(_deviceHandle, ref _winUsbHandle, ref _myDeviceInfo, PipeTimeout);
 						// Only this part of if contruction is successfull, interface is initialized.
-						if (deviceInitialized && ((_myDeviceInfo.BulkOutPipe <= 0 || _myDeviceInfo.BulkInPipe <= 0) || (_winUsbHandle.IsClosed)))
+						// Otherwise both handles are released before the failure is returned.
+						if (!deviceInitialized || ((_myDeviceInfo.BulkOutPipe <= 0 || _myDeviceInfo.BulkInPipe <= 0) || (_winUsbHandle.IsClosed)))
 						{
+							_myWinUsbCommunications.CloseDeviceHandle(_deviceHandle, _winUsbHandle);
 							return false;
 						}
 					}
@@ -250,10 +258,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 				return;
 			}
 			// Clearing the flag ends the loop in RunUsBcommunication. Join then waits until its
-			// finally block has released the handles and raised OnUsBcommunicationClosed.
+			// finally block has released the handles and raised OnUsBcommunicationClosed; called
+			// from that thread itself (an event handler), there is nothing to wait for.
 			IsConnected = false;
 
-			if (_usbCommunicationThread != null)
+			if (_usbCommunicationThread != null && _usbCommunicationThread != Thread.CurrentThread)
 			{
 				try
 				{
@@ -457,7 +466,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 			}
             catch
             {
-				/* ignored */
+				// A transfer that throws, e.g. on a removed device, is reported like a failed one.
+				lock (_errorEventLock)
+				{
+					OnUsBcommunicationError?.Invoke();
+				}
 			}
             finally
             {
