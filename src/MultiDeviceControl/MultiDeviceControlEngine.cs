@@ -816,11 +816,12 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
 
         public ErrorCode DisconnectAll()
         {
+            Rendezvous rendezvous;
             lock (DeviceListLocker)
             {
                 //Создаём рандеву
                 DisconnectAllRendezvous = new Rendezvous();
-                Rendezvous rendezvous = DisconnectAllRendezvous;
+                rendezvous = DisconnectAllRendezvous;
                 this.OnAppDisconnectReceived_ResponceCounter = 0;
 
                 int len = 0;
@@ -832,7 +833,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                     // start mark that the reply handler or the catch below balances.
                     if (Devices[i].State != MControlDeviceState_t.NotConnected)
                     {
-                        DisconnectAllRendezvous.MarkStart();
+                        rendezvous.MarkStart();
                         len++;
                         //Высылаем запрос на закрытие соединения
                         try
@@ -843,7 +844,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         }
                         catch
                         {
-                            DisconnectAllRendezvous.MarkFinish();
+                            rendezvous.MarkFinish();
                             len--;
                         }
                     }
@@ -851,7 +852,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
             }
 
             //Ждём 500мс  на приход ответа
-            DisconnectAllRendezvous.Wait(TimeoutToAppDisconnectResponseWhenClosing);
+            rendezvous.Wait(TimeoutToAppDisconnectResponseWhenClosing);
 
             //закриваємо всі пристрої
             var retCode = aPIpacketInterface_Pool.Close();
