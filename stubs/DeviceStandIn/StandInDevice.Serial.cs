@@ -23,7 +23,7 @@ namespace DeviceStandIn
         {
             var stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
             tcflush(stream.SafeFileHandle.DangerousGetHandle().ToInt32(), 0); // TCIFLUSH: bytes left from an earlier host
-            AddLink(new StreamLink(this, stream));
+            new StreamLink(this, stream);
             return path;
         }
 

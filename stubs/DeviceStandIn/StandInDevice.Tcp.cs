@@ -15,7 +15,7 @@ namespace DeviceStandIn
             TcpPort = Listen(port, client =>
             {
                 client.NoDelay = true;
-                AddLink(new StreamLink(this, client.GetStream()));
+                new StreamLink(this, client.GetStream());
             });
             return TcpPort;
         }

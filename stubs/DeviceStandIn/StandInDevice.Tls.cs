@@ -42,7 +42,7 @@ namespace DeviceStandIn
                     client.Close();
                     return;
                 }
-                AddLink(new StreamLink(this, ssl));
+                new StreamLink(this, ssl);
             }) { IsBackground = true }.Start());
             return TlsPort;
         }

@@ -71,6 +71,8 @@ namespace DeviceStandIn
             _stream = stream;
             var receiver = new PacketReceiver();
             receiver.OnPacketReceived += p => device.Handle(this, p);
+            // Registered before it reads, so that a drop after any request it answers reaches it.
+            device.AddLink(this);
             new Thread(() =>
             {
                 var buffer = new byte[1024];
