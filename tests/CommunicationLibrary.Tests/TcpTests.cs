@@ -1,13 +1,18 @@
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using CommunicationLibrary.Communication.API.DeviceManager;
 using CommunicationLibrary.Communication.General;
+using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
+using CommunicationLibrary.Communication.Interface.Ethernet.TCP;
 using CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Async;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemIndependent;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using Xunit;
 
@@ -55,6 +60,30 @@ namespace CommunicationLibrary.Tests
                 raw.CloseSocket();
                 Assert.True(raw.OpenSocket(IPAddress.Parse("127.0.0.1"), s.Device.TcpPort));
                 raw.CloseSocket();
+            }
+
+            // A reset drops the link while the send of its request may still be finishing; with the device
+            // run as a program, as a user runs it, the drop often comes first.
+            var program = Process.Start(new ProcessStartInfo("mono", System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe") + " --tcp 0") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                var itf = new EthTCP_APIpacketInterface(null);
+                var device = new Device_EthernetTCP { TargetIPaddress = IPAddress.Parse("127.0.0.1"), TargetPort = int.Parse(program.StandardOutput.ReadLine().Split(':')[1]), ParentCommInterface = itf };
+                var api = new DeviceManagerAPI();
+                int drops = 0;
+                itf.OnClose += d => Interlocked.Increment(ref drops);
+                for (int i = 0; i < 200; i++)
+                {
+                    Assert.Equal(ErrorCode.ERR_OK, itf.Open(device));
+                    Assert.Equal(ErrorCode.ERR_OK, api.SysIndependent.Sync.HW_GUID_read(itf.GetTargets().First(), 500).Error);
+                    Assert.Equal(ErrorCode.ERR_OK, api.SysIndependent.Sync.Reset_PowerOFF(itf.GetTargets().First(), new Reset_PowerOFF_Send(), 500).Error);
+                    Assert.True(TcpSession.Eventually(() => drops == i + 1));
+                    Assert.False(itf.IsOpen(), "open after the device dropped the link, pass " + i);
+                }
+            }
+            finally
+            {
+                program.Kill();
             }
         }
 

@@ -98,7 +98,9 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel
         {
             try
             {
-                return tcpClient.Connected;
+                // CloseSocket clears the stream; the socket's Connected flag alone can be set again by
+                // a send that finishes on another thread after the close.
+                return TCPstream != null && tcpClient.Connected;
             }
             catch
             {
