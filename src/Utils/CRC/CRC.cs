@@ -15,7 +15,7 @@ namespace CommunicationLibrary.Communication.Utils.CRC
         }
         public CRC_8() //konstruktor pro standardní generátor
         {
-            GeneracniPolynom = 0x31; //binární pøedpis generaèního polynomu, pokud neexistuje sem si muste pøidat nový
+            GeneracniPolynom = DefaultCRCPolynom.CRC_8_polynom; //binární pøedpis generaèního polynomu, pokud neexistuje sem si muste pøidat nový
             numberofbit = 0; //hodnotící promìnná poètu bitù ovìøovaného bytu
         }
         public void GeneracniPolynomRefresh(byte GeneracniPolynom) //funkce pro zmìnu atributù generaèního polynomu v tøídì
@@ -90,7 +90,7 @@ namespace CommunicationLibrary.Communication.Utils.CRC
         }
         public CRC_16()
         {
-            GeneracniPolynom = 0x8005;
+            GeneracniPolynom = DefaultCRCPolynom.CRC_16_polynom;
         }
         public void GeneracniPolynomRefresh(UInt16 GeneracniPolynom) //funkce pro zmìnu atributù generaèního polynomu v tøídì
         {

@@ -17,9 +17,9 @@ namespace CommunicationLibrary.Communication.Utils.CRC
 
         public CRC_32()
         {
-            // 79764919 is decimal for 0x04C11DB7, the same polynomial as
+            // DefaultCRCPolynom.CRC_32_polynom is 0x04C11DB7, the same polynomial as
             // CommunicationSettings.Crc32GeneratingPolynomial.
-            _generacniPolynom = 79764919;
+            _generacniPolynom = DefaultCRCPolynom.CRC_32_polynom;
         }
 
         public void GeneracniPolynomRefresh(uint generacniPolynom)
