@@ -27,44 +27,44 @@ namespace CommunicationLibrary.Communication.Utils.CRC
             _generacniPolynom = generacniPolynom;
         }
 
-        private uint CRC_compute(uint crCremainder, byte inputData)
+        private uint CRC_compute(uint crcRemainder, byte inputData)
         {
             // The new byte enters the top 8 bits of the remainder, so the register shifts left and
             // bit 31 decides the XOR.
-            crCremainder ^= ((uint)inputData) << 24;
+            crcRemainder ^= ((uint)inputData) << 24;
 
             for (byte bitsCount = 8; bitsCount > 0; bitsCount--)
             {
                 // CRC-32 Check bit 31
-                if ((crCremainder & (1 << 31)) > 0)
+                if ((crcRemainder & (1 << 31)) > 0)
                 {
                     // The bit shifted out is implicit, so only the low 32 bits of the polynomial
                     // are XORed in.
-                    crCremainder = (crCremainder << 1) ^ _generacniPolynom;
+                    crcRemainder = (crcRemainder << 1) ^ _generacniPolynom;
                 }
                 else
                 {
-                    crCremainder = crCremainder << 1;
+                    crcRemainder = crcRemainder << 1;
                 }
             }
 
-            return crCremainder;
+            return crcRemainder;
         }
 
         public uint GetCrc_FromPartOfByteArray(byte[] poleDat, int poleSize)
         {
             int byteIndex = 0;
-            uint crCremainder = 0x00000000;
+            uint crcRemainder = 0x00000000;
 
             // Only the first poleSize bytes are used; poleSize must not exceed poleDat.Length or
             // indexing throws.
-            while (((int)poleSize) > byteIndex)
+            while (poleSize > byteIndex)
             {
-                crCremainder = CRC_compute(crCremainder, poleDat[byteIndex]);
+                crcRemainder = CRC_compute(crcRemainder, poleDat[byteIndex]);
                 byteIndex++;
             };
 
-            return crCremainder;
+            return crcRemainder;
         }
 
         public uint GetCrc_FromByteArray(byte[] poleDat)
@@ -80,15 +80,15 @@ namespace CommunicationLibrary.Communication.Utils.CRC
         public uint GetCrc_FromByteList(List<byte> dataList)
         {
             int byteIndex = 0;
-            uint crCremainder = 0x00000000;
+            uint crcRemainder = 0x00000000;
 
             while (dataList.Count > byteIndex)
             {
-                crCremainder = CRC_compute(crCremainder, dataList[byteIndex]);
+                crcRemainder = CRC_compute(crcRemainder, dataList[byteIndex]);
                 byteIndex++;
             };
 
-            return crCremainder;
+            return crcRemainder;
         }
     }
 }
