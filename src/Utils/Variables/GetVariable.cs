@@ -13,7 +13,7 @@ namespace CommunicationLibrary.Communication.Utils.Variables
             if (dataList.Count >= startReadIndex + 2)
             {
                 realvalue = (UInt16)dataList[startReadIndex];
-                realvalue += (UInt16)(dataList[startReadIndex + (int)(1)] << 8);
+                realvalue += (UInt16)(dataList[startReadIndex + 1] << 8);
             }
             else
                 throw new Exception("List out of range access!!!");
@@ -28,9 +28,9 @@ namespace CommunicationLibrary.Communication.Utils.Variables
             if (dataList.Count >= startReadIndex + 4)
             {
                 realvalue = (UInt32)dataList[startReadIndex];
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(1)]) << 8;
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(2)]) << 16;
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(3)]) << 24;
+                realvalue += (UInt32)(dataList[startReadIndex + 1]) << 8;
+                realvalue += (UInt32)(dataList[startReadIndex + 2]) << 16;
+                realvalue += (UInt32)(dataList[startReadIndex + 3]) << 24;
             }
             else
                 throw new Exception("List out of range access!!!");
@@ -106,10 +106,10 @@ namespace CommunicationLibrary.Communication.Utils.Variables
 
             if (dataList.Count >= startReadIndex + 4)
             {
-                realvalue = (UInt32)dataList[startReadIndex + (int)(3)];
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(2)]) << 8;
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(1)]) << 16;
-                realvalue += (UInt32)(dataList[startReadIndex + (int)(0)]) << 24;
+                realvalue = (UInt32)dataList[startReadIndex + 3];
+                realvalue += (UInt32)(dataList[startReadIndex + 2]) << 8;
+                realvalue += (UInt32)(dataList[startReadIndex + 1]) << 16;
+                realvalue += (UInt32)(dataList[startReadIndex + 0]) << 24;
             }
             else
                 throw new Exception("List out of range access!!!");
