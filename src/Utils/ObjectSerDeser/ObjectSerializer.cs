@@ -21,8 +21,7 @@ namespace CommunicationLibrary.Communication.Utils.ObjectSerDeser
         {
             IFormatter formatter = new BinaryFormatter();
             stream.Seek(0, SeekOrigin.Begin);
-            object o = formatter.Deserialize(stream);
-            return o;
+            return formatter.Deserialize(stream);
         }
     }
 }
