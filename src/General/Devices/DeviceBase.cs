@@ -70,11 +70,10 @@ namespace CommunicationLibrary.Communication.General.Devices
         }
         public override int GetHashCode()
         {
-            int t = -629017943;
-            t = t * -1521134295 + ProtocolType.GetHashCode();
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Name);
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Identificator);
-            int hashCode = t;
+            int hashCode = -629017943;
+            hashCode = hashCode * -1521134295 + ProtocolType.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Name);
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Identificator);
             return hashCode;
         }
     }

@@ -53,11 +53,10 @@ namespace CommunicationLibrary.Communication.General.Devices
         /// </summary>
         public override int GetHashCode()
         {
-            int t = 1407026930;
-            t = t * -1521134295 + base.GetHashCode();
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(TargetIPaddress);
-            t = t * -1521134295 + TargetPort.GetHashCode();
-            int hashCode = t;
+            int hashCode = 1407026930;
+            hashCode = hashCode * -1521134295 + base.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(TargetIPaddress);
+            hashCode = hashCode * -1521134295 + TargetPort.GetHashCode();
             return hashCode;
         }
     }

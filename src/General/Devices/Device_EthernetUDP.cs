@@ -50,14 +50,13 @@ namespace CommunicationLibrary.Communication.General.Devices
         /// </summary>
         public override int GetHashCode()
         {
-            int t1 = -260023048;
-            t1 = t1 * -1521134295 + base.GetHashCode();
-            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddress);
-            t1 = t1 * -1521134295 + Port.GetHashCode();
-            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
-            t1 = t1 * -1521134295 + LocalPort.GetHashCode();
-            t1 = t1 * -1521134295 + FWstate.GetHashCode();
-            int hashCode = t1;
+            int hashCode = -260023048;
+            hashCode = hashCode * -1521134295 + base.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddress);
+            hashCode = hashCode * -1521134295 + Port.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
+            hashCode = hashCode * -1521134295 + LocalPort.GetHashCode();
+            hashCode = hashCode * -1521134295 + FWstate.GetHashCode();
             return hashCode;
         }
     }

@@ -40,12 +40,11 @@ namespace CommunicationLibrary.Communication.General.Devices
         }
         public override int GetHashCode()
         {
-            int t = -1056063244;
-            t = t * -1521134295 + base.GetHashCode();
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Port);
-            t = t * -1521134295 + VID.GetHashCode();
-            t = t * -1521134295 + PID.GetHashCode();
-            int hashCode = t;
+            int hashCode = -1056063244;
+            hashCode = hashCode * -1521134295 + base.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Port);
+            hashCode = hashCode * -1521134295 + VID.GetHashCode();
+            hashCode = hashCode * -1521134295 + PID.GetHashCode();
             return hashCode;
         }
     }
