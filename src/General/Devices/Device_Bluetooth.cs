@@ -23,7 +23,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_Bluetooth)
                 {
-                    return base.Equals(obj as Device_Bluetooth) && ((Device_Bluetooth)obj).Port == Port && ((Device_Bluetooth)obj).Baudrate == Baudrate;
+                    return base.Equals(obj) && ((Device_Bluetooth)obj).Port == Port && ((Device_Bluetooth)obj).Baudrate == Baudrate;
                 }
                 else
                 {

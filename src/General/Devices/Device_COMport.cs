@@ -23,7 +23,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_COMport)
                 {
-                    return base.Equals(obj as Device_COMport) && ((Device_COMport)obj).Port == Port && ((Device_COMport)obj).Baudrate == Baudrate;
+                    return base.Equals(obj) && ((Device_COMport)obj).Port == Port && ((Device_COMport)obj).Baudrate == Baudrate;
                 }
                 else
                 {

@@ -35,7 +35,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_EthernetTCP)
                 {
-                    return base.Equals(obj as Device_EthernetTCP) && ((Device_EthernetTCP)obj).TargetIPaddress.Equals(TargetIPaddress) && ((Device_EthernetTCP)obj).TargetPort == TargetPort && ((Device_EthernetTCP)obj).FWstate == FWstate;
+                    return base.Equals(obj) && ((Device_EthernetTCP)obj).TargetIPaddress.Equals(TargetIPaddress) && ((Device_EthernetTCP)obj).TargetPort == TargetPort && ((Device_EthernetTCP)obj).FWstate == FWstate;
                 }
                 else
                 {

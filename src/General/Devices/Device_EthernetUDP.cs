@@ -28,7 +28,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_EthernetUDP)
                 {
-                    return base.Equals(obj as Device_EthernetUDP) && 
+                    return base.Equals(obj) && 
                         ((Device_EthernetUDP)obj).IPaddress.Equals(IPaddress) && 
                         ((Device_EthernetUDP)obj).Port == Port && 
                         ((Device_EthernetUDP)obj).IPaddressLocalNetworkAdapter.Equals(IPaddressLocalNetworkAdapter) && 

@@ -28,7 +28,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_MultiEthernetUDP)
                 {
-                    return base.Equals(obj as Device_MultiEthernetUDP) &&
+                    return base.Equals(obj) &&
                         ((Device_MultiEthernetUDP)obj).IPaddress.Equals(IPaddress) &&
                         ((Device_MultiEthernetUDP)obj).Port == Port &&
                         ((Device_MultiEthernetUDP)obj).IPaddressLocalNetworkAdapter.Equals(IPaddressLocalNetworkAdapter) &&

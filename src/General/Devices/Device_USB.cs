@@ -26,7 +26,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_USB)
                 {
-                    return base.Equals(obj as Device_USB) && ((Device_USB)obj).Port == Port && ((Device_USB)obj).VID == VID && ((Device_USB)obj).PID == PID;
+                    return base.Equals(obj) && ((Device_USB)obj).Port == Port && ((Device_USB)obj).VID == VID && ((Device_USB)obj).PID == PID;
                 }
                 else
                 {
