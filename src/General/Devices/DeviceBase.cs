@@ -54,9 +54,9 @@ namespace CommunicationLibrary.Communication.General.Devices
         {
             try
             {
-                if (obj is DeviceBase du)
+                if (obj is DeviceBase device)
                 {
-                    return du.Identificator == Identificator && du.Name == Name && du.ProtocolType == ProtocolType;
+                    return device.Identificator == Identificator && device.Name == Name && device.ProtocolType == ProtocolType;
                 }
                 else
                 {
