@@ -54,9 +54,9 @@ namespace CommunicationLibrary.Communication.General.Devices
         {
             try
             {
-                if (obj is DeviceBase du)
+                if (obj is DeviceBase device)
                 {
-                    return du.Identificator == Identificator && du.Name == Name && du.ProtocolType == ProtocolType;
+                    return device.Identificator == Identificator && device.Name == Name && device.ProtocolType == ProtocolType;
                 }
                 else
                 {
@@ -70,11 +70,10 @@ namespace CommunicationLibrary.Communication.General.Devices
         }
         public override int GetHashCode()
         {
-            int t = -629017943;
-            t = t * -1521134295 + ProtocolType.GetHashCode();
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Name);
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Identificator);
-            int hashCode = t;
+            int hashCode = -629017943;
+            hashCode = hashCode * -1521134295 + ProtocolType.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Name);
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Identificator);
             return hashCode;
         }
     }

@@ -28,7 +28,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_EthernetUDP)
                 {
-                    return base.Equals(obj as Device_EthernetUDP) && 
+                    return base.Equals(obj) && 
                         ((Device_EthernetUDP)obj).IPaddress.Equals(IPaddress) && 
                         ((Device_EthernetUDP)obj).Port == Port && 
                         ((Device_EthernetUDP)obj).IPaddressLocalNetworkAdapter.Equals(IPaddressLocalNetworkAdapter) && 
@@ -50,14 +50,13 @@ namespace CommunicationLibrary.Communication.General.Devices
         /// </summary>
         public override int GetHashCode()
         {
-            int t1 = -260023048;
-            t1 = t1 * -1521134295 + base.GetHashCode();
-            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddress);
-            t1 = t1 * -1521134295 + Port.GetHashCode();
-            t1 = t1 * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
-            t1 = t1 * -1521134295 + LocalPort.GetHashCode();
-            t1 = t1 * -1521134295 + FWstate.GetHashCode();
-            int hashCode = t1;
+            int hashCode = -260023048;
+            hashCode = hashCode * -1521134295 + base.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddress);
+            hashCode = hashCode * -1521134295 + Port.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<IPAddress>.Default.GetHashCode(IPaddressLocalNetworkAdapter);
+            hashCode = hashCode * -1521134295 + LocalPort.GetHashCode();
+            hashCode = hashCode * -1521134295 + FWstate.GetHashCode();
             return hashCode;
         }
     }

@@ -26,7 +26,7 @@ namespace CommunicationLibrary.Communication.General.Devices
             {
                 if (obj is Device_USB)
                 {
-                    return base.Equals(obj as Device_USB) && ((Device_USB)obj).Port == Port && ((Device_USB)obj).VID == VID && ((Device_USB)obj).PID == PID;
+                    return base.Equals(obj) && ((Device_USB)obj).Port == Port && ((Device_USB)obj).VID == VID && ((Device_USB)obj).PID == PID;
                 }
                 else
                 {
@@ -40,12 +40,11 @@ namespace CommunicationLibrary.Communication.General.Devices
         }
         public override int GetHashCode()
         {
-            int t = -1056063244;
-            t = t * -1521134295 + base.GetHashCode();
-            t = t * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Port);
-            t = t * -1521134295 + VID.GetHashCode();
-            t = t * -1521134295 + PID.GetHashCode();
-            int hashCode = t;
+            int hashCode = -1056063244;
+            hashCode = hashCode * -1521134295 + base.GetHashCode();
+            hashCode = hashCode * -1521134295 + System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(Port);
+            hashCode = hashCode * -1521134295 + VID.GetHashCode();
+            hashCode = hashCode * -1521134295 + PID.GetHashCode();
             return hashCode;
         }
     }
