@@ -89,15 +89,15 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
                 foreach (FSIOfileItem candidate in wantedFiles)
                 {
                     parentIndex = pathArr.Length - 2;
-                    var parentFileIndex = candidate;
+                    var parentFile = candidate;
                     for (int i = 0; i < sDrive.File.Count; i++)
                     {
                         if (sDrive.File[i].FileExist &&
-                            sDrive.File[i].FileIndex == parentFileIndex.DependedOnIndex &&
-                            parentFileIndex.FileIndex != parentFileIndex.DependedOnIndex &&
+                            sDrive.File[i].FileIndex == parentFile.DependedOnIndex &&
+                            parentFile.FileIndex != parentFile.DependedOnIndex &&
                             sDrive.File[i].Name == pathArr[parentIndex])
                         {
-                            parentFileIndex = sDrive.File[i];
+                            parentFile = sDrive.File[i];
                             // Setting i to -1 restarts the scan from the first entry after the
                             // loop increment, because a parent can be stored anywhere in the list.
                             i = -1;
@@ -106,7 +106,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
                             // agrees with the path only when that folder is at the drive's top.
                             if (parentIndex == 1)
                             {
-                                if (parentFileIndex.FileIndex == parentFileIndex.DependedOnIndex)
+                                if (parentFile.FileIndex == parentFile.DependedOnIndex)
                                     wantedFile = candidate;
                                 break;
                             }
@@ -201,32 +201,32 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
             // get path
             List<FSIOfileItem> fileList = new List<FSIOfileItem>();
             fileList.Add(startFile);
-            var parentFileIndex = startFile;
+            var parentFile = startFile;
 
             for (int i = 0; i < sDrive.File.Count; i++)
             {
-                if (sDrive.File[i].FileIndex == parentFileIndex.DependedOnIndex &&
-                    parentFileIndex.DependedOnIndex != parentFileIndex.FileIndex &&
+                if (sDrive.File[i].FileIndex == parentFile.DependedOnIndex &&
+                    parentFile.DependedOnIndex != parentFile.FileIndex &&
                     sDrive.File[i].FileExist)
                 {
-                    parentFileIndex = sDrive.File[i];
+                    parentFile = sDrive.File[i];
                     // Restart the scan so the next parent is searched from the start of the list.
                     i = -1;
 
                     // probably i find the same folder or another file in back process - disable overlap
-                    var xx = false;
+                    var alreadyListed = false;
                     // A parent already on the chain means the index links form a loop; returning
                     // null stops an endless walk.
                     foreach (FSIOfileItem file1 in fileList)
                     {
-                        if (file1.Equals(parentFileIndex))
+                        if (file1.Equals(parentFile))
                         {
-                            xx = true;
+                            alreadyListed = true;
                         }
                     }
-                    if (!xx)
+                    if (!alreadyListed)
                     {
-                        fileList.Add(parentFileIndex);
+                        fileList.Add(parentFile);
                     }
                     else
                     {
@@ -234,7 +234,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
                     }
 
                     // An entry that depends on itself is a top-level item, so the walk ends here.
-                    if (parentFileIndex.FileIndex == parentFileIndex.DependedOnIndex)
+                    if (parentFile.FileIndex == parentFile.DependedOnIndex)
                     {
                         break;
                     }
@@ -294,8 +294,8 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
             //create hierarchy - first step
             foreach (var mainItem in tree)
             {
-                var root = mainItem.item as FSIOfileItem;
-                if (root != null)
+                var mainFile = mainItem.item as FSIOfileItem;
+                if (mainFile != null)
                 {
                     // The inner loop indexes tree by fileList.Count and relies on both lists
                     // having equal length before removal.
@@ -304,10 +304,10 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client.FSIOitems
                         var item = tree[i].item as FSIOfileItem;
 
                         if (item != null &&
-                            item.FileIndex == root.DependedOnIndex &&
-                            root.FileIndex != root.DependedOnIndex &&
+                            item.FileIndex == mainFile.DependedOnIndex &&
+                            mainFile.FileIndex != mainFile.DependedOnIndex &&
                             item.FileExist &&
-                            root.FileExist)
+                            mainFile.FileExist)
                         {
                             // The child node object is shared, so the nesting stays even after the
                             // node is dropped from the top-level list below.
