@@ -189,8 +189,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                 // is released.
                 file = FSIO_PathConverter.FindFile(Drive, path);
             }
-            var ret = FileOpen(file);
-            return ret;
+            return FileOpen(file);
         }
         /// <summary>
         /// Opens file for editing
@@ -214,7 +213,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                 return null;
             }
             // A file missing from the current drive list is not opened.
-            bool fileI = false;
+            bool fileListed = false;
             lock (DriveAccessLock)
             {
                 foreach (var drive in Drive)
@@ -223,17 +222,17 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                     {
                         if (refFile.Equals(file))
                         {
-                            fileI = true;
+                            fileListed = true;
                             break;
                         }
                     }
-                    if (fileI)
+                    if (fileListed)
                     {
                         break;
                     }
                 }
             }
-            if (!fileI)
+            if (!fileListed)
             {
                 return null;
             }
@@ -339,7 +338,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                     ret = FSIO.Sync.WriteFile(Target, writeFileRequest, timeout).Error;
                     if (ret == ErrorCode.ERR_OK)
                     {
-                        DataWritenIndex = (uint)(DataWritenIndex + dataToWrite);
+                        DataWritenIndex = DataWritenIndex + dataToWrite;
                         //continue writing chunks of data or even return if last chunk was written
 
                     }
@@ -429,7 +428,7 @@ namespace CommunicationLibrary.Communication.APIextensions.FSIO_Client
                         // The index advances by the size the device reports, so a short reply is
                         // followed by a request for the remainder rather than being treated as an
                         // error.
-                        DataReadIndex = (uint)(DataReadIndex + recived.DataSize);
+                        DataReadIndex = DataReadIndex + recived.DataSize;
                         dataList.AddRange(recived.Data);
                         //continue reading chunks of data or even return if last chunk was written
 
