@@ -294,8 +294,7 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
                 uint startAddress = memoryArea.StartAddress + offset + pos;
 
                 ErrorCode errorCode;
-                AreaTypeT x = memoryArea.AreaType;
-                switch (x)
+                switch (memoryArea.AreaType)
                 {
                     // The MCU and FPGA read commands carry no AreaIndex; only the absolute start
                     // address selects the memory.
@@ -313,10 +312,10 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
                         }
                     case AreaTypeT.FPGAconfiguration:
                         {
-                            FPGA_FLASH_read_Send fpga_Send_read_Send = new FPGA_FLASH_read_Send();
-                            fpga_Send_read_Send.StartAddress = startAddress;
-                            fpga_Send_read_Send.Size = (uint)recvSize;
-                            FPGA_FLASH_read_Receive receive = rawMemory_Sync.FPGA_FLASH_read(target, fpga_Send_read_Send, CommunicationTimeout);
+                            FPGA_FLASH_read_Send fpga_read_Send = new FPGA_FLASH_read_Send();
+                            fpga_read_Send.StartAddress = startAddress;
+                            fpga_read_Send.Size = (uint)recvSize;
+                            FPGA_FLASH_read_Receive receive = rawMemory_Sync.FPGA_FLASH_read(target, fpga_read_Send, CommunicationTimeout);
                             errorCode = receive.Error;
                             datas = receive.Data;
                             break;
@@ -909,10 +908,10 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
                         }
                     case AreaTypeT.FPGAconfiguration:
                         {
-                            FPGA_FLASH_read_Send fpga_Send_read_Send = new FPGA_FLASH_read_Send();
-                            fpga_Send_read_Send.StartAddress = startAddress;
-                            fpga_Send_read_Send.Size = (uint)verifySize;
-                            FPGA_FLASH_read_Receive receive = rawMemory_Sync.FPGA_FLASH_read(target, fpga_Send_read_Send, CommunicationTimeout);
+                            FPGA_FLASH_read_Send fpga_read_Send = new FPGA_FLASH_read_Send();
+                            fpga_read_Send.StartAddress = startAddress;
+                            fpga_read_Send.Size = (uint)verifySize;
+                            FPGA_FLASH_read_Receive receive = rawMemory_Sync.FPGA_FLASH_read(target, fpga_read_Send, CommunicationTimeout);
                             errorCode = receive.Error;
                             datas = receive.Data;
                             break;
