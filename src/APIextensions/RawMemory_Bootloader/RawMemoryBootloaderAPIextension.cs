@@ -36,8 +36,7 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
             card.AreaIndex = memoryArea.AreaIndex;
             // The device error is passed back unchanged, so ERR_OK here means only that the device
             // accepted the start request.
-            var recive = rawMemory_Sync.AppRun(target, card, CommunicationTimeout);
-            return recive.Error;
+            return rawMemory_Sync.AppRun(target, card, CommunicationTimeout).Error;
         }
         /// <summary>
         /// Starts or stops the FPGA 
@@ -57,8 +56,7 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
             {
                 card.State = FPGArunData.Stop;
             }
-            var recive = rawMemory_Sync.FPGA_run(target, card, CommunicationTimeout);
-            return recive.Error;
+            return rawMemory_Sync.FPGA_run(target, card, CommunicationTimeout).Error;
         }
         /// <summary>
         /// Gets the state of the FPGA
@@ -69,8 +67,7 @@ namespace CommunicationLibrary.Communication.APIextensions.RawMemory_Bootloader
         {
             // The whole reply is returned, so callers must check its Error field before trusting
             // the reported state.
-            FPGA_state_Receive recive = rawMemory_Sync.FPGA_state(target, CommunicationTimeout);
-            return recive;
+            return rawMemory_Sync.FPGA_state(target, CommunicationTimeout);
         }
     }
 }
