@@ -4,6 +4,7 @@ using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SysCMD_Targets;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemIndependent;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
@@ -315,7 +316,7 @@ namespace CommunicationLibrary.Communication.Interface
             target.TargetType = TargetType_t.main;
 
             // Command number 129 reads the device descriptor; timeout is 500 ms.
-            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncDeviceDescriptor = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>(129u);
+            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncDeviceDescriptor = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
             DeviceDescriptor_Receive DeviceDescThreadRunResult = asyncDeviceDescriptor.SendSync(target, new DeviceDescriptor_Send(), timeout);
             if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
             {
@@ -350,7 +351,7 @@ namespace CommunicationLibrary.Communication.Interface
                     // asked exactly once more.
                     if (OnOpeningAccessDenied(target) == ErrorCode.ERR_OK)
                     {
-                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>(129u);
+                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
                         DeviceDescThreadRunResult = asyncCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
                         if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
                         {
@@ -484,7 +485,7 @@ namespace CommunicationLibrary.Communication.Interface
                         int timeout = 500;
                         // Command number 673 asks the device for its targets; a failure is ignored
                         // and only the main target is returned.
-                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> asyncdevice = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>(673u);
+                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> asyncdevice = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
                         GetTargets_Receive getTargetResult = asyncdevice.SendSync(target_v3main, new GetTargets_Send(), timeout);
                         if (getTargetResult.Error == ErrorCode.ERR_OK)
                         {
