@@ -316,8 +316,8 @@ namespace CommunicationLibrary.Communication.Interface
             target.TargetType = TargetType_t.main;
 
             // Command number 129 reads the device descriptor; timeout is 500 ms.
-            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncDeviceDescriptor = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
-            DeviceDescriptor_Receive DeviceDescThreadRunResult = asyncDeviceDescriptor.SendSync(target, new DeviceDescriptor_Send(), timeout);
+            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> descriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+            DeviceDescriptor_Receive DeviceDescThreadRunResult = descriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
             if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
             {
                 device.DeviceDescriptor = new CompanyDeviceDescriptor();
@@ -351,8 +351,8 @@ namespace CommunicationLibrary.Communication.Interface
                     // asked exactly once more.
                     if (OnOpeningAccessDenied(target) == ErrorCode.ERR_OK)
                     {
-                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
-                        DeviceDescThreadRunResult = asyncCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
+                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> retryDescriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+                        DeviceDescThreadRunResult = retryDescriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
                         if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
                         {
                             device.DeviceDescriptor = new CompanyDeviceDescriptor();
@@ -485,8 +485,8 @@ namespace CommunicationLibrary.Communication.Interface
                         int timeout = 500;
                         // Command number 673 asks the device for its targets; a failure is ignored
                         // and only the main target is returned.
-                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> asyncdevice = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
-                        GetTargets_Receive getTargetResult = asyncdevice.SendSync(target_v3main, new GetTargets_Send(), timeout);
+                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> getTargetsCmd = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
+                        GetTargets_Receive getTargetResult = getTargetsCmd.SendSync(target_v3main, new GetTargets_Send(), timeout);
                         if (getTargetResult.Error == ErrorCode.ERR_OK)
                         {
                             foreach (TargetData targetData in getTargetResult.Target)
