@@ -317,26 +317,26 @@ namespace CommunicationLibrary.Communication.Interface
 
             // Command number 129 reads the device descriptor; timeout is 500 ms.
             CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> descriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
-            DeviceDescriptor_Receive DeviceDescThreadRunResult = descriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
-            if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
+            DeviceDescriptor_Receive descriptorResult = descriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
+            if (descriptorResult.Error == ErrorCode.ERR_OK)
             {
                 device.DeviceDescriptor = new CompanyDeviceDescriptor();
-                device.DeviceDescriptor.DeviceDescriptorVersion = DeviceDescThreadRunResult.DeviceDescriptorVersion;
-                device.DeviceDescriptor.CompanyName = DeviceDescThreadRunResult.CompanyName;
-                device.DeviceDescriptor.ProductName = DeviceDescThreadRunResult.ProductName;
-                device.DeviceDescriptor.ProductIDNumber = DeviceDescThreadRunResult.ProductIDNumber;
-                device.DeviceDescriptor.HWversionNumber = DeviceDescThreadRunResult.HWversionNumber;
-                device.DeviceDescriptor.FWversionNumber = DeviceDescThreadRunResult.FWversionNumber;
-                device.DeviceDescriptor.CommunicationProtocolIdentificator = DeviceDescThreadRunResult.CommunicationProtocolIdentificator;
-                device.DeviceDescriptor.CommandSetRevision = DeviceDescThreadRunResult.CommandSetRevision;
-                device.DeviceDescriptor.DateOfManufacture = DeviceDescThreadRunResult.DateOfManufacture;
-                device.DeviceDescriptor.HWtype = DeviceDescThreadRunResult.HWtype;
-                device.DeviceDescriptor.HWsubtype = DeviceDescThreadRunResult.HWsubtype;
-                device.DeviceDescriptor.DateOfFWCompilation = DeviceDescThreadRunResult.DateOfFWCompilation;
-                device.DeviceDescriptor.SerialNumber = DeviceDescThreadRunResult.SerialNumber;
-                device.DeviceDescriptor.FWtype = DeviceDescThreadRunResult.FWtype;
+                device.DeviceDescriptor.DeviceDescriptorVersion = descriptorResult.DeviceDescriptorVersion;
+                device.DeviceDescriptor.CompanyName = descriptorResult.CompanyName;
+                device.DeviceDescriptor.ProductName = descriptorResult.ProductName;
+                device.DeviceDescriptor.ProductIDNumber = descriptorResult.ProductIDNumber;
+                device.DeviceDescriptor.HWversionNumber = descriptorResult.HWversionNumber;
+                device.DeviceDescriptor.FWversionNumber = descriptorResult.FWversionNumber;
+                device.DeviceDescriptor.CommunicationProtocolIdentificator = descriptorResult.CommunicationProtocolIdentificator;
+                device.DeviceDescriptor.CommandSetRevision = descriptorResult.CommandSetRevision;
+                device.DeviceDescriptor.DateOfManufacture = descriptorResult.DateOfManufacture;
+                device.DeviceDescriptor.HWtype = descriptorResult.HWtype;
+                device.DeviceDescriptor.HWsubtype = descriptorResult.HWsubtype;
+                device.DeviceDescriptor.DateOfFWCompilation = descriptorResult.DateOfFWCompilation;
+                device.DeviceDescriptor.SerialNumber = descriptorResult.SerialNumber;
+                device.DeviceDescriptor.FWtype = descriptorResult.FWtype;
             }
-            else if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_CMD_ACCESS_DENIED)
+            else if (descriptorResult.Error == ErrorCode.ERR_CMD_ACCESS_DENIED)
             {
                 try
                 {
@@ -352,29 +352,29 @@ namespace CommunicationLibrary.Communication.Interface
                     if (OnOpeningAccessDenied(target) == ErrorCode.ERR_OK)
                     {
                         CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> retryDescriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
-                        DeviceDescThreadRunResult = retryDescriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
-                        if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
+                        descriptorResult = retryDescriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
+                        if (descriptorResult.Error == ErrorCode.ERR_OK)
                         {
                             device.DeviceDescriptor = new CompanyDeviceDescriptor();
-                            device.DeviceDescriptor.DeviceDescriptorVersion = DeviceDescThreadRunResult.DeviceDescriptorVersion;
-                            device.DeviceDescriptor.CompanyName = DeviceDescThreadRunResult.CompanyName;
-                            device.DeviceDescriptor.ProductName = DeviceDescThreadRunResult.ProductName;
-                            device.DeviceDescriptor.ProductIDNumber = DeviceDescThreadRunResult.ProductIDNumber;
-                            device.DeviceDescriptor.HWversionNumber = DeviceDescThreadRunResult.HWversionNumber;
-                            device.DeviceDescriptor.FWversionNumber = DeviceDescThreadRunResult.FWversionNumber;
-                            device.DeviceDescriptor.CommunicationProtocolIdentificator = DeviceDescThreadRunResult.CommunicationProtocolIdentificator;
-                            device.DeviceDescriptor.CommandSetRevision = DeviceDescThreadRunResult.CommandSetRevision;
-                            device.DeviceDescriptor.DateOfManufacture = DeviceDescThreadRunResult.DateOfManufacture;
-                            device.DeviceDescriptor.HWtype = DeviceDescThreadRunResult.HWtype;
-                            device.DeviceDescriptor.HWsubtype = DeviceDescThreadRunResult.HWsubtype;
-                            device.DeviceDescriptor.DateOfFWCompilation = DeviceDescThreadRunResult.DateOfFWCompilation;
-                            device.DeviceDescriptor.SerialNumber = DeviceDescThreadRunResult.SerialNumber;
-                            device.DeviceDescriptor.FWtype = DeviceDescThreadRunResult.FWtype;
+                            device.DeviceDescriptor.DeviceDescriptorVersion = descriptorResult.DeviceDescriptorVersion;
+                            device.DeviceDescriptor.CompanyName = descriptorResult.CompanyName;
+                            device.DeviceDescriptor.ProductName = descriptorResult.ProductName;
+                            device.DeviceDescriptor.ProductIDNumber = descriptorResult.ProductIDNumber;
+                            device.DeviceDescriptor.HWversionNumber = descriptorResult.HWversionNumber;
+                            device.DeviceDescriptor.FWversionNumber = descriptorResult.FWversionNumber;
+                            device.DeviceDescriptor.CommunicationProtocolIdentificator = descriptorResult.CommunicationProtocolIdentificator;
+                            device.DeviceDescriptor.CommandSetRevision = descriptorResult.CommandSetRevision;
+                            device.DeviceDescriptor.DateOfManufacture = descriptorResult.DateOfManufacture;
+                            device.DeviceDescriptor.HWtype = descriptorResult.HWtype;
+                            device.DeviceDescriptor.HWsubtype = descriptorResult.HWsubtype;
+                            device.DeviceDescriptor.DateOfFWCompilation = descriptorResult.DateOfFWCompilation;
+                            device.DeviceDescriptor.SerialNumber = descriptorResult.SerialNumber;
+                            device.DeviceDescriptor.FWtype = descriptorResult.FWtype;
                         }
                         else
                         {
                             this.ActuallyConnectedDevice = null;
-                            return DeviceDescThreadRunResult.Error;
+                            return descriptorResult.Error;
                         }
                     }
                     else
@@ -382,7 +382,7 @@ namespace CommunicationLibrary.Communication.Interface
                         this.ActuallyConnectedDevice = null;
                         // Returns the earlier access-denied code, since no second request was
                         // made.
-                        return DeviceDescThreadRunResult.Error;
+                        return descriptorResult.Error;
                     }
                 }
                 catch
@@ -395,7 +395,7 @@ namespace CommunicationLibrary.Communication.Interface
             else
             {
                 this.ActuallyConnectedDevice = null;
-                return DeviceDescThreadRunResult.Error;
+                return descriptorResult.Error;
             }
 
             return ErrorCode.ERR_OK;
