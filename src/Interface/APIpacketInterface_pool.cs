@@ -169,14 +169,14 @@ namespace CommunicationLibrary.Communication.Interface
         /// Opens every device on its own background thread and waits for all; the result at index i
         /// belongs to device i.
         /// </summary>
-        public List<ErrorDeviceResult> Open(List<DeviceBase> device)
+        public List<ErrorDeviceResult> Open(List<DeviceBase> devices)
         {
             int loopIndex = 0;
             lock (OpeningCallLock)
             {
-                OpeningResults = new ErrorDeviceResult[device.Count];
+                OpeningResults = new ErrorDeviceResult[devices.Count];
                 OpeningRendezvous = new Rendezvous();
-                foreach (DeviceBase item in device)
+                foreach (DeviceBase item in devices)
                 {
                     System.Threading.Thread _thread = new System.Threading.Thread(this.DeviceOpenThreadStart);
                     _thread.IsBackground = true;
@@ -283,10 +283,10 @@ namespace CommunicationLibrary.Communication.Interface
             return Close(Target.Device);
         }
 
-        public List<ErrorDeviceResult> Close(List<DeviceBase> device)
+        public List<ErrorDeviceResult> Close(List<DeviceBase> devices)
         {
             List<ErrorDeviceResult> _ret = new List<ErrorDeviceResult>();
-            foreach (var item in device)
+            foreach (var item in devices)
             {
                 var _err = Close(item);
                 ErrorDeviceResult _res = new ErrorDeviceResult(item, _err);
@@ -300,12 +300,12 @@ namespace CommunicationLibrary.Communication.Interface
         /// Each device is closed once even when several targets share it; every target then gets
         /// its device's result, and ErrInternalFailed stays only if no result matched.
         /// </summary>
-        public List<ErrorTargetResult> Close(List<CommTarget> Target)
+        public List<ErrorTargetResult> Close(List<CommTarget> targets)
         {
             List<ErrorTargetResult> _ret = new List<ErrorTargetResult>();
             List<ErrorDeviceResult> _results = new List<ErrorDeviceResult>();
             List<DeviceBase> _devlist = new List<DeviceBase>();
-            foreach (var tr in Target)
+            foreach (var tr in targets)
             {
                 if (!_devlist.Contains(tr.Device))
                     _devlist.Add(tr.Device);
