@@ -364,12 +364,12 @@ namespace CommunicationLibrary.Communication.Interface
             ICommInterface ifc = null;
             lock (InterfaceListLock)
             {
-                foreach (var rdr in InterfaceList)
+                foreach (var iface in InterfaceList)
                 {
                     try
                     {
-                        if (rdr.IsOpen() && rdr.GetConnectedDevice().Equals(device))
-                        { ifc = rdr; break; }
+                        if (iface.IsOpen() && iface.GetConnectedDevice().Equals(device))
+                        { ifc = iface; break; }
                     }
                     catch { }
                 }
@@ -525,9 +525,9 @@ namespace CommunicationLibrary.Communication.Interface
 
             lock(InterfaceListLock)
             {
-                foreach (var rdr in InterfaceList)
+                foreach (var iface in InterfaceList)
                 {
-                    if (device.Equals(rdr.GetConnectedDevice()) && rdr.IsOpen())
+                    if (device.Equals(iface.GetConnectedDevice()) && iface.IsOpen())
                         return true;
                 }
             }
