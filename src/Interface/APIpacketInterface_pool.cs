@@ -425,15 +425,15 @@ namespace CommunicationLibrary.Communication.Interface
         {
             InterfacePoolThreadStartParam sp_param = param as InterfacePoolThreadStartParam;
             ErrorCode _result = ErrorCode.ErrInternalFailed;
-            var _results = new List<CommTarget>();
+            var _targets = new List<CommTarget>();
             if (sp_param.device != null)
             {
-                _results = this.GetTargets(sp_param.device);
+                _targets = this.GetTargets(sp_param.device);
             }
 
             // Always reports ERR_OK; a device that is not open just contributes no targets.
             _result = ErrorCode.ERR_OK;
-            ErrorTargetsResult res = new ErrorTargetsResult(_results, _result);
+            ErrorTargetsResult res = new ErrorTargetsResult(_targets, _result);
 
             lock (GetMultipleTargetsResultsLock)
             {
@@ -497,14 +497,14 @@ namespace CommunicationLibrary.Communication.Interface
         {
             InterfacePoolThreadStartParam sp_param = param as InterfacePoolThreadStartParam;
             ErrorCode _result = ErrorCode.ErrInternalFailed;
-            var _results = new List<CommTarget>();
+            var _targets = new List<CommTarget>();
             if (sp_param.device != null)
             {
-                _results = this.GetTargets(sp_param.device);
+                _targets = this.GetTargets(sp_param.device);
             }
 
             _result = ErrorCode.ERR_OK;
-            ErrorTargetsResult res = new ErrorTargetsResult(_results, _result);
+            ErrorTargetsResult res = new ErrorTargetsResult(_targets, _result);
 
             lock (GetAllTargetsResultsLock)
             {
