@@ -626,18 +626,18 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                     List<ErrorDeviceResult> deviceOpenResult = aPIpacketInterface_Pool.Open(devicesToOpen);
                     //теперь те, которые получилось открыть
                     devicesToUse = new List<DeviceBase>();
-                    foreach (ErrorDeviceResult err in deviceOpenResult)
+                    foreach (ErrorDeviceResult result in deviceOpenResult)
                     {
-                        if (err.error == ErrorCode.ERR_OK)
+                        if (result.error == ErrorCode.ERR_OK)
                         {
                             // Only devices that opened with ERR_OK get their targets queried and
                             // receive a connect request.
-                            devicesToUse.Add(err.device);
+                            devicesToUse.Add(result.device);
                         }
-                        else if (err.error == ErrorCode.ErrOpened)
+                        else if (result.error == ErrorCode.ErrOpened)
                         {
                             //закриваємо і пробуємо знов 
-                            this.aPIpacketInterface_Pool.Close(err.device);
+                            this.aPIpacketInterface_Pool.Close(result.device);
                         }
                     }
                     //получаем для них все таргеты
