@@ -591,7 +591,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                     //open them
                     List<DeviceBase> devicesToOpen = new List<DeviceBase>();
                     List<DeviceBase> devicesToUse;
-                    List<Communication.General.Target.CommTarget> avaialbeTargets;
+                    List<Communication.General.Target.CommTarget> availableTargets;
 
                     lock (this.DeviceListLocker)
                     {
@@ -641,7 +641,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         }
                     }
                     //получаем для них все таргеты
-                    avaialbeTargets = aPIpacketInterface_Pool.GetTargets(devicesToUse);
+                    availableTargets = aPIpacketInterface_Pool.GetTargets(devicesToUse);
 
                     //Проставляем все найденные родные таргеты
                     lock (this.DeviceListLocker)
@@ -654,7 +654,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                             Communication.General.Target.CommTarget foundTarget = null;
                             List<Communication.General.Target.CommTarget> foundOtherTargets = new List<Communication.General.Target.CommTarget>();
 
-                            foreach (Communication.General.Target.CommTarget target in avaialbeTargets)
+                            foreach (Communication.General.Target.CommTarget target in availableTargets)
                             {
                                 //если устройство нашлось, сохраняем все найденные таргеты, кроме системного, как "другие таргеты"
                                 if (target.Device.Equals(Devices[i].device) == true)
@@ -694,7 +694,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         }
                     }
 
-                    foreach (Communication.General.Target.CommTarget target in avaialbeTargets)
+                    foreach (Communication.General.Target.CommTarget target in availableTargets)
                     {
                         //Если мы нашли системный таргет
                         if ((target.TargetNumber == 0) && (target.TargetType == Communication.General.Target.TargetType_t.main))
