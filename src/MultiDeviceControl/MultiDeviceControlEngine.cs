@@ -334,9 +334,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
 
         public List<DeviceBase> GetConnectedDevices()
         {
-            List<DeviceBase> ConnectedDevices = aPIpacketInterface_Pool.GetConnectedDevices();
-
-            return ConnectedDevices;
+            return aPIpacketInterface_Pool.GetConnectedDevices();
         }
 
         public List<DeviceBase> GetAllDevices()
