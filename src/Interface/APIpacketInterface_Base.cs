@@ -4,6 +4,7 @@ using CommunicationLibrary.Communication.General;
 using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SysCMD_Targets;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemIndependent;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
@@ -315,27 +316,27 @@ namespace CommunicationLibrary.Communication.Interface
             target.TargetType = TargetType_t.main;
 
             // Command number 129 reads the device descriptor; timeout is 500 ms.
-            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncDeviceDescriptor = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>(129u);
-            DeviceDescriptor_Receive DeviceDescThreadRunResult = asyncDeviceDescriptor.SendSync(target, new DeviceDescriptor_Send(), timeout);
-            if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
+            CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> descriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+            DeviceDescriptor_Receive descriptorResult = descriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
+            if (descriptorResult.Error == ErrorCode.ERR_OK)
             {
                 device.DeviceDescriptor = new CompanyDeviceDescriptor();
-                device.DeviceDescriptor.DeviceDescriptorVersion = DeviceDescThreadRunResult.DeviceDescriptorVersion;
-                device.DeviceDescriptor.CompanyName = DeviceDescThreadRunResult.CompanyName;
-                device.DeviceDescriptor.ProductName = DeviceDescThreadRunResult.ProductName;
-                device.DeviceDescriptor.ProductIDNumber = DeviceDescThreadRunResult.ProductIDNumber;
-                device.DeviceDescriptor.HWversionNumber = DeviceDescThreadRunResult.HWversionNumber;
-                device.DeviceDescriptor.FWversionNumber = DeviceDescThreadRunResult.FWversionNumber;
-                device.DeviceDescriptor.CommunicationProtocolIdentificator = DeviceDescThreadRunResult.CommunicationProtocolIdentificator;
-                device.DeviceDescriptor.CommandSetRevision = DeviceDescThreadRunResult.CommandSetRevision;
-                device.DeviceDescriptor.DateOfManufacture = DeviceDescThreadRunResult.DateOfManufacture;
-                device.DeviceDescriptor.HWtype = DeviceDescThreadRunResult.HWtype;
-                device.DeviceDescriptor.HWsubtype = DeviceDescThreadRunResult.HWsubtype;
-                device.DeviceDescriptor.DateOfFWCompilation = DeviceDescThreadRunResult.DateOfFWCompilation;
-                device.DeviceDescriptor.SerialNumber = DeviceDescThreadRunResult.SerialNumber;
-                device.DeviceDescriptor.FWtype = DeviceDescThreadRunResult.FWtype;
+                device.DeviceDescriptor.DeviceDescriptorVersion = descriptorResult.DeviceDescriptorVersion;
+                device.DeviceDescriptor.CompanyName = descriptorResult.CompanyName;
+                device.DeviceDescriptor.ProductName = descriptorResult.ProductName;
+                device.DeviceDescriptor.ProductIDNumber = descriptorResult.ProductIDNumber;
+                device.DeviceDescriptor.HWversionNumber = descriptorResult.HWversionNumber;
+                device.DeviceDescriptor.FWversionNumber = descriptorResult.FWversionNumber;
+                device.DeviceDescriptor.CommunicationProtocolIdentificator = descriptorResult.CommunicationProtocolIdentificator;
+                device.DeviceDescriptor.CommandSetRevision = descriptorResult.CommandSetRevision;
+                device.DeviceDescriptor.DateOfManufacture = descriptorResult.DateOfManufacture;
+                device.DeviceDescriptor.HWtype = descriptorResult.HWtype;
+                device.DeviceDescriptor.HWsubtype = descriptorResult.HWsubtype;
+                device.DeviceDescriptor.DateOfFWCompilation = descriptorResult.DateOfFWCompilation;
+                device.DeviceDescriptor.SerialNumber = descriptorResult.SerialNumber;
+                device.DeviceDescriptor.FWtype = descriptorResult.FWtype;
             }
-            else if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_CMD_ACCESS_DENIED)
+            else if (descriptorResult.Error == ErrorCode.ERR_CMD_ACCESS_DENIED)
             {
                 try
                 {
@@ -350,30 +351,30 @@ namespace CommunicationLibrary.Communication.Interface
                     // asked exactly once more.
                     if (OnOpeningAccessDenied(target) == ErrorCode.ERR_OK)
                     {
-                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> asyncCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>(129u);
-                        DeviceDescThreadRunResult = asyncCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
-                        if (DeviceDescThreadRunResult.Error == ErrorCode.ERR_OK)
+                        CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive> retryDescriptorCmd = new CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+                        descriptorResult = retryDescriptorCmd.SendSync(target, new DeviceDescriptor_Send(), timeout);
+                        if (descriptorResult.Error == ErrorCode.ERR_OK)
                         {
                             device.DeviceDescriptor = new CompanyDeviceDescriptor();
-                            device.DeviceDescriptor.DeviceDescriptorVersion = DeviceDescThreadRunResult.DeviceDescriptorVersion;
-                            device.DeviceDescriptor.CompanyName = DeviceDescThreadRunResult.CompanyName;
-                            device.DeviceDescriptor.ProductName = DeviceDescThreadRunResult.ProductName;
-                            device.DeviceDescriptor.ProductIDNumber = DeviceDescThreadRunResult.ProductIDNumber;
-                            device.DeviceDescriptor.HWversionNumber = DeviceDescThreadRunResult.HWversionNumber;
-                            device.DeviceDescriptor.FWversionNumber = DeviceDescThreadRunResult.FWversionNumber;
-                            device.DeviceDescriptor.CommunicationProtocolIdentificator = DeviceDescThreadRunResult.CommunicationProtocolIdentificator;
-                            device.DeviceDescriptor.CommandSetRevision = DeviceDescThreadRunResult.CommandSetRevision;
-                            device.DeviceDescriptor.DateOfManufacture = DeviceDescThreadRunResult.DateOfManufacture;
-                            device.DeviceDescriptor.HWtype = DeviceDescThreadRunResult.HWtype;
-                            device.DeviceDescriptor.HWsubtype = DeviceDescThreadRunResult.HWsubtype;
-                            device.DeviceDescriptor.DateOfFWCompilation = DeviceDescThreadRunResult.DateOfFWCompilation;
-                            device.DeviceDescriptor.SerialNumber = DeviceDescThreadRunResult.SerialNumber;
-                            device.DeviceDescriptor.FWtype = DeviceDescThreadRunResult.FWtype;
+                            device.DeviceDescriptor.DeviceDescriptorVersion = descriptorResult.DeviceDescriptorVersion;
+                            device.DeviceDescriptor.CompanyName = descriptorResult.CompanyName;
+                            device.DeviceDescriptor.ProductName = descriptorResult.ProductName;
+                            device.DeviceDescriptor.ProductIDNumber = descriptorResult.ProductIDNumber;
+                            device.DeviceDescriptor.HWversionNumber = descriptorResult.HWversionNumber;
+                            device.DeviceDescriptor.FWversionNumber = descriptorResult.FWversionNumber;
+                            device.DeviceDescriptor.CommunicationProtocolIdentificator = descriptorResult.CommunicationProtocolIdentificator;
+                            device.DeviceDescriptor.CommandSetRevision = descriptorResult.CommandSetRevision;
+                            device.DeviceDescriptor.DateOfManufacture = descriptorResult.DateOfManufacture;
+                            device.DeviceDescriptor.HWtype = descriptorResult.HWtype;
+                            device.DeviceDescriptor.HWsubtype = descriptorResult.HWsubtype;
+                            device.DeviceDescriptor.DateOfFWCompilation = descriptorResult.DateOfFWCompilation;
+                            device.DeviceDescriptor.SerialNumber = descriptorResult.SerialNumber;
+                            device.DeviceDescriptor.FWtype = descriptorResult.FWtype;
                         }
                         else
                         {
                             this.ActuallyConnectedDevice = null;
-                            return DeviceDescThreadRunResult.Error;
+                            return descriptorResult.Error;
                         }
                     }
                     else
@@ -381,7 +382,7 @@ namespace CommunicationLibrary.Communication.Interface
                         this.ActuallyConnectedDevice = null;
                         // Returns the earlier access-denied code, since no second request was
                         // made.
-                        return DeviceDescThreadRunResult.Error;
+                        return descriptorResult.Error;
                     }
                 }
                 catch
@@ -394,7 +395,7 @@ namespace CommunicationLibrary.Communication.Interface
             else
             {
                 this.ActuallyConnectedDevice = null;
-                return DeviceDescThreadRunResult.Error;
+                return descriptorResult.Error;
             }
 
             return ErrorCode.ERR_OK;
@@ -484,8 +485,8 @@ namespace CommunicationLibrary.Communication.Interface
                         int timeout = 500;
                         // Command number 673 asks the device for its targets; a failure is ignored
                         // and only the main target is returned.
-                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> asyncdevice = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>(673u);
-                        GetTargets_Receive getTargetResult = asyncdevice.SendSync(target_v3main, new GetTargets_Send(), timeout);
+                        CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> getTargetsCmd = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
+                        GetTargets_Receive getTargetResult = getTargetsCmd.SendSync(target_v3main, new GetTargets_Send(), timeout);
                         if (getTargetResult.Error == ErrorCode.ERR_OK)
                         {
                             foreach (TargetData targetData in getTargetResult.Target)

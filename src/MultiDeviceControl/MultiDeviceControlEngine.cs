@@ -334,9 +334,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
 
         public List<DeviceBase> GetConnectedDevices()
         {
-            List<DeviceBase> ConnectedDevices = aPIpacketInterface_Pool.GetConnectedDevices();
-
-            return ConnectedDevices;
+            return aPIpacketInterface_Pool.GetConnectedDevices();
         }
 
         public List<DeviceBase> GetAllDevices()
@@ -591,7 +589,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                     //open them
                     List<DeviceBase> devicesToOpen = new List<DeviceBase>();
                     List<DeviceBase> devicesToUse;
-                    List<Communication.General.Target.CommTarget> avaialbeTargets;
+                    List<Communication.General.Target.CommTarget> availableTargets;
 
                     lock (this.DeviceListLocker)
                     {
@@ -626,22 +624,22 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                     List<ErrorDeviceResult> deviceOpenResult = aPIpacketInterface_Pool.Open(devicesToOpen);
                     //теперь те, которые получилось открыть
                     devicesToUse = new List<DeviceBase>();
-                    foreach (ErrorDeviceResult err in deviceOpenResult)
+                    foreach (ErrorDeviceResult result in deviceOpenResult)
                     {
-                        if (err.error == ErrorCode.ERR_OK)
+                        if (result.error == ErrorCode.ERR_OK)
                         {
                             // Only devices that opened with ERR_OK get their targets queried and
                             // receive a connect request.
-                            devicesToUse.Add(err.device);
+                            devicesToUse.Add(result.device);
                         }
-                        else if (err.error == ErrorCode.ErrOpened)
+                        else if (result.error == ErrorCode.ErrOpened)
                         {
                             //закриваємо і пробуємо знов 
-                            this.aPIpacketInterface_Pool.Close(err.device);
+                            this.aPIpacketInterface_Pool.Close(result.device);
                         }
                     }
                     //получаем для них все таргеты
-                    avaialbeTargets = aPIpacketInterface_Pool.GetTargets(devicesToUse);
+                    availableTargets = aPIpacketInterface_Pool.GetTargets(devicesToUse);
 
                     //Проставляем все найденные родные таргеты
                     lock (this.DeviceListLocker)
@@ -654,7 +652,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                             Communication.General.Target.CommTarget foundTarget = null;
                             List<Communication.General.Target.CommTarget> foundOtherTargets = new List<Communication.General.Target.CommTarget>();
 
-                            foreach (Communication.General.Target.CommTarget target in avaialbeTargets)
+                            foreach (Communication.General.Target.CommTarget target in availableTargets)
                             {
                                 //если устройство нашлось, сохраняем все найденные таргеты, кроме системного, как "другие таргеты"
                                 if (target.Device.Equals(Devices[i].device) == true)
@@ -694,7 +692,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                         }
                     }
 
-                    foreach (Communication.General.Target.CommTarget target in avaialbeTargets)
+                    foreach (Communication.General.Target.CommTarget target in availableTargets)
                     {
                         //Если мы нашли системный таргет
                         if ((target.TargetNumber == 0) && (target.TargetType == Communication.General.Target.TargetType_t.main))
