@@ -23,7 +23,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
         /// <summary>
         /// Deskriptor pro zařízení s rozhraním LibUSB
         /// </summary>
-        private MonoUsbDeviceHandle _myLibUsbDeviceInfo;
+        private MonoUsbDeviceHandle _deviceHandle;
 
         /// <summary>
         /// Bulk endpoint IN zařízení.
@@ -190,14 +190,14 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
             }
 
             List<String> listPipeName = new List<String>(monoUsbProfileList.Count);
-            foreach (var kusB in monoUsbProfileList)
+            foreach (var profile in monoUsbProfileList)
             {
                 // The descriptor IDs are signed shorts, so the unsigned arguments are cast before
                 // comparing. Values above 0x7FFF still match because the cast keeps the bit
                 // pattern.
-                if ((kusB.DeviceDescriptor.VendorID == (short)usbVid) && (kusB.DeviceDescriptor.ProductID == (short)usbPid))
+                if ((profile.DeviceDescriptor.VendorID == (short)usbVid) && (profile.DeviceDescriptor.ProductID == (short)usbPid))
                 {
-                    listPipeName.Add(kusB.MakeDevicePath());
+                    listPipeName.Add(profile.MakeDevicePath());
                 }
             }
 
@@ -231,22 +231,22 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
             {
                 // A handle from an earlier open is closed and invalidated before it is
                 // overwritten, so reopening does not keep the old device handle.
-                if (_myLibUsbDeviceInfo?.IsInvalid == false)
+                if (_deviceHandle?.IsInvalid == false)
                 {
-                    if (_myLibUsbDeviceInfo?.IsClosed == false)
+                    if (_deviceHandle?.IsClosed == false)
                     {
-                        _myLibUsbDeviceInfo?.Close();
+                        _deviceHandle?.Close();
                     }
 
-                    _myLibUsbDeviceInfo?.SetHandleAsInvalid();
+                    _deviceHandle?.SetHandleAsInvalid();
                 }
-                _myLibUsbDeviceInfo = device.OpenDeviceHandle();
-                if (_myLibUsbDeviceInfo.IsInvalid)
+                _deviceHandle = device.OpenDeviceHandle();
+                if (_deviceHandle.IsInvalid)
                 {
                     monoUsbProfileList.Close();
                     return false;
                 }
-                if (_myLibUsbDeviceInfo?.IsInvalid ?? true)
+                if (_deviceHandle?.IsInvalid ?? true)
                 {
                     break;
                 }
@@ -290,7 +290,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
                 {
                     return true;
                 }
-                _myLibUsbDeviceInfo.Close();
+                _deviceHandle.Close();
 
                 return false;
             }
@@ -312,14 +312,14 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
                 throw new ArgumentOutOfRangeException(nameof(lenght));
             }
 
-            Int32 result = MonoUsbApi.BulkTransfer(_myLibUsbDeviceInfo, _bulkOutEndpointAddress, dataBuffer, lenght, out Int32 br,
+            Int32 result = MonoUsbApi.BulkTransfer(_deviceHandle, _bulkOutEndpointAddress, dataBuffer, lenght, out Int32 bytesActuallyTransferred,
                 (Int32)_pipeTimeout);
             // The transferred count is reported even when the transfer failed or timed out, so a
             // caller may see a partial write.
-            bytesWritten = (UInt32)br;
+            bytesWritten = (UInt32)bytesActuallyTransferred;
             // Success requires both a zero status and the full length written; a short write
             // counts as failure.
-            success = (result == 0) && (br == lenght);
+            success = (result == 0) && (bytesActuallyTransferred == lenght);
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
             {
                 throw new ArgumentOutOfRangeException(nameof(lenght));
             }
-            Int32 result = MonoUsbApi.BulkTransfer(_myLibUsbDeviceInfo, _bulkInEndpointAddress, dataBuffer, lenght, out Int32 bytesActuallyTransferred,
+            Int32 result = MonoUsbApi.BulkTransfer(_deviceHandle, _bulkInEndpointAddress, dataBuffer, lenght, out Int32 bytesActuallyTransferred,
                 (Int32)_pipeTimeout);
 
             bytesRead = (UInt32)bytesActuallyTransferred;
@@ -349,7 +349,7 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel.LibUSB
         /// </summary>
         internal void CloseLibUsbDeviceHandle()
         {
-            _myLibUsbDeviceInfo.Close();
+            _deviceHandle.Close();
         }
     }
 }
