@@ -361,12 +361,12 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 				// Transfers use 64-byte buffers, so an outgoing data frame is one type byte plus
 				// up to 63 payload bytes.
 				const int bufferInSize = 64;
-				var dataToRead = new byte[64];
-				uint readedData = 0;
+				var dataToRead = new byte[bufferInSize];
+				uint bytesRead = 0;
 				const int bufferOutSize = 64;
-				var dataToSend = new byte[64];
-				uint sendedData = 0;
-				var jaltetecBuffer = new byte[64];
+				var dataToSend = new byte[bufferOutSize];
+				uint bytesSent = 0;
+				var jaltetecBuffer = new byte[bufferOutSize];
 				uint jaltetecBufferSize = 0;
 				const byte transTypeRead = 0x81; // Transfer type of the read request.
 				const byte transTypeWrite = 0x01; // Transfer type of the data write.
@@ -386,11 +386,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 					dataToSend[0] = transTypeRead;
 					if (OsUtil.IsRunningOnMono)
 					{
-						_libUsBdev.LibUsbSendDataViaBulkTransfer(1, dataToSend, out sendedData, out success);
+						_libUsBdev.LibUsbSendDataViaBulkTransfer(1, dataToSend, out bytesSent, out success);
 					}
 					else
 					{
-						_myWinUsbCommunications.SendDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, 1, dataToSend, ref sendedData, out success);
+						_myWinUsbCommunications.SendDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, 1, dataToSend, ref bytesSent, out success);
 					}
 					if (!success)
 					{
@@ -404,11 +404,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 					}
 					if (OsUtil.IsRunningOnMono)
 					{
-						_libUsBdev.LibUsbReceiveDataViaBulkTransfer(bufferInSize, ref dataToRead, out readedData, out success);
+						_libUsBdev.LibUsbReceiveDataViaBulkTransfer(bufferInSize, ref dataToRead, out bytesRead, out success);
 					}
 					else
 					{
-						_myWinUsbCommunications.ReceiveDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, bufferInSize, ref dataToRead, ref readedData, out success);
+						_myWinUsbCommunications.ReceiveDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, bufferInSize, ref dataToRead, ref bytesRead, out success);
 					}
 					if (!success)
 					{
@@ -418,8 +418,8 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 							break;
 						}
 					}
-					// readedData can be 0 when the device has nothing to report.
-					for (var i = 0; i < readedData; i++)
+					// bytesRead can be 0 when the device has nothing to report.
+					for (var i = 0; i < bytesRead; i++)
 					{
 						_receivingFifo.Write(dataToRead[i]); // Write data read from device to FIFO buffer.
 					}
@@ -446,11 +446,11 @@ namespace CommunicationLibrary.Communication.Interface.USB.LowLevel
 							}
 							if (OsUtil.IsRunningOnMono)
 							{
-								_libUsBdev.LibUsbSendDataViaBulkTransfer((int)jaltetecBufferSize, jaltetecBuffer, out sendedData, out success);
+								_libUsBdev.LibUsbSendDataViaBulkTransfer((int)jaltetecBufferSize, jaltetecBuffer, out bytesSent, out success);
 							}
 							else
 							{
-								_myWinUsbCommunications.SendDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, jaltetecBufferSize, jaltetecBuffer, ref sendedData, out success);
+								_myWinUsbCommunications.SendDataViaBulkTransfer(_winUsbHandle, _myDeviceInfo, jaltetecBufferSize, jaltetecBuffer, ref bytesSent, out success);
 							}
 							if (!success)
 							{
