@@ -261,20 +261,20 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                     }
 
                     // Try to look for DeviceID - COM port pair
-                    foreach (var associatedKeyNames in bthEnum.GetSubKeyNames())
+                    foreach (var bthEnumKeyName in bthEnum.GetSubKeyNames())
                     {
                         // Key contains device instance identifiers
-                        if (associatedKeyNames.StartsWith("{", StringComparison.Ordinal))
+                        if (bthEnumKeyName.StartsWith("{", StringComparison.Ordinal))
                         {
 
-                            var associatedKeys = bthEnum.OpenSubKey(associatedKeyNames);
-                            if (associatedKeys != null)
+                            var bthEnumKey = bthEnum.OpenSubKey(bthEnumKeyName);
+                            if (bthEnumKey != null)
                             {
-                                foreach (var associatedKeyName in associatedKeys.GetSubKeyNames())
+                                foreach (var associatedKeyName in bthEnumKey.GetSubKeyNames())
                                 {
                                     try
                                     {
-                                        var associatedKey = associatedKeys.OpenSubKey(associatedKeyName);
+                                        var associatedKey = bthEnumKey.OpenSubKey(associatedKeyName);
                                         var deviceParameters = associatedKey?.OpenSubKey("Device Parameters");
                                         if (deviceParameters == null) continue;
 
@@ -314,7 +314,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                             // Key contains device names
                             try
                             {
-                                var keyItem = bthEnum.OpenSubKey(associatedKeyNames);
+                                var keyItem = bthEnum.OpenSubKey(bthEnumKeyName);
                                 // Only the first subkey is read; a key with no subkeys throws and
                                 // is skipped.
                                 var deviceSubKeyItem = keyItem?.OpenSubKey(keyItem.GetSubKeyNames()[0]);
@@ -323,7 +323,7 @@ namespace CommunicationLibrary.Communication.Interface.Bluetooth
                                 var name = deviceSubKeyItem.GetValue("FriendlyName").ToString();
                                 // The address is the key name after the first '_', upper-cased to
                                 // match the keys of the port table.
-                                var address = associatedKeyNames.Remove(0, associatedKeyNames.IndexOf('_') + 1);
+                                var address = bthEnumKeyName.Remove(0, bthEnumKeyName.IndexOf('_') + 1);
                                 addressNamesPair.Add(address.ToUpperInvariant(), name);
 
                             }
