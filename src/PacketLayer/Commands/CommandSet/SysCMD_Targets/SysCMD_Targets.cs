@@ -77,7 +77,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void GetTargets(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<GetTargets_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // 0x02A1 is the target list command code. The sync wrapper must use the same value.
-            CommandGeneric_AsyncSend<GetTargets_Send, GetTargets_Receive> tmpCmd = new CommandGeneric_AsyncSend<GetTargets_Send, GetTargets_Receive>(0x02A1);
+            CommandGeneric_AsyncSend<GetTargets_Send, GetTargets_Receive> tmpCmd = new CommandGeneric_AsyncSend<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
             CommandGeneric_AsyncReceive<GetTargets_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, new GetTargets_Send(), timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -89,7 +89,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
     {
         public GetTargets_Receive GetTargets(CommTarget commTarget, int timeout)
         {
-            CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> tmpCmd = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>(0x02A1);
+            CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive> tmpCmd = new CommandGeneric_Sync<GetTargets_Send, GetTargets_Receive>((uint)CommandCodes.SysCMDtargets.GetTargets);
             return tmpCmd.SendSync(commTarget, new GetTargets_Send(), timeout);
         }
     }
