@@ -15,23 +15,23 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.UID
         {
             // The command code picks the device operation; the generic arguments set the payload
             // coding and decoding.
-            var _ = new CommandGeneric_AsyncSend<HW_UID_read_Send, HW_UID_read_Receive>((uint)CommandCodes.UID.HW_UID_read);
-            var _recived = _.SendAsync(commTarget, new HW_UID_read_Send(), timeout, OnReceived);
-            AddAsyncPacketToPool(_recived);
+            var generator = new CommandGeneric_AsyncSend<HW_UID_read_Send, HW_UID_read_Receive>((uint)CommandCodes.UID.HW_UID_read);
+            var receiver = generator.SendAsync(commTarget, new HW_UID_read_Send(), timeout, OnReceived);
+            AddAsyncPacketToPool(receiver);
         }
 
         public void UID_flash_read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<UID_flash_read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            var _ = new CommandGeneric_AsyncSend<UID_flash_read_Send, UID_flash_read_Receive>((uint)CommandCodes.UID.UID_flash_read);
-            var _recived = _.SendAsync(commTarget, new UID_flash_read_Send(), timeout, OnReceived);
-            AddAsyncPacketToPool(_recived);
+            var generator = new CommandGeneric_AsyncSend<UID_flash_read_Send, UID_flash_read_Receive>((uint)CommandCodes.UID.UID_flash_read);
+            var receiver = generator.SendAsync(commTarget, new UID_flash_read_Send(), timeout, OnReceived);
+            AddAsyncPacketToPool(receiver);
         }
 
         public void UID_flash_write(CommTarget commTarget, UID_flash_write_Send param, int timeout, CommandGeneric_AsyncReceive<UID_flash_write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            var _ = new CommandGeneric_AsyncSend<UID_flash_write_Send, UID_flash_write_Receive>((uint)CommandCodes.UID.UID_flash_write);
-            var _recived = _.SendAsync(commTarget, param, timeout, OnReceived);
-            AddAsyncPacketToPool(_recived);
+            var generator = new CommandGeneric_AsyncSend<UID_flash_write_Send, UID_flash_write_Receive>((uint)CommandCodes.UID.UID_flash_write);
+            var receiver = generator.SendAsync(commTarget, param, timeout, OnReceived);
+            AddAsyncPacketToPool(receiver);
         }
     }
 }
