@@ -73,9 +73,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.PacketStream
 
             while (dataIndex < codedData.Count)
             {
-                // 0xDB, 0xDC and 192 here are the CodingRule and PacketBorderMark values written
-                // out.
-                if (codedData[dataIndex] == 0xDB)
+                if (codedData[dataIndex] == CommunicationSettings.CodingRule1.Byte1)
                 {
                     // A trailing DB with nothing after it is kept as is, and decoding ends.
                     if (dataIndex + 1 >= codedData.Count)
@@ -84,14 +82,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.PacketStream
                         return decodedData;
                     }
 
-                    if (codedData[dataIndex + 1] == 0xDC)
+                    if (codedData[dataIndex + 1] == CommunicationSettings.CodingRule1.Byte2)
                     {
-                        decodedData.Add(192);
+                        decodedData.Add(CommunicationSettings.PacketBorderMark);
                         dataIndex = dataIndex + 2;
                     }
-                    else if (codedData[dataIndex + 1] == 0xDD)
+                    else if (codedData[dataIndex + 1] == CommunicationSettings.CodingRule2.Byte2)
                     {
-                        decodedData.Add(0xDB);
+                        decodedData.Add(CommunicationSettings.CodingRule1.Byte1);
                         dataIndex = dataIndex + 2;
                     }
                     else
