@@ -87,7 +87,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.PacketStream
 
                 switch (_inputData[0])
                 {
-                    case 0x01:
+                    case (byte)ProtocolType.protocol_v1:
                         // The minimum length is the header size for that protocol. Shorter frames
                         // raise an error rather than throwing on indexing.
                         if (_inputData.Count < 5)
@@ -111,7 +111,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.PacketStream
                         OnPacketReceived?.Invoke(_packet1);
                         break;
 
-                    case 0x02:
+                    case (byte)ProtocolType.protocol_v2:
                         if (_inputData.Count < 8)
                         {
                             OnPacketReceivingError?.Invoke();
@@ -138,7 +138,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.PacketStream
                         OnPacketReceived?.Invoke(_packet2);
                         break;
 
-                    case 0x03:
+                    case (byte)ProtocolType.protocol_v3:
                         if (_inputData.Count < 9)
                         {
                             OnPacketReceivingError?.Invoke();
