@@ -32,7 +32,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.FSI
 		{
 			try
 			{
-				int totalDevices = (int)data[0];
+				int totalDevices = data[0];
 
 				for (int i=0;i < totalDevices;i++)
 				{
