@@ -20,7 +20,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         /// </summary>
         public void IntegrationTime_Read(CommTarget commTarget, IntegrationTime_Read_Send param, int timeout, CommandGeneric_AsyncReceive<IntegrationTime_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<IntegrationTime_Read_Send, IntegrationTime_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<IntegrationTime_Read_Send, IntegrationTime_Read_Receive>(0x01A1);
+            CommandGeneric_AsyncSend<IntegrationTime_Read_Send, IntegrationTime_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<IntegrationTime_Read_Send, IntegrationTime_Read_Receive>((uint)CommandCodes.Spectrometer.IntegrationTimeRead);
             CommandGeneric_AsyncReceive<IntegrationTime_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -29,7 +29,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         /// </summary>
         public void IntegrationTime_Write(CommTarget commTarget, IntegrationTime_Write_Send param, int timeout, CommandGeneric_AsyncReceive<IntegrationTime_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<IntegrationTime_Write_Send, IntegrationTime_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<IntegrationTime_Write_Send, IntegrationTime_Write_Receive>(0x0121);
+            CommandGeneric_AsyncSend<IntegrationTime_Write_Send, IntegrationTime_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<IntegrationTime_Write_Send, IntegrationTime_Write_Receive>((uint)CommandCodes.Spectrometer.IntegrationTimeWrite);
             CommandGeneric_AsyncReceive<IntegrationTime_Write_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -38,13 +38,13 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         /// </summary>
         public void Smooth_Read(CommTarget commTarget, Smooth_Read_Send param, int timeout, CommandGeneric_AsyncReceive<Smooth_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Smooth_Read_Send, Smooth_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<Smooth_Read_Send, Smooth_Read_Receive>(0x01A2);
+            CommandGeneric_AsyncSend<Smooth_Read_Send, Smooth_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<Smooth_Read_Send, Smooth_Read_Receive>((uint)CommandCodes.Spectrometer.SmoothRead);
             CommandGeneric_AsyncReceive<Smooth_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
         public void Smooth_Write(CommTarget commTarget, Smooth_Write_Send param, int timeout, CommandGeneric_AsyncReceive<Smooth_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<Smooth_Write_Send, Smooth_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<Smooth_Write_Send, Smooth_Write_Receive>(0x0122);
+            CommandGeneric_AsyncSend<Smooth_Write_Send, Smooth_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<Smooth_Write_Send, Smooth_Write_Receive>((uint)CommandCodes.Spectrometer.SmoothWrite);
             CommandGeneric_AsyncReceive<Smooth_Write_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -54,7 +54,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         public void SpectralSensorCount_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<SpectralSensorCount_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Uses command code 0x01A0.
-            CommandGeneric_AsyncSend<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive>(0x01A0);
+            CommandGeneric_AsyncSend<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorCountRead);
             CommandGeneric_AsyncReceive<SpectralSensorCount_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, new SpectralSensorCount_Read_Send(), timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -63,13 +63,13 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         /// </summary>
         public void SpectralSensorGain_Read(CommTarget commTarget, SpectralSensorGain_Read_Send param, int timeout, CommandGeneric_AsyncReceive<SpectralSensorGain_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive>(0x01A3);
+            CommandGeneric_AsyncSend<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorGainRead);
             CommandGeneric_AsyncReceive<SpectralSensorGain_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
         public void SpectralSensorGain_Write(CommTarget commTarget, SpectralSensorGain_Write_Send param, int timeout, CommandGeneric_AsyncReceive<SpectralSensorGain_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive>(0x0123);
+            CommandGeneric_AsyncSend<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorGainWrite);
             CommandGeneric_AsyncReceive<SpectralSensorGain_Write_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -78,13 +78,13 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         /// </summary>
         public void SpectralSensorOffset_Read(CommTarget commTarget, SpectralSensorOffset_Read_Send param, int timeout, CommandGeneric_AsyncReceive<SpectralSensorOffset_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive>(0x01A4);
+            CommandGeneric_AsyncSend<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorOffsetRead);
             CommandGeneric_AsyncReceive<SpectralSensorOffset_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
         public void SpectralSensorOffset_Write(CommTarget commTarget, SpectralSensorOffset_Write_Send param, int timeout, CommandGeneric_AsyncReceive<SpectralSensorOffset_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            CommandGeneric_AsyncSend<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive>(0x0124);
+            CommandGeneric_AsyncSend<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorOffsetWrite);
             CommandGeneric_AsyncReceive<SpectralSensorOffset_Write_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }
@@ -96,7 +96,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
         {
             // The pending packet goes into the pool like every other command, so the callback and
             // the timeout are handled by the base class.
-            CommandGeneric_AsyncSend<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive>(0x01A0);
+            CommandGeneric_AsyncSend<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive> tmpCmd = new CommandGeneric_AsyncSend<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorRead);
             CommandGeneric_AsyncReceive<SpectralSensorRawData_Read_Receive> tmpPacket = tmpCmd.SendAsync(commTarget, param, timeout, OnReceived);
             AddAsyncPacketToPool(tmpPacket);
         }

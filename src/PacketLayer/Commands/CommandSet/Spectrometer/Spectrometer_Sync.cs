@@ -16,7 +16,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
           {
                // Read commands here use codes in the 416 to 420 range, while the matching writes
                // sit exactly 128 lower, for example 417 read and 289 write.
-               var APIcommand = new CommandGeneric_Sync<IntegrationTime_Read_Send, IntegrationTime_Read_Receive>(417);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<IntegrationTime_Read_Send, IntegrationTime_Read_Receive>((uint)CommandCodes.Spectrometer.IntegrationTimeRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -24,7 +24,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public IntegrationTime_Write_Receive IntegrationTime_Write(CommTarget commTarget, IntegrationTime_Write_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<IntegrationTime_Write_Send, IntegrationTime_Write_Receive>(289);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<IntegrationTime_Write_Send, IntegrationTime_Write_Receive>((uint)CommandCodes.Spectrometer.IntegrationTimeWrite);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -32,7 +32,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public Smooth_Read_Receive Smooth_Read(CommTarget commTarget, Smooth_Read_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<Smooth_Read_Send, Smooth_Read_Receive>(418);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<Smooth_Read_Send, Smooth_Read_Receive>((uint)CommandCodes.Spectrometer.SmoothRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -40,7 +40,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public Smooth_Write_Receive Smooth_Write(CommTarget commTarget, Smooth_Write_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<Smooth_Write_Send, Smooth_Write_Receive>(290);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<Smooth_Write_Send, Smooth_Write_Receive>((uint)CommandCodes.Spectrometer.SmoothWrite);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -54,7 +54,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
           {
                // Shares code 416 with SpectralSensorRawData_Read; the two differ only in the
                // request and reply types used to build and parse the packet.
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive>(416);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorCount_Read_Send, SpectralSensorCount_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorCountRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, new SpectralSensorCount_Read_Send(), timeout);
 
@@ -62,7 +62,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public SpectralSensorGain_Read_Receive SpectralSensorGain_Read(CommTarget commTarget, SpectralSensorGain_Read_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive>(419);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorGain_Read_Send, SpectralSensorGain_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorGainRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -70,7 +70,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public SpectralSensorGain_Write_Receive SpectralSensorGain_Write(CommTarget commTarget, SpectralSensorGain_Write_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive>(291);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorGain_Write_Send, SpectralSensorGain_Write_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorGainWrite);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -78,7 +78,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public SpectralSensorOffset_Read_Receive SpectralSensorOffset_Read(CommTarget commTarget, SpectralSensorOffset_Read_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive>(420);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorOffset_Read_Send, SpectralSensorOffset_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorOffsetRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -86,7 +86,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
 
           public SpectralSensorOffset_Write_Receive SpectralSensorOffset_Write(CommTarget commTarget, SpectralSensorOffset_Write_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive>(292);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorOffset_Write_Send, SpectralSensorOffset_Write_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorOffsetWrite);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
@@ -98,7 +98,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
           /// </summary>
           public SpectralSensorRawData_Read_Receive SpectralSensorRawData_Read(CommTarget commTarget, SpectralSensorRawData_Read_Send param, Int32 timeout)
           {
-               var APIcommand = new CommandGeneric_Sync<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive>(416);    // common command code for all devices
+               var APIcommand = new CommandGeneric_Sync<SpectralSensorRawData_Read_Send, SpectralSensorRawData_Read_Receive>((uint)CommandCodes.Spectrometer.SpectralSensorRead);    // common command code for all devices
 
                return APIcommand.SendSync(commTarget, param, timeout);
 
