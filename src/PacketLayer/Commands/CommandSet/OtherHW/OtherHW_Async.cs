@@ -17,7 +17,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void BatteryState_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<BatteryState_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Command code 448 must match the one OtherHW_Sync uses for battery state.
-            var sender = new CommandGeneric_AsyncSend<BatteryState_Read_Send, BatteryState_Read_Receive>(448);
+            var sender = new CommandGeneric_AsyncSend<BatteryState_Read_Send, BatteryState_Read_Receive>((uint)CommandCodes.OtherHW.BatteryState_Read);
 
             var msg = sender.SendAsync(commTarget, new BatteryState_Read_Send(), timeout, OnReceived);  
 
@@ -30,7 +30,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
             // Code 452 is shared with CurrentSensorCount_Read; the two requests differ only in
             // their payload.
-            var sender = new CommandGeneric_AsyncSend<Current_Read_Send, Current_Read_Receive>(452);
+            var sender = new CommandGeneric_AsyncSend<Current_Read_Send, Current_Read_Receive>((uint)CommandCodes.OtherHW.Current_Read);
 
             var msg = sender.SendAsync(commTarget, param, timeout, OnReceived);  
 
@@ -40,7 +40,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void CurrentSensorCount_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<CurrentSensorCount_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Same code as Current_Read; the request payload is the fixed index 254.
-            var sender = new CommandGeneric_AsyncSend<CurrentSensorCount_Read_Send, CurrentSensorCount_Read_Receive>(452);
+            var sender = new CommandGeneric_AsyncSend<CurrentSensorCount_Read_Send, CurrentSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.CurrentSensorCount_Read);
 
             var msg = sender.SendAsync(commTarget, new CurrentSensorCount_Read_Send(), timeout, OnReceived);  
 
@@ -50,7 +50,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void RTC_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<RTC_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // 450 reads the clock and 322 sets it.
-            var sender = new CommandGeneric_AsyncSend<RTC_Read_Send, RTC_Read_Receive>(450);
+            var sender = new CommandGeneric_AsyncSend<RTC_Read_Send, RTC_Read_Receive>((uint)CommandCodes.OtherHW.RTC_Read);
 
             var msg = sender.SendAsync(commTarget, new RTC_Read_Send(), timeout, OnReceived);  
 
@@ -59,7 +59,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
  
         public void RTC_Write(CommTarget commTarget, RTC_Write_Send param, int timeout, CommandGeneric_AsyncReceive<RTC_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            var sender = new CommandGeneric_AsyncSend<RTC_Write_Send, RTC_Write_Receive>(322);
+            var sender = new CommandGeneric_AsyncSend<RTC_Write_Send, RTC_Write_Receive>((uint)CommandCodes.OtherHW.RTC_Write);
 
             var msg = sender.SendAsync(commTarget, param, timeout, OnReceived);  
 
@@ -69,7 +69,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void SoundVolume_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<SoundVolume_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // 451 reads the volume and 323 sets it.
-            var sender = new CommandGeneric_AsyncSend<SoundVolume_Read_Send, SoundVolume_Read_Receive>(451);
+            var sender = new CommandGeneric_AsyncSend<SoundVolume_Read_Send, SoundVolume_Read_Receive>((uint)CommandCodes.OtherHW.SoundVolume_Read);
 
             var msg = sender.SendAsync(commTarget, new SoundVolume_Read_Send(), timeout, OnReceived);  
 
@@ -78,7 +78,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
  
         public void SoundVolume_Write(CommTarget commTarget, SoundVolume_Write_Send param, int timeout, CommandGeneric_AsyncReceive<SoundVolume_Write_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
-            var sender = new CommandGeneric_AsyncSend<SoundVolume_Write_Send, SoundVolume_Write_Receive>(323);
+            var sender = new CommandGeneric_AsyncSend<SoundVolume_Write_Send, SoundVolume_Write_Receive>((uint)CommandCodes.OtherHW.SoundVolume_Write);
 
             var msg = sender.SendAsync(commTarget, param, timeout, OnReceived);  
 
@@ -89,7 +89,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
             // Code 449 is shared with TemperatureSensorCount_Read; here the payload is the
             // caller's sensor index.
-            var sender = new CommandGeneric_AsyncSend<Temperature_Read_Send, Temperature_Read_Receive>(449);
+            var sender = new CommandGeneric_AsyncSend<Temperature_Read_Send, Temperature_Read_Receive>((uint)CommandCodes.OtherHW.Temperature_Read);
 
             var msg = sender.SendAsync(commTarget, param, timeout, OnReceived);  
 
@@ -99,7 +99,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void TemperatureSensorCount_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<TemperatureSensorCount_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Same code as Temperature_Read, sent with the fixed index 254.
-            var sender = new CommandGeneric_AsyncSend<TemperatureSensorCount_Read_Send, TemperatureSensorCount_Read_Receive>(449);
+            var sender = new CommandGeneric_AsyncSend<TemperatureSensorCount_Read_Send, TemperatureSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.TemperatureSensorCount_Read);
 
             var msg = sender.SendAsync(commTarget, new TemperatureSensorCount_Read_Send(), timeout, OnReceived);  
 
@@ -109,7 +109,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void Voltage_Read(CommTarget commTarget, Voltage_Read_Send param, int timeout, CommandGeneric_AsyncReceive<Voltage_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Code 453 is shared with VoltageSensorCount_Read.
-            var sender = new CommandGeneric_AsyncSend<Voltage_Read_Send, Voltage_Read_Receive>(453);
+            var sender = new CommandGeneric_AsyncSend<Voltage_Read_Send, Voltage_Read_Receive>((uint)CommandCodes.OtherHW.Voltage_Read);
 
             var msg = sender.SendAsync(commTarget, param, timeout, OnReceived);  
 
@@ -119,7 +119,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public void VoltageSensorCount_Read(CommTarget commTarget, int timeout, CommandGeneric_AsyncReceive<VoltageSensorCount_Read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // Same code as Voltage_Read, sent with the fixed index 254.
-            var sender = new CommandGeneric_AsyncSend<VoltageSensorCount_Read_Send, VoltageSensorCount_Read_Receive>(453);
+            var sender = new CommandGeneric_AsyncSend<VoltageSensorCount_Read_Send, VoltageSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.VoltageSensorCount_Read);
 
             var msg = sender.SendAsync(commTarget, new VoltageSensorCount_Read_Send(), timeout, OnReceived);  
 

@@ -15,7 +15,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public BatteryState_Read_Receive BatteryState_Read(CommTarget commTarget, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<BatteryState_Read_Send, BatteryState_Read_Receive>(448);
+            var sender = new CommandGeneric_Sync<BatteryState_Read_Send, BatteryState_Read_Receive>((uint)CommandCodes.OtherHW.BatteryState_Read);
 
             return sender.SendSync(commTarget, new BatteryState_Read_Send(), timeout);
         }
@@ -24,7 +24,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
 
             // 452 serves both current reads and the current sensor count.
-            var sender = new CommandGeneric_Sync<Current_Read_Send, Current_Read_Receive>(452);
+            var sender = new CommandGeneric_Sync<Current_Read_Send, Current_Read_Receive>((uint)CommandCodes.OtherHW.Current_Read);
 
             return sender.SendSync(commTarget, param, timeout);
         }
@@ -32,14 +32,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
 
             // Uses the same code as Current_Read; the request payload is 254.
-            var sender = new CommandGeneric_Sync<CurrentSensorCount_Read_Send, CurrentSensorCount_Read_Receive>(452);
+            var sender = new CommandGeneric_Sync<CurrentSensorCount_Read_Send, CurrentSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.CurrentSensorCount_Read);
 
             return sender.SendSync(commTarget, new CurrentSensorCount_Read_Send(), timeout);
         }
         public RTC_Read_Receive RTC_Read(CommTarget commTarget, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<RTC_Read_Send, RTC_Read_Receive>(450);
+            var sender = new CommandGeneric_Sync<RTC_Read_Send, RTC_Read_Receive>((uint)CommandCodes.OtherHW.RTC_Read);
 
             return sender.SendSync(commTarget, new RTC_Read_Send(), timeout);
         }
@@ -47,7 +47,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public RTC_Write_Receive RTC_Write(CommTarget commTarget, RTC_Write_Send param, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<RTC_Write_Send, RTC_Write_Receive>(322);
+            var sender = new CommandGeneric_Sync<RTC_Write_Send, RTC_Write_Receive>((uint)CommandCodes.OtherHW.RTC_Write);
 
             return sender.SendSync(commTarget, param, timeout);
         }
@@ -55,7 +55,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public SoundVolume_Read_Receive SoundVolume_Read(CommTarget commTarget, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<SoundVolume_Read_Send, SoundVolume_Read_Receive>(451);
+            var sender = new CommandGeneric_Sync<SoundVolume_Read_Send, SoundVolume_Read_Receive>((uint)CommandCodes.OtherHW.SoundVolume_Read);
 
             return sender.SendSync(commTarget, new SoundVolume_Read_Send(), timeout);
         }
@@ -63,7 +63,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         public SoundVolume_Write_Receive SoundVolume_Write(CommTarget commTarget, SoundVolume_Write_Send param, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<SoundVolume_Write_Send, SoundVolume_Write_Receive>(323);
+            var sender = new CommandGeneric_Sync<SoundVolume_Write_Send, SoundVolume_Write_Receive>((uint)CommandCodes.OtherHW.SoundVolume_Write);
 
             return sender.SendSync(commTarget, param, timeout);
         }
@@ -72,14 +72,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
 
             // 449 serves both the temperature read and the temperature sensor count.
-            var sender = new CommandGeneric_Sync<Temperature_Read_Send, Temperature_Read_Receive>(449);
+            var sender = new CommandGeneric_Sync<Temperature_Read_Send, Temperature_Read_Receive>((uint)CommandCodes.OtherHW.Temperature_Read);
 
             return sender.SendSync(commTarget, param, timeout);
         }
         public TemperatureSensorCount_Read_Receive TemperatureSensorCount_Read(CommTarget commTarget, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<TemperatureSensorCount_Read_Send, TemperatureSensorCount_Read_Receive>(449);
+            var sender = new CommandGeneric_Sync<TemperatureSensorCount_Read_Send, TemperatureSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.TemperatureSensorCount_Read);
 
             return sender.SendSync(commTarget, new TemperatureSensorCount_Read_Send(), timeout);
         }
@@ -88,14 +88,14 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         {
 
             // 453 serves both the voltage read and the voltage sensor count.
-            var sender = new CommandGeneric_Sync<Voltage_Read_Send, Voltage_Read_Receive>(453);
+            var sender = new CommandGeneric_Sync<Voltage_Read_Send, Voltage_Read_Receive>((uint)CommandCodes.OtherHW.Voltage_Read);
 
             return sender.SendSync(commTarget, param, timeout);
         }
         public VoltageSensorCount_Read_Receive VoltageSensorCount_Read(CommTarget commTarget, int timeout)
         {
 
-            var sender = new CommandGeneric_Sync<VoltageSensorCount_Read_Send, VoltageSensorCount_Read_Receive>(453);
+            var sender = new CommandGeneric_Sync<VoltageSensorCount_Read_Send, VoltageSensorCount_Read_Receive>((uint)CommandCodes.OtherHW.VoltageSensorCount_Read);
 
             return sender.SendSync(commTarget, new VoltageSensorCount_Read_Send(), timeout);
         }
