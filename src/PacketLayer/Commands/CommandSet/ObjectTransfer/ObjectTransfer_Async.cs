@@ -20,7 +20,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <param name="OnReceived">The on received.</param>
 		public void CsharpBinaryObjectTransfer(General.Target.CommTarget commTarget, CsharpBinaryObjectTransfer_Send param, int timeout, CommandGeneric_AsyncReceive<CsharpBinaryObjectTransfer_Receive>.DlgOnAsyncDataReceived OnReceived)
 		{
-			CommandGeneric_AsyncSend<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive > Request = new CommandGeneric_AsyncSend<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive>(560);
+			CommandGeneric_AsyncSend<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive > Request = new CommandGeneric_AsyncSend<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.CsharpBinaryObjectTransfer);
 			CommandGeneric_AsyncReceive<CsharpBinaryObjectTransfer_Receive> ReceivedMessage = Request.SendAsync(commTarget, param, timeout, OnReceived);
 			AddAsyncPacketToPool(ReceivedMessage);
 		}
@@ -33,7 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <param name="OnReceived">The on received.</param>
 		public void JsonObjectTransfer(General.Target.CommTarget commTarget, JsonObjectTransfer_Send param, int timeout, CommandGeneric_AsyncReceive<JsonObjectTransfer_Receive>.DlgOnAsyncDataReceived OnReceived)
 		{
-			CommandGeneric_AsyncSend<JsonObjectTransfer_Send, JsonObjectTransfer_Receive > Request = new CommandGeneric_AsyncSend<JsonObjectTransfer_Send, JsonObjectTransfer_Receive>(561);
+			CommandGeneric_AsyncSend<JsonObjectTransfer_Send, JsonObjectTransfer_Receive > Request = new CommandGeneric_AsyncSend<JsonObjectTransfer_Send, JsonObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
 			CommandGeneric_AsyncReceive<JsonObjectTransfer_Receive> ReceivedMessage = Request.SendAsync(commTarget, param, timeout, OnReceived);
 			AddAsyncPacketToPool(ReceivedMessage);
 		}
@@ -46,7 +46,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <param name="OnReceived">The on received.</param>
 		public void JsonObjectTransfer<S, R>(General.Target.CommTarget commTarget, JsonObjectTransfer_Send<S> param, int timeout, CommandGeneric_AsyncReceive<JsonObjectTransfer_Receive<R>>.DlgOnAsyncDataReceived OnReceived)
 		{
-			CommandGeneric_AsyncSend<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R> > Request = new CommandGeneric_AsyncSend<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>>(561);
+			CommandGeneric_AsyncSend<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R> > Request = new CommandGeneric_AsyncSend<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
 			CommandGeneric_AsyncReceive<JsonObjectTransfer_Receive<R>> ReceivedMessage = Request.SendAsync(commTarget, param, timeout, OnReceived);
 			AddAsyncPacketToPool(ReceivedMessage);
 		}

@@ -20,7 +20,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <returns>CsharpBinaryObjectTransfer_Receive.</returns>
 		public CsharpBinaryObjectTransfer_Receive CsharpBinaryObjectTransfer(CommTarget commTarget, CsharpBinaryObjectTransfer_Send param, int timeout)
 		{
-			CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive> Request = new CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive>(560);
+			CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive> Request = new CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.CsharpBinaryObjectTransfer);
 			CsharpBinaryObjectTransfer_Receive ReceivedMessage = Request.SendSync(commTarget, param, timeout);
 			return ReceivedMessage;
 		}
@@ -33,7 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <returns>JsonObjectTransfer_Receive.</returns>
 		public JsonObjectTransfer_Receive JsonObjectTransfer(CommTarget commTarget, JsonObjectTransfer_Send param, int timeout)
 		{
-			CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive>(561);
+			CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
 			JsonObjectTransfer_Receive ReceivedMessage = Request.SendSync(commTarget, param, timeout);
 			return ReceivedMessage;
 		}
@@ -46,7 +46,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		/// <returns>JsonObjectTransfer_Receive.</returns>
 		public JsonObjectTransfer_Receive<R> JsonObjectTransfer<S, R>(CommTarget commTarget, JsonObjectTransfer_Send<S> param, int timeout)
 		{
-			CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>>(561);
+			CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
 			JsonObjectTransfer_Receive<R> ReceivedMessage = Request.SendSync(commTarget, param, timeout);
 			return ReceivedMessage;
 		}
