@@ -28,8 +28,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 
 				ObjectSerializer oSr = new ObjectSerializer();
 
-				Byte[] arrBytes = oSr.SerializeToStream(ObjectToSend).ToArray();
-				temp.AddRange(arrBytes);
+				temp.AddRange(oSr.SerializeToStream(ObjectToSend).ToArray());
 				return temp;
 			}
 			catch (Exception)
@@ -67,10 +66,10 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 
 				ObjectSerializer oSr = new ObjectSerializer();
 
-				MemoryStream stream1 = new MemoryStream();
-				stream1.Write(data.GetRange(4, data.Count - 4).ToArray(), 0, data.Count - 4);
+				MemoryStream stream = new MemoryStream();
+				stream.Write(data.GetRange(4, data.Count - 4).ToArray(), 0, data.Count - 4);
 
-				ReceivedObject = oSr.DeserializeFromStream(stream1);
+				ReceivedObject = oSr.DeserializeFromStream(stream);
 
 				Error = ErrorCode.ERR_OK;
 			}

@@ -21,8 +21,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		public CsharpBinaryObjectTransfer_Receive CsharpBinaryObjectTransfer(CommTarget commTarget, CsharpBinaryObjectTransfer_Send param, int timeout)
 		{
 			CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive> Request = new CommandGeneric_Sync<CsharpBinaryObjectTransfer_Send, CsharpBinaryObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.CsharpBinaryObjectTransfer);
-			CsharpBinaryObjectTransfer_Receive ReceivedMessage = Request.SendSync(commTarget, param, timeout);
-			return ReceivedMessage;
+			return Request.SendSync(commTarget, param, timeout);
 		}
 
 
@@ -34,8 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		public JsonObjectTransfer_Receive JsonObjectTransfer(CommTarget commTarget, JsonObjectTransfer_Send param, int timeout)
 		{
 			CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send, JsonObjectTransfer_Receive>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
-			JsonObjectTransfer_Receive ReceivedMessage = Request.SendSync(commTarget, param, timeout);
-			return ReceivedMessage;
+			return Request.SendSync(commTarget, param, timeout);
 		}
 
 
@@ -47,8 +45,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Obj
 		public JsonObjectTransfer_Receive<R> JsonObjectTransfer<S, R>(CommTarget commTarget, JsonObjectTransfer_Send<S> param, int timeout)
 		{
 			CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>> Request = new CommandGeneric_Sync<JsonObjectTransfer_Send<S>, JsonObjectTransfer_Receive<R>>((uint)CommandCodes.ObjectTransfer.JsonObjectTransfer);
-			JsonObjectTransfer_Receive<R> ReceivedMessage = Request.SendSync(commTarget, param, timeout);
-			return ReceivedMessage;
+			return Request.SendSync(commTarget, param, timeout);
 		}
 	}
 }

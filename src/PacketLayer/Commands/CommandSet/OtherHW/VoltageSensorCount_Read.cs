@@ -23,7 +23,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
         /// <summary>
         /// This value must equal the 254 checked in the receive decoder.
         /// </summary>
-        byte SensorIndex = (byte)254;
+        byte SensorIndex = 254;
     }
     public class VoltageSensorCount_Read_Receive : ReceiveDataInterface
     {
@@ -41,7 +41,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Oth
 
                 // A reply whose first byte is not 254 is rejected, even though SensorCount has
                 // already been overwritten.
-                if (SensorIndex != (byte)254)
+                if (SensorIndex != 254)
                 {
                     Error = ErrorCode.ErrParsingError;
                 }

@@ -33,8 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Spe
                 // the samples already added.
                 for (int i = 2; i < data.Count; i += 2)
                 {
-                    ushort tmp = GetVariable.GetUint16(data, i);
-                    RawData.Add(tmp);
+                    RawData.Add(GetVariable.GetUint16(data, i));
                 }
                 Error = ErrorCode.ERR_OK;
             }
