@@ -4,6 +4,7 @@ using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.Interface.Ethernet.TCP.LowLevel;
 using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
 using CommunicationLibrary.Communication.PacketLayer.PacketStream;
@@ -265,7 +266,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP
             {
                 // The command number is passed as given; keep-alive sends reuse the regular
                 // synchronous command path with a 500 ms reply timeout per try.
-                CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> commandGeneric = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(496u);
+                CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> commandGeneric = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
                 AppConnectionStatus_Receive _r = commandGeneric.SendSync(target, new AppConnectionStatus_Send(), timeout);
 
                 // A device that answers "command does not exist" still proves the link is alive,

@@ -3,6 +3,7 @@ using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
 using CommunicationLibrary.Communication.PacketLayer.PacketStream;
@@ -270,7 +271,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
             {
                 // Try to send keep connection alive command
                 CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> commandSync
-                    = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(496);
+                    = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
                 var resp = commandSync.SendSync(target, new AppConnectionStatus_Send(), timeout);
                 // ERR_CMD_NOT_EXIST still proves the device answered, so it counts as alive.
                 if (resp.Error == ErrorCode.ERR_OK || resp.Error == ErrorCode.ERR_CMD_NOT_EXIST)

@@ -3,6 +3,7 @@ using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
@@ -260,7 +261,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
 
             for (int i = 0; i < retryCount; i++)
             {
-                CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> cmd = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(496);
+                CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> cmd = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
                 
                 var recv = cmd.SendSync(target, new AppConnectionStatus_Send(), ResponseWaitingTimeout_ms);
 
