@@ -230,7 +230,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP
                 {
                     ConnectionKeepAliveTimer.Stop();
                     // Stop followed by Start restarts the full interval from now.
-                    ConnectionKeepAliveTimer.InitializeLifetimeService();
                     ConnectionKeepAliveTimer.Start();
                 }
                 catch { }

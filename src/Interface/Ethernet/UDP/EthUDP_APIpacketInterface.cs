@@ -233,7 +233,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
                 try
                 {
                     ConnectionKeepAliveTimer.Stop();
-                    ConnectionKeepAliveTimer.InitializeLifetimeService();
                     ConnectionKeepAliveTimer.Start();
                 }
                 catch { return; }

@@ -222,7 +222,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.UDPmultiConn
                 try
                 {
                     ConnectionKeepAliveTimer.Stop();
-                    ConnectionKeepAliveTimer.InitializeLifetimeService();
                     ConnectionKeepAliveTimer.Start();
                 }
                 catch { }
