@@ -63,7 +63,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public Eth_DPSTPdeviceFinder()
         {
             eth_DPSTPoverUDP = new Eth_DPSTPoverUDP();
-            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = 0xFF;
+            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DiscoveryOverDPSTPprotocol;
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             FindInterval_ms = DefaultFindInterval_ms;
         }
@@ -75,7 +75,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public Eth_DPSTPdeviceFinder(DeviceFilter deviceFilter)
         {
             eth_DPSTPoverUDP = new Eth_DPSTPoverUDP();
-            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = 0xFF;
+            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DiscoveryOverDPSTPprotocol;
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             FindInterval_ms = DefaultFindInterval_ms;
             this.deviceFilter = deviceFilter;
@@ -88,7 +88,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public Eth_DPSTPdeviceFinder(int findInterval_ms)
         {
             eth_DPSTPoverUDP = new Eth_DPSTPoverUDP();
-            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = 0xFF;
+            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DiscoveryOverDPSTPprotocol;
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             FindInterval_ms = findInterval_ms;
         }
@@ -101,7 +101,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public Eth_DPSTPdeviceFinder(int findInterval_ms, DeviceFilter deviceFilter)
         {
             eth_DPSTPoverUDP = new Eth_DPSTPoverUDP();
-            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = 0xFF;
+            eth_DPSTPoverUDP.DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DiscoveryOverDPSTPprotocol;
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             FindInterval_ms = findInterval_ms;
             this.deviceFilter = deviceFilter;

@@ -314,7 +314,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         /// <summary>
         /// Sets or gets the Ethernet protocol type.
         /// </summary>
-        public byte DPSTP_EthernetProtocolType = 1;
+        public byte DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DPSTPprotocol;
         private Timer CleanerTimer = new Timer();
         private Queue<ReceivedDataQueueItem> ReceivedDataQueue = new Queue<ReceivedDataQueueItem>();
         private object ReceivedDataQueueLock = new object();
@@ -630,7 +630,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             }
             for (Byte i = 0; i < totalPackets; i++)
             {
-                List<byte> tempMsg = new List<byte>(MaxUDPDataPayload + 10);
+                List<byte> tempMsg = new List<byte>(MaxUDPDataPayload + DPSTP_EthernetHeaderSize);
                 // Every part but the last carries MaxUDPDataPayload bytes, and the last takes the
                 // remainder. For example, 1200 bytes at 538 give 3 parts of 538, 538 and 124, and
                 // 0 bytes give one part of 0.
