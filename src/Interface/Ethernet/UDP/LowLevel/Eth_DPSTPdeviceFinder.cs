@@ -235,7 +235,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             }
             // The request payload is the single filter byte. It is sent to the broadcast address
             // of the local subnet.
-            eth_DPSTPoverUDP.Send(TargetIPAddress, TargetPort, new byte[] { (byte)deviceFilter }, (int)Eth_DPSTPoverUDP.DPSTPdefaultMaxDataPayload);
+            eth_DPSTPoverUDP.Send(TargetIPAddress, TargetPort, new byte[] { (byte)deviceFilter }, Eth_DPSTPoverUDP.DPSTPdefaultMaxDataPayload);
         }
 
         private void Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived(ReceivedDataQueueItem receivedData)

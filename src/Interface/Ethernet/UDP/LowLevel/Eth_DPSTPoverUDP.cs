@@ -641,12 +641,12 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // stream to declare the same part size.
                 if (totalPackets == 1 && packetSize < MaxUDPDataPayload)
                 {
-                    List<byte> tempHeader = CreateDPSTPheader(0, ((uint)tempDataID), (ushort)(packetSize), i, (byte)totalPackets);
+                    List<byte> tempHeader = CreateDPSTPheader(0, tempDataID, (ushort)(packetSize), i, (byte)totalPackets);
                     tempMsg.AddRange(tempHeader);
                 }
                 else
                 {
-                    List<byte> tempHeader = CreateDPSTPheader(0, ((uint)tempDataID), (ushort)MaxUDPDataPayload, i, (byte)totalPackets);
+                    List<byte> tempHeader = CreateDPSTPheader(0, tempDataID, (ushort)MaxUDPDataPayload, i, (byte)totalPackets);
                     tempMsg.AddRange(tempHeader);
                 }
                 for (int j = 0; j < packetSize; j++)

@@ -11,7 +11,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
     [Serializable]
     public class Eth_DeviceInfoBase
     {
-        public const int DeviceInfoType = (int)1;
+        public const int DeviceInfoType = 1;
 
         public int NotResponseCount = 0;
 

@@ -15,7 +15,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
     /// </summary>
     public class Eth_DeviceInfoOptionGet
     {
-        public const byte DeviceInfoType = (byte)1;
+        public const byte DeviceInfoType = 1;
 
         public bool FromBinary(IPEndPoint endPoint, IPEndPoint LocalEndPoint, List<byte> data, out List<Eth_DeviceInfoBase> deviceInfos)
         {

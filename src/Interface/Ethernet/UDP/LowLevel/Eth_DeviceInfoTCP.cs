@@ -34,7 +34,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             {
                 if (optionData[0] != (byte)DeviceOptionTypes.TCP_stream) return false;
 
-                Port = (UInt16)Utils.Variables.GetVariable.GetUint16(optionData, 1);
+                Port = Utils.Variables.GetVariable.GetUint16(optionData, 1);
                 ServerCloseTimeout = Utils.Variables.GetVariable.GetUint32(optionData, 3);
 
                 // Zero means the server never closes an idle connection.

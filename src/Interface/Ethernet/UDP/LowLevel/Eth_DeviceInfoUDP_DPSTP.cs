@@ -39,7 +39,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             {
                 if (optionData[0] != (byte)DeviceOptionTypes.UDP_DPSTP) return false;
 
-                Port = (UInt16)GetVariable.GetUint16(optionData, 1);
+                Port = GetVariable.GetUint16(optionData, 1);
                 MaxUDPPacketSize = GetVariable.GetUint16(optionData, 3);
                 ActivityRequestPeriodTimeout = GetVariable.GetUint32(optionData, 5);
 
