@@ -299,9 +299,9 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.TCP_TLS.LowLevel
             {
                 // The handshake is limited to TLS 1.2 with no revocation check. The host name used
                 // for certificate matching is the target IP text saved at connect time.
-                var result_connect = TCPsslStream.BeginAuthenticateAsClient(Server, x509CertificateCollection, SslProtocols.Tls12, false, null, new object());
+                var result_authenticate = TCPsslStream.BeginAuthenticateAsClient(Server, x509CertificateCollection, SslProtocols.Tls12, false, null, new object());
                 // On timeout this returns false, but the pending handshake is not cancelled.
-                if (!result_connect.AsyncWaitHandle.WaitOne(timeout))
+                if (!result_authenticate.AsyncWaitHandle.WaitOne(timeout))
                 {
                     throw new Exception("Failed to connect.");
                 }

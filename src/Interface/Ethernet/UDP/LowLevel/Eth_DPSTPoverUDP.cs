@@ -299,7 +299,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
 
         private EthUDPraw _EthUDPraw;
         private Thread ReceivingDataThread;
-        private bool ReceivingTheradRun;
+        private bool ReceivingThreadRun;
         private int ReceiveTimeout_ms = 5000;
         private int CleanerRunPeriod_ms = 500;
         private object dPSTPsendLock = new object();
@@ -423,7 +423,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         {
             lock (StartStopLocker)
             {
-                if (ReceivingTheradRun)
+                if (ReceivingThreadRun)
                 {
                     return;
                 }
@@ -434,7 +434,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // A fresh wait handle ensures that a Set left over from an earlier stop cannot
                 // release the next stop early.
                 ReadThreadWaitHandle = new AutoResetEvent(false);
-                ReceivingTheradRun = true;
+                ReceivingThreadRun = true;
                 ReceivingDataThread = new Thread(ReceivingThreadDataProcessing)
                 {
                     IsBackground = true//to support closing of applicatin when close butoon is pressed
@@ -447,7 +447,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         {
             lock (StartStopLocker)
             {
-                if (!ReceivingTheradRun)
+                if (!ReceivingThreadRun)
                 {
                     return;
                 }             
@@ -462,7 +462,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // This blocks until the processing thread has drained up to the sentinel and
                 // exited, so no handler is still running once Close returns.
                 ReadThreadWaitHandle.WaitOne();
-                ReceivingTheradRun = false;
+                ReceivingThreadRun = false;
             }
         }
 

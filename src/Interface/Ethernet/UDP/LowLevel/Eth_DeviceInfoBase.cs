@@ -31,11 +31,11 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         public Eth_DeviceInfoBase Clone()
         {
             var serDes = new ObjectSerializer();
-            byte[] barr1 = serDes.SerializeToStream(this).ToArray();
+            byte[] serialized = serDes.SerializeToStream(this).ToArray();
 
             var deSerDes = new ObjectSerializer();
             var ms = new System.IO.MemoryStream();
-            ms.Write(barr1, 0, barr1.Length);
+            ms.Write(serialized, 0, serialized.Length);
             var ret = deSerDes.DeserializeFromStream(ms);
 
             return (Eth_DeviceInfoBase)ret;

@@ -58,8 +58,8 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                     // Zero-length options are skipped, and unknown option types are ignored.
                     if (deviceOptionLength[i] > 0)
                     {
-                        var opts = (DeviceOptionTypes)data[index];
-                        switch (opts)
+                        var optionType = (DeviceOptionTypes)data[index];
+                        switch (optionType)
                         {
                             case DeviceOptionTypes.UDP_DPSTP:
                                 var di_udp = new Eth_DeviceInfoUDP_DPSTP(endPoint, LocalEndPoint, FWstate, name, guid);
