@@ -73,7 +73,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             // Access-denied during opening is routed to OnOpeningAccessDeniedEvent; with no
             // subscriber the result is ERR_CMD_ACCESS_DENIED.
-            OnOpeningAccessDenied += APIpacketInterface_OnOpeningAccessDenied; ;
+            OnOpeningAccessDenied += APIpacketInterface_OnOpeningAccessDenied;
             packetReceiverHandle = new PacketReceiver();
             packetReceiverHandle.OnPacketReceived += PacketReceiverHandle_OnPacketReceived;
 
