@@ -3,6 +3,7 @@ using CommunicationLibrary.Communication.General.Devices;
 using CommunicationLibrary.Communication.General.Target;
 using CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel;
 using CommunicationLibrary.Communication.PacketLayer.APIcommandPacket.Sync;
+using CommunicationLibrary.Communication.PacketLayer.Commands;
 using CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.SystemInfoAndEvents;
 using CommunicationLibrary.Communication.PacketLayer.Packet;
 using CommunicationLibrary.Communication.PacketLayer.PacketStream;
@@ -72,7 +73,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
             eth_DPSTPoverUDP.On_DPSTPoverUDPDataReceived += Eth_DPSTPoverUDP_On_DPSTPoverUDPDataReceived;
             // Access-denied during opening is routed to OnOpeningAccessDeniedEvent; with no
             // subscriber the result is ERR_CMD_ACCESS_DENIED.
-            OnOpeningAccessDenied += APIpacketInterface_OnOpeningAccessDenied; ;
+            OnOpeningAccessDenied += APIpacketInterface_OnOpeningAccessDenied;
             packetReceiverHandle = new PacketReceiver();
             packetReceiverHandle.OnPacketReceived += PacketReceiverHandle_OnPacketReceived;
 
@@ -232,7 +233,6 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
                 try
                 {
                     ConnectionKeepAliveTimer.Stop();
-                    ConnectionKeepAliveTimer.InitializeLifetimeService();
                     ConnectionKeepAliveTimer.Start();
                 }
                 catch { return; }
@@ -270,7 +270,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP
             {
                 // Try to send keep connection alive command
                 CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive> commandSync
-                    = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>(496);
+                    = new CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
                 var resp = commandSync.SendSync(target, new AppConnectionStatus_Send(), timeout);
                 // ERR_CMD_NOT_EXIST still proves the device answered, so it counts as alive.
                 if (resp.Error == ErrorCode.ERR_OK || resp.Error == ErrorCode.ERR_CMD_NOT_EXIST)

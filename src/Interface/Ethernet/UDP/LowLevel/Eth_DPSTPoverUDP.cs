@@ -299,7 +299,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
 
         private EthUDPraw _EthUDPraw;
         private Thread ReceivingDataThread;
-        private bool ReceivingTheradRun;
+        private bool ReceivingThreadRun;
         private int ReceiveTimeout_ms = 5000;
         private int CleanerRunPeriod_ms = 500;
         private object dPSTPsendLock = new object();
@@ -314,7 +314,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         /// <summary>
         /// Sets or gets the Ethernet protocol type.
         /// </summary>
-        public byte DPSTP_EthernetProtocolType = 1;
+        public byte DPSTP_EthernetProtocolType = (byte)DPSTP_UDP_EthernetProtocolTypes.DPSTPprotocol;
         private Timer CleanerTimer = new Timer();
         private Queue<ReceivedDataQueueItem> ReceivedDataQueue = new Queue<ReceivedDataQueueItem>();
         private object ReceivedDataQueueLock = new object();
@@ -423,7 +423,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         {
             lock (StartStopLocker)
             {
-                if (ReceivingTheradRun)
+                if (ReceivingThreadRun)
                 {
                     return;
                 }
@@ -434,7 +434,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // A fresh wait handle ensures that a Set left over from an earlier stop cannot
                 // release the next stop early.
                 ReadThreadWaitHandle = new AutoResetEvent(false);
-                ReceivingTheradRun = true;
+                ReceivingThreadRun = true;
                 ReceivingDataThread = new Thread(ReceivingThreadDataProcessing)
                 {
                     IsBackground = true//to support closing of applicatin when close butoon is pressed
@@ -447,7 +447,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
         {
             lock (StartStopLocker)
             {
-                if (!ReceivingTheradRun)
+                if (!ReceivingThreadRun)
                 {
                     return;
                 }             
@@ -462,7 +462,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // This blocks until the processing thread has drained up to the sentinel and
                 // exited, so no handler is still running once Close returns.
                 ReadThreadWaitHandle.WaitOne();
-                ReceivingTheradRun = false;
+                ReceivingThreadRun = false;
             }
         }
 
@@ -630,7 +630,7 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
             }
             for (Byte i = 0; i < totalPackets; i++)
             {
-                List<byte> tempMsg = new List<byte>(MaxUDPDataPayload + 10);
+                List<byte> tempMsg = new List<byte>(MaxUDPDataPayload + DPSTP_EthernetHeaderSize);
                 // Every part but the last carries MaxUDPDataPayload bytes, and the last takes the
                 // remainder. For example, 1200 bytes at 538 give 3 parts of 538, 538 and 124, and
                 // 0 bytes give one part of 0.
@@ -641,12 +641,12 @@ namespace CommunicationLibrary.Communication.Interface.Ethernet.UDP.LowLevel
                 // stream to declare the same part size.
                 if (totalPackets == 1 && packetSize < MaxUDPDataPayload)
                 {
-                    List<byte> tempHeader = CreateDPSTPheader(0, ((uint)tempDataID), (ushort)(packetSize), i, (byte)totalPackets);
+                    List<byte> tempHeader = CreateDPSTPheader(0, tempDataID, (ushort)(packetSize), i, (byte)totalPackets);
                     tempMsg.AddRange(tempHeader);
                 }
                 else
                 {
-                    List<byte> tempHeader = CreateDPSTPheader(0, ((uint)tempDataID), (ushort)MaxUDPDataPayload, i, (byte)totalPackets);
+                    List<byte> tempHeader = CreateDPSTPheader(0, tempDataID, (ushort)MaxUDPDataPayload, i, (byte)totalPackets);
                     tempMsg.AddRange(tempHeader);
                 }
                 for (int j = 0; j < packetSize; j++)
