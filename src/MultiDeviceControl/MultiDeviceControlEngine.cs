@@ -367,7 +367,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
             }
 
             // Several devices with one Identificator are reported once, as the first found.
-            return FilterSameDevices(AvailableLightDevicesTemplate); ;
+            return FilterSameDevices(AvailableLightDevicesTemplate);
         }
 
         public List<MControlDeviceBase> GetAllNotConnectedDeviceControlUnits()
@@ -386,7 +386,7 @@ namespace CommunicationLibrary.Communication.MultiDeviceControl
                 AvailableLightDevicesTemplate.Add(lightDeviceTemplate);
             }
 
-            return FilterSameDevices(AvailableLightDevicesTemplate); ;
+            return FilterSameDevices(AvailableLightDevicesTemplate);
         }
 
         public List<MControlDeviceTargets> GetConnectedTargets()
