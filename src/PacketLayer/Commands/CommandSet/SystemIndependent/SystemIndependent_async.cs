@@ -17,7 +17,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void ReadDeviceDescriptor(CommTarget commTarget, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<DeviceDescriptor_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<DeviceDescriptor_Send, DeviceDescriptor_Receive>((ushort)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, new DeviceDescriptor_Send(), timeout, OnReceived);
             AddAsyncPacketToPool(receiver);
@@ -33,7 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void Reset_PowerOFF(CommTarget commTarget, Reset_PowerOFF_Send param, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<Reset_PowerOFF_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<Reset_PowerOFF_Send, Reset_PowerOFF_Receive>((ushort)CommandCodes.SystemIndependent.ResetPowerOFF);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<Reset_PowerOFF_Send, Reset_PowerOFF_Receive>((uint)CommandCodes.SystemIndependent.ResetPowerOFF);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, param, timeout, OnReceived);
             // The receiver is pooled the same way as in the other commands, so this method returns
@@ -51,7 +51,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void CMDsetUnlock(CommTarget commTarget, CMDsetUnlock_Send param, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<CMDsetUnlock_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<CMDsetUnlock_Send, CMDsetUnlock_Receive>((ushort)CommandCodes.SystemIndependent.CommandSetUnlock);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<CMDsetUnlock_Send, CMDsetUnlock_Receive>((uint)CommandCodes.SystemIndependent.CommandSetUnlock);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, param, timeout, OnReceived);
             // The receiver is pooled the same way as in the other commands. The caller's param
@@ -68,7 +68,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void SMDsetLock(CommTarget commTarget, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<CMDsetLock_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<CMDsetLock_Send, CMDsetLock_Receive>((ushort)CommandCodes.SystemIndependent.CommandSetLock);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<CMDsetLock_Send, CMDsetLock_Receive>((uint)CommandCodes.SystemIndependent.CommandSetLock);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, new CMDsetLock_Send(), timeout, OnReceived);
             // This method sends the Generic_CMDsetLock command, the same command as CMDsetLock in
@@ -85,7 +85,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void HW_GUID_read(CommTarget commTarget, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<HW_GUID_read_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<HW_GUID_read_Send, HW_GUID_read_Receive>((ushort)CommandCodes.SystemIndependent.HW_GUID_read);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<HW_GUID_read_Send, HW_GUID_read_Receive>((uint)CommandCodes.SystemIndependent.HW_GUID_read);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, new HW_GUID_read_Send(), timeout, OnReceived);
             // The request object is created here because this command has no parameters for the

@@ -17,7 +17,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public DeviceDescriptor_Receive ReadDeviceDescriptor(CommTarget commTarget, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((ushort)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<DeviceDescriptor_Send, DeviceDescriptor_Receive>((uint)CommandCodes.SystemIndependent.ReadDeviceDescriptor);
             // The call blocks until the reply arrives or the timeout expires.
             return packet.SendSync(commTarget, new DeviceDescriptor_Send(), timeout);
         }
@@ -31,7 +31,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public Reset_PowerOFF_Receive Reset_PowerOFF(CommTarget commTarget, Reset_PowerOFF_Send param, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<Reset_PowerOFF_Send, Reset_PowerOFF_Receive>((ushort)CommandCodes.SystemIndependent.ResetPowerOFF);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<Reset_PowerOFF_Send, Reset_PowerOFF_Receive>((uint)CommandCodes.SystemIndependent.ResetPowerOFF);
             // The call blocks until the reply arrives or the timeout expires. The caller's param
             // object supplies the requested state.
             return packet.SendSync(commTarget, param, timeout);
@@ -46,7 +46,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public CMDsetUnlock_Receive CMDsetUnlock(CommTarget commTarget, CMDsetUnlock_Send param, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<CMDsetUnlock_Send, CMDsetUnlock_Receive>((ushort)CommandCodes.SystemIndependent.CommandSetUnlock);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<CMDsetUnlock_Send, CMDsetUnlock_Receive>((uint)CommandCodes.SystemIndependent.CommandSetUnlock);
             // The caller's param object supplies the unlock strings that are coded into the
             // packet.
             return packet.SendSync(commTarget, param, timeout);
@@ -60,7 +60,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public CMDsetLock_Receive CMDsetLock(CommTarget commTarget, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<CMDsetLock_Send, CMDsetLock_Receive>((ushort)CommandCodes.SystemIndependent.CommandSetLock);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<CMDsetLock_Send, CMDsetLock_Receive>((uint)CommandCodes.SystemIndependent.CommandSetLock);
             // The request object is created here because this command has no parameters for the
             // caller to set.
             return packet.SendSync(commTarget, new CMDsetLock_Send(), timeout);
@@ -74,7 +74,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public HW_GUID_read_Receive HW_GUID_read(CommTarget commTarget, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<HW_GUID_read_Send, HW_GUID_read_Receive>((ushort)CommandCodes.SystemIndependent.HW_GUID_read);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<HW_GUID_read_Send, HW_GUID_read_Receive>((uint)CommandCodes.SystemIndependent.HW_GUID_read);
             // The request object is created here because this command has no parameters for the
             // caller to set.
             return packet.SendSync(commTarget, new HW_GUID_read_Send(), timeout);

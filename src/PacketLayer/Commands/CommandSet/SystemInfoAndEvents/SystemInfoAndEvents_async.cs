@@ -18,7 +18,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void AppConnect(CommTarget commTarget, AppConnect_Send param, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<AppConnect_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<AppConnect_Send, AppConnect_Receive>((ushort)CommandCodes.SystemInfoAndEvents.AppConnect);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<AppConnect_Send, AppConnect_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnect);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, param, timeout, OnReceived);
             // The returned receiver is kept in the pool, which holds it while the reply is
@@ -35,7 +35,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void AppConnectionStatus(CommTarget commTarget, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<AppConnectionStatus_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<AppConnectionStatus_Send, AppConnectionStatus_Receive>((ushort)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, new AppConnectionStatus_Send(), timeout, OnReceived);
             // The request object is created here because this command has no parameters for the
@@ -52,7 +52,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public void DestroyAppConnection(CommTarget commTarget, int timeout, APIcommandPacket.Async.CommandGeneric_AsyncReceive<DestroyAppConnection_Receive>.DlgOnAsyncDataReceived OnReceived)
         {
             // create packet
-            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<DestroyAppConnection_Send, DestroyAppConnection_Receive>((ushort)CommandCodes.SystemInfoAndEvents.DestroyAppConnection);
+            var packet = new APIcommandPacket.Async.CommandGeneric_AsyncSend<DestroyAppConnection_Send, DestroyAppConnection_Receive>((uint)CommandCodes.SystemInfoAndEvents.DestroyAppConnection);
             // add packet sender to static list of async requests
             var receiver = packet.SendAsync(commTarget, new DestroyAppConnection_Send(), timeout, OnReceived);
             // The receiver is pooled the same way as in the other commands, so this method returns

@@ -10,7 +10,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         // Button event
         public void RegisterButtonEvent(CommTarget commTarget, APIcommandPacket.PacketEvent.CommandGeneric_Event<ButtonEvent_Receive>.DlgOnAsyncDataReceived dlgOnAsyncDataReceived)
         {
-            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<ButtonEvent_Receive>((ushort)CommandCodes.SystemInfoAndEvents.ButtonEvent);
+            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<ButtonEvent_Receive>((uint)CommandCodes.SystemInfoAndEvents.ButtonEvent);
             // The handler must be attached before RegisterEvent, so it is already in place when
             // the command becomes active for the target.
             command._OnAsyncDataReceived += dlgOnAsyncDataReceived;
@@ -28,7 +28,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         // Power off event
         public void RegisterPowerOffEvent(CommTarget commTarget, APIcommandPacket.PacketEvent.CommandGeneric_Event<PowerOffEvent_Receive>.DlgOnAsyncDataReceived dlgOnAsyncDataReceived)
         {
-            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<PowerOffEvent_Receive>((ushort)CommandCodes.SystemInfoAndEvents.PowerOffEvent);
+            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<PowerOffEvent_Receive>((uint)CommandCodes.SystemInfoAndEvents.PowerOffEvent);
             command._OnAsyncDataReceived += dlgOnAsyncDataReceived;
             RegisterEvent(commTarget, command);
         }
@@ -42,7 +42,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         // Notification event
         public void RegisterNotificationEvent(CommTarget commTarget, APIcommandPacket.PacketEvent.CommandGeneric_Event<NotifyEvent_Receive>.DlgOnAsyncDataReceived dlgOnAsyncDataReceived)
         {
-            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<NotifyEvent_Receive>((ushort)CommandCodes.SystemInfoAndEvents.NotificationEvent);
+            var command = new APIcommandPacket.PacketEvent.CommandGeneric_Event<NotifyEvent_Receive>((uint)CommandCodes.SystemInfoAndEvents.NotificationEvent);
             command._OnAsyncDataReceived += dlgOnAsyncDataReceived;
             RegisterEvent(commTarget, command);
         }

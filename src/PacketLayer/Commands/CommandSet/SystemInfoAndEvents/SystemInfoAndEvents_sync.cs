@@ -18,7 +18,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public AppConnect_Receive AppConnect(CommTarget commTarget, AppConnect_Send param, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<AppConnect_Send, AppConnect_Receive>((ushort)CommandCodes.SystemInfoAndEvents.AppConnect);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<AppConnect_Send, AppConnect_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnect);
             // The call blocks until the reply arrives or the timeout expires. The outcome is
             // reported through the Error property of the returned object.
             return packet.SendSync(commTarget, param, timeout);
@@ -33,7 +33,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public AppConnectionStatus_Receive AppConnectionStatus(CommTarget commTarget, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((ushort)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<AppConnectionStatus_Send, AppConnectionStatus_Receive>((uint)CommandCodes.SystemInfoAndEvents.AppConnectionStatus);
             return packet.SendSync(commTarget, new AppConnectionStatus_Send(), timeout);
         }
 
@@ -46,7 +46,7 @@ namespace CommunicationLibrary.Communication.PacketLayer.Commands.CommandSet.Sys
         public DestroyAppConnection_Receive DestroyAppConnection(CommTarget commTarget, int timeout)
         {
             // create and send packet
-            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<DestroyAppConnection_Send, DestroyAppConnection_Receive>((ushort)CommandCodes.SystemInfoAndEvents.DestroyAppConnection);
+            var packet = new APIcommandPacket.Sync.CommandGeneric_Sync<DestroyAppConnection_Send, DestroyAppConnection_Receive>((uint)CommandCodes.SystemInfoAndEvents.DestroyAppConnection);
             return packet.SendSync(commTarget, new DestroyAppConnection_Send(), timeout);
         }
     }
