@@ -89,7 +89,7 @@ namespace CommunicationLibrary.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task J9_SenderListsPeersAndSendsText()
+        public void J9_SenderListsPeersAndSendsText()
         {
             using (var device = new StandInDevice("--rfcomm", "0"))
             {
@@ -98,13 +98,13 @@ namespace CommunicationLibrary.Tests
                 try
                 {
                     var sender = new SenderBluetoothService();
-                    var peer = Assert.Single(await sender.GetDevices());
+                    var peer = Assert.Single(sender.GetDevices().Result);
                     Assert.Equal("StandIn", peer.DeviceInfo.DeviceName);
                     Assert.Equal("0010A5B0C0D1", peer.DeviceInfo.DeviceAddress.ToString());
 
-                    Assert.True(await sender.Send(peer, "grüße 1"));
+                    Assert.True(sender.Send(peer, "grüße 1").Result);
                     Assert.True(TcpSession.Eventually(() => device.RfcommTexts.Contains("grüße 1")));
-                    await Assert.ThrowsAsync<ArgumentNullException>(() => sender.Send(peer, ""));
+                    Assert.Throws<ArgumentNullException>(() => sender.Send(peer, "").GetAwaiter().GetResult());
                 }
                 finally
                 {
